@@ -1,0 +1,11 @@
+namespace Brimstone.Gameplay
+{
+    /// <summary>
+    /// Chooses which resistance reduces incoming damage.
+    /// </summary>
+    public enum ResistType
+    {
+        Magical,
+        Physical,
+    }
+}

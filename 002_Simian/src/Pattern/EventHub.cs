@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Simian.Pattern
+{
+    public delegate void EventHandlerDelegate(Event e);
+
+    /// <summary>
+    /// Central event processing unit.  Event handlers can be registered by delegate, 
+    /// and are all processed in the order that they are registered.
+    /// 
+    /// Blindly complying to the Observer Pattern
+    /// </summary>
+    public class EventHub
+    {
+        /// <summary>
+        /// Maps an event type to its handlers in registration order; a type gets a list only once a
+        /// handler for it has been registered through Update.
+        /// </summary>
+        private Dictionary<string, List<EventHandlerDelegate>> _listeners =
+            new Dictionary<string, List<EventHandlerDelegate>>();
+        /// <summary>
+        /// Keyed by delegate, so a handler can be queued for only one event type per frame; a
+        /// second add of the same delegate before Update throws.
+        /// </summary>
+        private Dictionary<EventHandlerDelegate, string> _pendingListenerAdd =
+            new Dictionary<EventHandlerDelegate, string>();
+        /// <summary>
+        /// Removals are keyed by delegate the same way, so one delegate can be queued for removal
+        /// from only one type per Update.
+        /// </summary>
+        private Dictionary<EventHandlerDelegate, string> _pendingListenerRemove = 
+            new Dictionary<EventHandlerDelegate, string>();
+
+        /// <summary>
+        /// Immediately invoke event handlers for a given event type
+        /// </summary>
+        /// <param name="type"></param>
+        /// <param name="e"></param>
+        public void RaiseEvent(string type, Event e)
+        {
+            List<EventHandlerDelegate> list;
+            // Types with no registered handlers are ignored silently rather than treated as
+            // errors.
+            if (_listeners.TryGetValue(type, out list))
+            {
+                //call _all_ event handlers for this event type
+                foreach (EventHandlerDelegate handler in list)
+                {
+                    // Registrations never touch this list directly, so a handler that subscribes
+                    // or unsubscribes here cannot change the list while it is being walked.
+                    handler(e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Immediately invoke event handlers for this event
+        /// </summary>
+        /// <param name="e"></param>
+        public void RaiseEvent(Event e)
+        {
+            RaiseEvent(e.EventTypeUID, e);
+        }
+
+        /// <summary>
+        /// Should be called at the end of each frame, applies pending handler registrations and removals
+        /// </summary>
+        public void Update()
+        {
+            //process all pending event listener additions
+            List<EventHandlerDelegate> list;
+            // Additions run before removals, so a handler added and removed in the same frame ends
+            // up unregistered.
+            foreach (KeyValuePair<EventHandlerDelegate, string> kvp in _pendingListenerAdd)
+            {
+                if (_listeners.TryGetValue(kvp.Value, out list))
+                {
+                    //append to existing list
+                    list.Add(kvp.Key);
+                }
+                else
+                {
+                    //create new list
+                    list = new List<EventHandlerDelegate>();
+                    list.Add(kvp.Key);
+                    _listeners.Add(kvp.Value, list);
+                }
+            }
+            _pendingListenerAdd.Clear();
+
+            //process all pending event listener removals
+            List<EventHandlerDelegate> secondList;
+            foreach (KeyValuePair<EventHandlerDelegate, string> kvp in _pendingListenerRemove)
+            {
+                if (_listeners.TryGetValue(kvp.Value, out secondList))
+                {
+                    // Removes only the first matching entry; a delegate registered twice over
+                    // separate frames stays once.
+                    secondList.Remove(kvp.Key);
+                }
+            }
+            _pendingListenerRemove.Clear();
+        }
+
+        /// <summary>
+        /// Register a delegate `eventHandler` to operate on event `eventType`
+        /// </summary>
+        /// <param name="eventType"></param>
+        /// <param name="eventHandler"></param>
+        public void RegisterEventHandler(string eventType, EventHandlerDelegate eventHandler)
+        {
+            // Takes effect only at the next Update, not for events raised earlier.
+            _pendingListenerAdd.Add(eventHandler, eventType);
+        }
+
+        /// <summary>
+        /// Unsubscribes delegate `eventHandler` from `eventType`
+        /// </summary>
+        /// <param name="eventType"></param>
+        /// <param name="eventHandler"></param>
+        public void UnregisterEventHandler(string eventType, EventHandlerDelegate eventHandler)
+        {
+            // Deferred like registration; the handler keeps receiving events until Update runs.
+            _pendingListenerRemove.Add(eventHandler, eventType);
+        }
+    }
+}
