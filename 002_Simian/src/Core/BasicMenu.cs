@@ -188,6 +188,27 @@ namespace Simian.Core
                     selectionDirection = -1;
                 }
             }
+            else if (Direction == MenuUseDirection.Both)
+            {
+                // Either axis moves: up and left go back, down and right go forward.
+                Vector2 stick = GamePadHelper.CurrentState(p).ThumbSticks.Left;
+                if (Math.Abs(stick.Y) > LeftStickDeadZone)
+                {
+                    selectionDirection = -Math.Sign(stick.Y);
+                }
+                if (Math.Abs(stick.X) > LeftStickDeadZone)
+                {
+                    selectionDirection = Math.Sign(stick.X);
+                }
+                if (GamePadHelper.Pressed(p, Buttons.DPadDown) || GamePadHelper.Pressed(p, Buttons.DPadRight))
+                {
+                    selectionDirection = 1;
+                }
+                if (GamePadHelper.Pressed(p, Buttons.DPadUp) || GamePadHelper.Pressed(p, Buttons.DPadLeft))
+                {
+                    selectionDirection = -1;
+                }
+            }
             else if (Direction == MenuUseDirection.Horizontal)
             {
                 if (Math.Abs(GamePadHelper.CurrentState(p).ThumbSticks.Left.X) > LeftStickDeadZone)

@@ -1,13 +1,12 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Simian.Physics;
 
 namespace Simian.Core
 {
     /// <summary>
     /// Orientation for menu navigation layouts.
     /// </summary>
-    public enum MenuUseDirection { Horizontal, Vertical }
+    public enum MenuUseDirection { Horizontal, Vertical, Both }
 
 
 

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 
 namespace Simian.Core
 {
@@ -19,6 +20,13 @@ namespace Simian.Core
 			return (gamer != null && 
 				gamer.IsSignedInToLive &&
 				gamer.Privileges.AllowPurchaseContent);
+		}
+
+		/// <summary>
+		/// Has this button been pressed since the last update?
+		/// </summary>
+		public static bool Pressed(this PlayerIndex index, Buttons button) {
+			return GamePadHelper.Pressed(index, button);
 		}
 
 		/// <summary>

@@ -177,8 +177,12 @@ namespace Simian.Core {
 		/// <summary>
 		/// Render text
 		/// </summary>
-		public void RenderText(string text, Vector2 position, Color color, Vector2? renderOffset) {
+		public void RenderText(string text, Vector2 position, Color color, Vector2? renderOffset = null) {
 			RenderText(text, position, color, Vector2.One, renderOffset);
+		}
+
+		public void RenderText(string text, Vector2 position) {
+			RenderText(text, position, Color.White);
 		}
 
 		public void RenderText(string text, Vector2 position, Color color, Vector2 scale, Vector2? renderOffset) {
@@ -204,18 +208,23 @@ namespace Simian.Core {
 		/// <summary>
 		/// Draws the texture
 		/// </summary>
-		public void RenderTextureAlphaBlend(Texture2D texture, Vector2 position, Rectangle? sourceRectangle,
-			Vector2? renderOffset) {
+		public void RenderTextureAlphaBlend(Texture2D texture, Vector2 position, Rectangle? sourceRectangle = null,
+			Vector2? renderOffset = null) {
 			RenderTextureAlphaBlend(texture, position, sourceRectangle, Color.White,
 				0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, renderOffset);
+		}
+
+		public void RenderTextureAlphaBlend(Texture2D texture, Vector2 position, Rectangle? sourceRectangle,
+			Color color, float rotation) {
+			RenderTextureAlphaBlend(texture, position, sourceRectangle, color, rotation, Vector2.Zero, Vector2.One);
 		}
 
 		/// <summary>
 		/// Renders the texture
 		/// </summary>
 		public void RenderTextureAlphaBlend(Texture2D texture, Vector2 position, Rectangle? sourceRectangle,
-			Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects spriteEffects,
-			Vector2? renderOffset) {
+			Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects spriteEffects = SpriteEffects.None,
+			Vector2? renderOffset = null) {
 			// GlobalScale multiplies both the position and the texture scale, so the sprite keeps
 			// its place and size relative to the scaled layout.
 			AlphaBlendSpriteBatch.Draw(texture,
