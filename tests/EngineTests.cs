@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using Brimstone.Tests.Support;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Simian.Core;
+using Xunit;
+
+namespace Brimstone.Tests
+{
+	/// <summary>
+	/// The engine's input rules that every menu and the player's controls rest on, fed by the
+	/// virtual pad through MonoGame's GamePad.
+	/// </summary>
+	public class EngineTests
+	{
+		static GameTime At(double milliseconds) => new GameTime(TimeSpan.FromMilliseconds(milliseconds), TimeSpan.FromMilliseconds(16));
+
+		[Fact]
+		public void PressAndReleaseAreSeenForOneUpdateEach()
+		{
+			VirtualPad.Set(Buttons.A, true);
+			TestGame.Step();
+			Assert.True(GamePadHelper.Pressed(PlayerIndex.One, Buttons.A));
+			Assert.False(GamePadHelper.Released(PlayerIndex.One, Buttons.A));
+			TestGame.Step();
+			Assert.False(GamePadHelper.Pressed(PlayerIndex.One, Buttons.A));
+			Assert.True(GamePadHelper.CurrentState(PlayerIndex.One).IsButtonDown(Buttons.A));
+			VirtualPad.Set(Buttons.A, false);
+			TestGame.Step();
+			Assert.True(GamePadHelper.Released(PlayerIndex.One, Buttons.A));
+			TestGame.Step();
+			Assert.False(GamePadHelper.Released(PlayerIndex.One, Buttons.A));
+		}
+
+		[Fact]
+		public void HeldStickMovesTheSelectionOncePerRepeatDelayAndStopsAtTheEnd()
+		{
+			var menu = new BasicMenu<string>(new List<string> { "Play", "Credits", "Quit" });
+			VirtualPad.Stick(0, -1);
+			TestGame.Step();
+			menu.HandleInput(At(1000));
+			Assert.Equal(1, menu.SelectedItemIndex);
+			menu.HandleInput(At(1100));
+			Assert.Equal(1, menu.SelectedItemIndex);
+			menu.HandleInput(At(1400));
+			Assert.Equal(2, menu.SelectedItemIndex);
+			menu.HandleInput(At(1800));
+			Assert.Equal(2, menu.SelectedItemIndex);
+			VirtualPad.Stick(0, 0);
+			TestGame.Step();
+			menu.HandleInput(At(1810));
+			VirtualPad.Set(Buttons.DPadUp, true);
+			TestGame.Step();
+			menu.HandleInput(At(1820));
+			VirtualPad.Set(Buttons.DPadUp, false);
+			Assert.Equal(1, menu.SelectedItemIndex);
+		}
+
+		[Fact]
+		public void SelectButtonRaisesItemSelectedWithTheHighlightedItem()
+		{
+			var menu = new BasicMenu<string>(new List<string> { "Appearance", "Confirm" }, MenuUseDirection.Both);
+			int selected = -1;
+			menu.ItemSelected += (player, index) => selected = index;
+			VirtualPad.Set(Buttons.DPadRight, true);
+			TestGame.Step();
+			menu.HandleInput(At(5000));
+			VirtualPad.Set(Buttons.DPadRight, false);
+			TestGame.Step();
+			VirtualPad.Set(Buttons.A, true);
+			TestGame.Step();
+			menu.HandleInput(At(5100));
+			VirtualPad.Set(Buttons.A, false);
+			TestGame.Step();
+			Assert.Equal(1, selected);
+		}
+	}
+}
