@@ -1,5 +1,6 @@
 // Stand-in for the Xbox gamer profiles of Microsoft.Xna.Framework.GamerServices: local offline
 // profiles only, never signed in to LIVE, with no online or purchase privileges.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -46,6 +47,30 @@ namespace Microsoft.Xna.Framework.GamerServices
         public bool IsSignedInToLive => false;
 
         public GamerPrivileges Privileges { get; } = new GamerPrivileges();
+
+        public GamerPresence Presence { get; } = new GamerPresence();
+
+        /// <summary>Never raised: a local profile stays signed in.</summary>
+        public static event EventHandler<SignedOutEventArgs> SignedOut { add { } remove { } }
+    }
+
+    public class SignedOutEventArgs : EventArgs
+    {
+        public SignedOutEventArgs(SignedInGamer gamer) { Gamer = gamer; }
+
+        public SignedInGamer Gamer { get; }
+    }
+
+    /// <summary>What the profile is shown doing; nobody sees it here.</summary>
+    public class GamerPresence
+    {
+        public GamerPresenceMode PresenceMode { get; set; }
+    }
+
+    /// <summary>The callers cast the mode numbers to it, so no names are needed.</summary>
+    public enum GamerPresenceMode
+    {
+        None
     }
 
     public class GamerPrivileges
