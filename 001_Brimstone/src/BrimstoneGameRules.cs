@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
-using Brimstone.Area;
 using Brimstone.GameStates;
 using Brimstone.Hud;
 

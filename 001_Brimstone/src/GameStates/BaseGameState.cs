@@ -4,11 +4,9 @@ using Microsoft.Xna.Framework.Graphics;
 using Simian;
 using Microsoft.Xna.Framework.Content;
 using Simian.Core;
-using Microsoft.Xna.Framework.Storage;
 using System.Xml.Serialization;
 using Brimstone;
 using EasyStorage;
-using Simian.Core.Resources;
 using Microsoft.Xna.Framework.Input;
 
 namespace Brimstone.GameStates

@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Simian;
-using Microsoft.Xna.Framework.Storage;
 using Simian.Core;
-using Simian.Core.Resources;
 using Microsoft.Xna.Framework.Input;
 
 namespace Brimstone.GameStates

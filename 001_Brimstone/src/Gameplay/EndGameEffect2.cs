@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Simian;
 using Simian.Core;
-using Simian.Graphics;
-using Brimstone.Network;
 
 namespace Brimstone.Gameplay
 {

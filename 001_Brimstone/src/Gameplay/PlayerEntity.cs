@@ -11,8 +11,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Brimstone.Hud;
 using Simian;
-using Simian.Core.Io;
-using Simian.Graphics;
 #endregion
 
 namespace Brimstone.Gameplay

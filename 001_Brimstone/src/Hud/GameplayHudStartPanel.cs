@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Simian.Core;
-using Simian.Xna;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Brimstone.Gameplay;
 using Microsoft.Xna.Framework.GamerServices;
 using Brimstone.GameStates;
-using Brimstone.StorageData;
 
 namespace Brimstone.Hud
 {

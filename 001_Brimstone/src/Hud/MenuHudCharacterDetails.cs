@@ -1,7 +1,5 @@
 using Brimstone;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework;
-using Simian.Core.Resources;
 using Microsoft.Xna.Framework.Input;
 using Simian.Core;
 using Microsoft.Xna.Framework.Graphics;

@@ -7,7 +7,6 @@ using Simian.Core;
 
 using Brimstone.Hud;
 using Brimstone.Gameplay;
-using Brimstone.Cutscenes;
 using Brimstone.GameStates;
 
 namespace Brimstone.Hud

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Simian.Core;
-using Simian.Xna;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;

@@ -101,7 +101,7 @@ namespace Brimstone.Gameplay.EntityActions
         {
             this.IsFinished = false;
             //Animation speed depends on ranged speed and freeze
-            byte framesToPlay = (byte)((Math.Max(80, Owner.GetStatisticTotal(Statistic.RangedSpeed)) * BrimstoneGameRules.CalculateFreezePercentage(Owner) / 30) * Owner.GetAnimationArea(3).Width);
+            byte framesToPlay = (byte)((Math.Max(80, (int)Owner.GetStatisticTotal(Statistic.RangedSpeed)) * BrimstoneGameRules.CalculateFreezePercentage(Owner) / 30) * Owner.GetAnimationArea(3).Width);
             if (!Owner.IsDead)
             {
                 Owner.SetAnimation(3, framesToPlay, AnimationType.Once);
