@@ -4,7 +4,7 @@ namespace Brimstone.Gameplay
 {
     /// <summary>
     /// Shared base for item cores. It adds an item type and a level-scaled requirement check to an
-    /// effect, and cores are never marked unique.
+    /// effect, and cores are never marked as curses.
     /// </summary>
     public abstract class ItemCoreBase : EffectBase, IItemCore
     {

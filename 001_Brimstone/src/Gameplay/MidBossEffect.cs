@@ -4,7 +4,7 @@ namespace Brimstone.Gameplay
 {
     /// <summary>
     /// Boss trait adding 35 physical and 35 magical resistance through two statistic effects. Its
-    /// name "Maw's" is not unique.
+    /// name "Maw's" is not a curse.
     /// </summary>
     public class MidBossEffect : EffectBase
     {
