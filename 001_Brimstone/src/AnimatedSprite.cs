@@ -72,7 +72,7 @@ namespace Brimstone
 
         public virtual void Update(GameTime time)
         {
-            if (_animationFinished || _animationType == AnimationType.Static) return;
+            if (_animationFinished || _animationType == AnimationType.None) return;
 
             // A zero value marks "just set". The first frame step is timed from the first Update
             // after SetAnimation.

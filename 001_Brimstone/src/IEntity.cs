@@ -238,9 +238,9 @@ namespace Brimstone
         /// </summary>
         /// <param name="packetType">Network syncroniser type of the packet</param>
         /// <param name="isCritical">Whether the packet needs to be performed, and will assert a stream of resends</param>
-        /// <param name="recipient">The receiving player</param>
+        /// <param name="recipient">The receiving player, or null for every remote player</param>
         /// <returns>Whether the packet was successfully written to the packet</returns>
-        bool SendPacket(NetworkDataType packetType, bool isCritical, NetworkGamer recipient);
+        bool SendPacket(NetworkDataType packetType, bool isCritical, NetworkGamer recipient = null);
 
         /// <summary>
         /// Receives network data which the engine has determined should be sent to this entity

@@ -93,10 +93,10 @@ namespace Brimstone.Gameplay
 			Rectangle closed = new Rectangle( 0, 0 + 12, 1, 1 );
 
 			// This is a provisional sprite area; Initialize replaces it once the area ID is known.
-			SetAnimationArea( (byte)Direction.South, closed );
-			SetAnimationArea( (byte)Direction.North, closed );
-			SetAnimationArea( (byte)Direction.Idle, closed );
-			SetAnimationArea( (byte)Direction.Combat, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Stand, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Walk, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Attack, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Cast, closed );
 		}
 
 		/// <summary>
@@ -206,13 +206,13 @@ namespace Brimstone.Gameplay
 			Rectangle closed = new Rectangle( yPos, xPos, 2, 1 );
 
 			// Every direction uses the same area because a chest has no facing.
-			SetAnimationArea( (byte)Direction.South, closed );
-			SetAnimationArea( (byte)Direction.North, closed );
-			SetAnimationArea( (byte)Direction.Idle, closed );
-			SetAnimationArea( (byte)Direction.Combat, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Stand, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Walk, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Attack, closed );
+			SetAnimationArea( (byte)EntityAnimationKeys.Cast, closed );
 
 			//Set animation
-			SetAnimation( (byte)Direction.South, 1, AnimationType.None );
+			SetAnimation( (byte)EntityAnimationKeys.Stand, 1, AnimationType.None );
 		}
 
 		/// <summary>

@@ -4,13 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Simian.Core;
-using Simian.Collision;
-using Simian.Data;
-using Simian.Graphics;
-using Simian.Graphics.Bounds;
 using Simian;
-using Simian.IO;
-using Brimstone.Network;
 using Brimstone.Gameplay.EntityActions;
 
 namespace Brimstone.Gameplay
@@ -374,7 +368,7 @@ namespace Brimstone.Gameplay
                             if(EntityType != EntityTypeKey.FinalBoss)
                                 TargetRotation = (float)(Math.Atan2(direction.Y, direction.X) + MathHelper.ToRadians(90));
 
-                            ThinkProjectile(time, (AttackMode == AttackType.ProjectileMagical) ? ProjectileType.Magical : ProjectileType.Physical, direction);
+                            ThinkProjectile(time, (AttackMode == AttackType.ProjectileMagical) ? ProjectileType.CreatureMagical : ProjectileType.CreaturePhysical, direction);
                         }
                         
                         if(EntityType == EntityTypeKey.FinalBoss)

@@ -67,13 +67,13 @@ namespace Brimstone.Gameplay
             // for example row 7 instead of 4.
             int baseY = 4 + (CreatureModifierID.HasValue ? 3 : 0);
 
-            SetAnimationArea((int)AnimationKeys.IdleNorth, new Rectangle(baseX + 1, baseY + 0, 1, 1));
-            SetAnimationArea((int)AnimationKeys.WalkNorth, new Rectangle(baseX + 0, baseY + 0, 4, 1));
-            SetAnimationArea((int)AnimationKeys.IdleEast, new Rectangle(baseX + 0, baseY + 1, 3, 1));
-            SetAnimationArea((int)AnimationKeys.WalkEast, new Rectangle(baseX + 0, baseY + 1, 3, 1));
-            SetAnimationArea((int)AnimationKeys.IdleSouth, new Rectangle(baseX + 0, baseY + 2, 1, 1));
-            SetAnimationArea((int)AnimationKeys.WalkSouth, new Rectangle(baseX + 0, baseY + 2, 5, 1));
-            SetAnimationArea((int)AnimationKeys.Death, new Rectangle(baseX + 4, baseY + 2, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(baseX + 1, baseY + 0, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(baseX + 0, baseY + 0, 4, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(baseX + 0, baseY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(baseX + 0, baseY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(baseX + 0, baseY + 2, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(baseX + 0, baseY + 2, 5, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(baseX + 4, baseY + 2, 1, 1));
 
             base.Initialize();
         }

@@ -68,15 +68,15 @@ namespace Brimstone.Gameplay
 
             // Rectangles are in sprite-sheet cells, not pixels: X and Y pick the start cell, width
             // is the frame count.
-            SetAnimationArea((int)AnimationKeys.IdleNorth, new Rectangle(baseX + 1, baseY + 0, 1, 1));
-            SetAnimationArea((int)AnimationKeys.WalkNorth, new Rectangle(baseX + 0, baseY + 0, 4, 1));
-            SetAnimationArea((int)AnimationKeys.IdleEast, new Rectangle(baseX + 0, baseY + 1, 3, 1));
-            SetAnimationArea((int)AnimationKeys.WalkEast, new Rectangle(baseX + 0, baseY + 1, 3, 1));
-            SetAnimationArea((int)AnimationKeys.IdleSouth, new Rectangle(baseX + 0, baseY + 2, 1, 1));
-            SetAnimationArea((int)AnimationKeys.WalkSouth, new Rectangle(baseX + 0, baseY + 2, 5, 1));
-            // The death frame is the fifth cell of the south-facing row, so the south walk cycle
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(baseX + 1, baseY + 0, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(baseX + 0, baseY + 0, 4, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(baseX + 0, baseY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(baseX + 0, baseY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(baseX + 0, baseY + 2, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(baseX + 0, baseY + 2, 5, 1));
+            // The death frame is the fifth cell of the Dying row, so the dying strip
             // and death share that row.
-            SetAnimationArea((int)AnimationKeys.Death, new Rectangle(baseX + 4, baseY + 2, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(baseX + 4, baseY + 2, 1, 1));
 
             base.Initialize();
         }

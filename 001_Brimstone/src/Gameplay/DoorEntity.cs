@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
-using Brimstone.Area;
 
 namespace Brimstone.Gameplay
 {
@@ -63,10 +62,10 @@ namespace Brimstone.Gameplay
             this.BlocksLineOfSight = true;
             this.AlwaysVisible = true;
 
-            this.SetAnimationArea(EntityAnimationTypeKey.Idle0, new Rectangle(4, 16, 1, 1));
-            this.SetAnimationArea(EntityAnimationTypeKey.Idle1, new Rectangle(4, 16, 1, 1));
-            this.SetAnimationArea(EntityAnimationTypeKey.Idle2, new Rectangle(4, 16, 1, 1));
-            this.SetAnimationArea(EntityAnimationTypeKey.Idle6, new Rectangle(4, 16, 1, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(4, 16, 1, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(4, 16, 1, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(4, 16, 1, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(4, 16, 1, 1));
         }
 
         /// <summary>
@@ -232,7 +231,7 @@ namespace Brimstone.Gameplay
 
             // The closed footprint is used even when open, so opening clears exactly the tiles
             // that closing blocks.
-            area.SetFieldOfViewTileTypeInArea(this.ClosedRelativeBounds(), _doorState == DoorState.Closed ? FieldOfViewTileType.Blocking : FieldOfViewTileType.Open);
+            area.SetFieldOfViewTileTypeInArea(this.ClosedRelativeBounds(), _doorState == DoorState.Closed ? FieldOfViewTileType.BlockViewing : FieldOfViewTileType.Free);
         }
 
         /// <summary>

@@ -626,7 +626,7 @@ namespace Brimstone.Gameplay
         /// This returns false when the entity has no writer for the packet type. Critical packets
         /// go through the reliable path.
         /// </summary>
-        public bool SendPacket(NetworkDataType packetType, bool isCritical, NetworkGamer recipient) {
+        public bool SendPacket(NetworkDataType packetType, bool isCritical, NetworkGamer recipient = null) {
             Action<PacketWriter> writeMethod = GetPacketWriteMethod(packetType);
             if (writeMethod != null) {
                 if (isCritical) {

@@ -34,8 +34,8 @@ namespace Brimstone.Gameplay
             CreatureModifiers = new ICreatureModifier[255];
 
             _createFuncTable.Add((int)EntityTypeKey.Devout, (ushort e, int l) => new DevoutEntity(e, l));
-            _createFuncTable.Add((int)EntityTypeKey.DukeBurok, (ushort e, int l) => new DevourerEntity(e, l));
-            _createFuncTable.Add((int)EntityTypeKey.Khymerats, (ushort e, int l) => new KhymeratEntity(e, l));
+            _createFuncTable.Add((int)EntityTypeKey.Devourer, (ushort e, int l) => new DevourerEntity(e, l));
+            _createFuncTable.Add((int)EntityTypeKey.Khymerat, (ushort e, int l) => new KhymeratEntity(e, l));
             _createFuncTable.Add((int)EntityTypeKey.Manticore, (ushort e, int l) => new ManticoreEntity(e, l));
             _createFuncTable.Add((int)EntityTypeKey.Phasma, (ushort e, int l) => new PhasmaEntity(e, l));
             _createFuncTable.Add((int)EntityTypeKey.SkullImp, (ushort e, int l) => new SkullImpEntity(e, l));
@@ -51,7 +51,7 @@ namespace Brimstone.Gameplay
             _createFuncTable.Add((int)EntityTypeKey.Trader, (ushort e, int l) => new TraderEntity(e, l));
             _createFuncTable.Add((int)EntityTypeKey.Torch, (ushort e, int l) => new TorchEntity(e, l));
             _createFuncTable.Add((int)EntityTypeKey.Portal, (ushort e, int l) => new PortalEntity(e, l));
-            _createFuncTable.Add((int)EntityTypeKey.CrystalHands, (ushort e, int l) => new CrystalHandEntity(e, l));
+            _createFuncTable.Add((int)EntityTypeKey.CrystalHand, (ushort e, int l) => new CrystalHandEntity(e, l));
             _createFuncTable.Add((int)EntityTypeKey.UnaccountedWarrior, (ushort e, int l) => new UnaccountedWarriorEntity(e, l));
 
             CreatureModifiers[CreatureModifierCount++] = new StrengthModifier();

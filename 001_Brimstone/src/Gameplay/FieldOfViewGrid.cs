@@ -105,7 +105,7 @@ namespace Brimstone.Gameplay
 			_fovTileSize = tileSize;
 
 			//Make everything blocked
-			for ( int i = 0; i < ( _tileGridSize.X * _tileGridSize.Y ); i++ ) { _tileData[i] = (byte)FieldOfViewTileType.Blocked; }
+			for ( int i = 0; i < ( _tileGridSize.X * _tileGridSize.Y ); i++ ) { _tileData[i] = (byte)FieldOfViewTileType.BlockViewing; }
 
 			//Sprite batch for drawing
 			_spriteBatch = new SpriteBatch( _game.Renderer.GraphicsDevice );
@@ -400,7 +400,7 @@ namespace Brimstone.Gameplay
 						for ( int i = 0; ( visit && ( i < totalSlopes ) ); i++ )
 						{
 							//Shadows must be longer than 3x3 tiles to be counted. Otherwise, doors and thin walls will carve massive shadows.
-							if ( _tileData[j / 2 + ( ( origin.Y + ( currentRayLength * dy ) ) / 2 ) * _tileGridSize.X] == (byte)FieldOfViewTileType.Clear )
+							if ( _tileData[j / 2 + ( ( origin.Y + ( currentRayLength * dy ) ) / 2 ) * _tileGridSize.X] == (byte)FieldOfViewTileType.Free )
 							{
 								// Clear cells are hidden only if their middle falls inside a
 								// shadow; blocking cells need their whole span inside one.
@@ -428,7 +428,7 @@ namespace Brimstone.Gameplay
 						fullShadow = false;
 
 						//Is this a shadow-casting square?
-						if ( _tileData[j / 2 + ( ( origin.Y + ( currentRayLength * dy ) ) / 2 ) * _tileGridSize.X] != (byte)FieldOfViewTileType.Clear )
+						if ( _tileData[j / 2 + ( ( origin.Y + ( currentRayLength * dy ) ) / 2 ) * _tileGridSize.X] != (byte)FieldOfViewTileType.Free )
 						{
 							//Store maximum visible slope value
 							if ( maximumVisibleSlope >= startSlope ) { maximumVisibleSlope = endSlope; }
@@ -490,7 +490,7 @@ namespace Brimstone.Gameplay
 						for ( int i = 0; ( visit && ( i < totalSlopes ) ); i++ )
 						{
 							//Shadows must be longer than 3x3 tiles to be counted. Otherwise, doors and thin walls will carve massive shadows.
-							if ( _tileData[( origin.X + ( currentRayLength * dx ) ) / 2 + ( j / 2 ) * _tileGridSize.X] == (byte)FieldOfViewTileType.Clear )
+							if ( _tileData[( origin.X + ( currentRayLength * dx ) ) / 2 + ( j / 2 ) * _tileGridSize.X] == (byte)FieldOfViewTileType.Free )
 							{
 								if ( ( hitSlope > startAngle[i] ) && ( hitSlope < endAngle[i] ) ) { visit = false; }
 							}
@@ -516,7 +516,7 @@ namespace Brimstone.Gameplay
 						fullShadow = false;
 						
 						//Is this a shadow-casting square?
-						if ( _tileData[( origin.X + ( currentRayLength * dx ) ) / 2 + ( j / 2 ) * _tileGridSize.X] != (byte)FieldOfViewTileType.Clear )
+						if ( _tileData[( origin.X + ( currentRayLength * dx ) ) / 2 + ( j / 2 ) * _tileGridSize.X] != (byte)FieldOfViewTileType.Free )
 						{
 							//Store maximum visible slope value
 							if ( maximumVisibleSlope >= startSlope ) { maximumVisibleSlope = endSlope; }
@@ -553,7 +553,7 @@ namespace Brimstone.Gameplay
 		bool CheckVisibility( int x, int y )
 		{
 			// The caller must keep x and y inside the view grid, since no bounds are checked here.
-			return ( ( _fovData[x + y * _fovGridSize.X] != 1 ) || ( _tileData[x / 2 + ( y / 2 ) * _tileGridSize.X] != (byte)FieldOfViewTileType.Clear ) );
+			return ( ( _fovData[x + y * _fovGridSize.X] != 1 ) || ( _tileData[x / 2 + ( y / 2 ) * _tileGridSize.X] != (byte)FieldOfViewTileType.Free ) );
 		}
 
 		/// <summary>

@@ -42,13 +42,13 @@ namespace Brimstone.Gameplay
         {
             int sheetStartX = 10;
             int sheetStartY = 8;
-            SetAnimationArea(GameEntityAnimations.Idle, new Rectangle(sheetStartX + 0, sheetStartY, 1, 1));
-            SetAnimationArea(GameEntityAnimations.Move, new Rectangle(sheetStartX + 0, sheetStartY, 8, 1));
-            SetAnimationArea(GameEntityAnimations.Cast, new Rectangle(sheetStartX + 0, sheetStartY + 1, 8, 1));
-            SetAnimationArea(GameEntityAnimations.Attack, new Rectangle(sheetStartX + 0, sheetStartY + 2, 6, 1));
-            SetAnimationArea(GameEntityAnimations.TakeDamage, new Rectangle(sheetStartX + 0, sheetStartY + 5, 3, 1));
-            SetAnimationArea(GameEntityAnimations.Death, new Rectangle(sheetStartX + 0, sheetStartY + 5, 11, 1));
-            SetAnimationArea(GameEntityAnimations.Spawn, new Rectangle(sheetStartX + 10, sheetStartY + 5, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(sheetStartX + 0, sheetStartY, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(sheetStartX + 0, sheetStartY, 8, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(sheetStartX + 0, sheetStartY + 1, 8, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(sheetStartX + 0, sheetStartY + 2, 6, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(sheetStartX + 0, sheetStartY + 5, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(sheetStartX + 0, sheetStartY + 5, 11, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(sheetStartX + 10, sheetStartY + 5, 1, 1));
             base.Initialize();
 
             // If the boss is already dead when it is loaded, the quest is marked complete.
@@ -81,9 +81,9 @@ namespace Brimstone.Gameplay
             {
                 GameLogic.SingletonReference.Variables.KorozQuestStatus = QuestStatus.Started;
             }
-            // Reaching the Spawn frames while dead marks the quest ready to hand in and asks for
+            // Reaching the Dead frame while dead marks the quest ready to hand in and asks for
             // loot. The check against Complete stops this from firing twice.
-            if (IsDead && this.CurrentAnimation == GameEntityAnimations.Spawn && GameLogic.SingletonReference.Variables.KorozQuestStatus != QuestStatus.Complete)
+            if (IsDead && this.CurrentAnimation == (int)EntityAnimationKeys.Dead && GameLogic.SingletonReference.Variables.KorozQuestStatus != QuestStatus.Complete)
             {
                 GameLogic.SingletonReference.Variables.KorozQuestStatus = QuestStatus.PendingHandIn;
                 GameLogic.SingletonReference.Variables.GenerateKorozLoot = true;

@@ -41,7 +41,7 @@ namespace Brimstone.Gameplay
         public override void ApplyEffect(IEntity targetEntity, int level)
         {
             // Any resist type other than Physical is treated as magical.
-            targetEntity.AddStatisticEffect(_resistType == ResistType.Physical ? Statistic.ResistPhysical : Statistic.ResistMagical, CalculateLeveledResistModifier(level));
+            targetEntity.AddStatisticEffect(_resistType == ResistType.Physical ? Statistic.PhysicalResistance : Statistic.MagicalResistance, CalculateLeveledResistModifier(level));
             targetEntity.AddStatisticEffect(Statistic.Evasion, CalculateLeveledDefenseModifier(level));
         }
 
@@ -58,8 +58,8 @@ namespace Brimstone.Gameplay
             // match the applied ones.
             return "+" + CalculateLeveledResistModifier(level).ToString() +
                 (_resistType == ResistType.Physical ?
-                BrimstoneStrings.StatisticAbbreviation[(int)Statistic.ResistPhysical] :
-                BrimstoneStrings.StatisticAbbreviation[(int)Statistic.ResistMagical]) +
+                BrimstoneStrings.StatisticAbbreviation[(int)Statistic.PhysicalResistance] :
+                BrimstoneStrings.StatisticAbbreviation[(int)Statistic.MagicalResistance]) +
                 ", +" + CalculateLeveledDefenseModifier(level).ToString() +
                 BrimstoneStrings.StatisticAbbreviation[(int)Statistic.Evasion];
         }

@@ -39,13 +39,13 @@ namespace Brimstone.Gameplay
         {
             int x=10;
             int y=5;
-            SetAnimationArea((int)GameEntityStates.Idle,new Rectangle(x+1,y+0,1,1));
-            SetAnimationArea((int)GameEntityStates.WalkingUp,new Rectangle(x+0,y+0,4,1));
-            SetAnimationArea((int)GameEntityStates.WalkingDown,new Rectangle(x+0,y+1,5,1));
-            SetAnimationArea((int)GameEntityStates.WalkingUpTick,new Rectangle(x+0,y+1,5,1));
-            SetAnimationArea((int)GameEntityStates.WalkingLeft,new Rectangle(x+0,y+2,2,1));
-            SetAnimationArea((int)GameEntityStates.WalkingLeftTick,new Rectangle(x+0,y+2,5,1));
-            SetAnimationArea((int)GameEntityStates.WalkingRight,new Rectangle(x+4,y+2,1,1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand,new Rectangle(x+1,y+0,1,1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk,new Rectangle(x+0,y+0,4,1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack,new Rectangle(x+0,y+1,5,1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast,new Rectangle(x+0,y+1,5,1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch,new Rectangle(x+0,y+2,2,1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying,new Rectangle(x+0,y+2,5,1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead,new Rectangle(x+4,y+2,1,1));
             // Animation areas must be set before base.Initialize runs.
             base.Initialize();
 

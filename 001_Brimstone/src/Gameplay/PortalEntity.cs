@@ -98,8 +98,8 @@ namespace Brimstone.Gameplay
             // A zero-size bounds box keeps the portal out of collision checks.
             BoundsSize = new Point(0, 0); // zero-size for doesn't need collisionCheck
             // Twenty frames starting at sheet cell (0, 24), shown as a looping idle animation.
-            SetAnimationArea((int)AnimationKeys.IdleNorth, new Rectangle(0, 24, 20, 1));
-            SetAnimation((int)AnimationKeys.IdleNorth, 30, AnimationType.LoopOneWay);
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(0, 24, 20, 1));
+            SetAnimation((int)EntityAnimationKeys.Stand, 30, AnimationType.LoopOneWay);
         }
         #endregion
 

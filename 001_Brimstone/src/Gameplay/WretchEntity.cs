@@ -37,21 +37,21 @@ namespace Brimstone.Gameplay
       {
          // Creatures with a modifier use frames 5 columns to the right on the sheet.
          int yOffset = this.CreatureModifierID != null ? 5 : 0;
-         this.SetAnimationArea((int)CreatureEntity.AnimationArea.Idle, new Rectangle(yOffset, 8, 1, 1));
-         this.SetAnimationArea((int)CreatureEntity.AnimationArea.Moving, new Rectangle(yOffset, 8, 3, 1));
-         this.SetAnimationArea((int)CreatureEntity.AnimationArea.Attacking, new Rectangle(yOffset, 9, 3, 1));
-         this.SetAnimationArea((int)CreatureEntity.AnimationArea.Special, new Rectangle(yOffset, 10, 5, 1));
-         this.SetAnimationArea((int)CreatureEntity.AnimationArea.Dying, new Rectangle(yOffset, 11, 1, 1));
-         this.SetAnimationArea((int)CreatureEntity.AnimationArea.Resting, new Rectangle(yOffset, 11, 5, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(yOffset, 8, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(yOffset, 8, 3, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(yOffset, 9, 3, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(yOffset, 10, 5, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(yOffset, 11, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(yOffset, 11, 5, 1));
          // The dead frame is the last of the five resting frames, at column offset 4.
-         this.SetAnimationArea((int)CreatureEntity.AnimationArea.Dead, new Rectangle(yOffset + 4, 11, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(yOffset + 4, 11, 1, 1));
 
          base.Initialize();
       }
 
       protected override void OnDamageTaken(ushort damage)
       {
-         if (this.Behavior == CreatureEntity.BehaviorMode.Idle)
+         if (this.Behavior == CreatureEntity.BehaviorMode.Aggressive)
          {
             var reactionTime = BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime;
             // Game time in seconds, so a dodge re-arms 3 seconds after the last one.

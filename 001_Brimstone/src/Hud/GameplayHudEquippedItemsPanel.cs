@@ -1,12 +1,9 @@
 using Simian.Core;
-using Simian.Xna;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Brimstone.Gameplay;
 using Brimstone.GameStates;
-using Brimstone.StorageData;
-using Brimstone.Area;
 
 namespace Brimstone.Hud
 {
@@ -38,11 +35,11 @@ namespace Brimstone.Hud
             Vector2 start = InternalTopLeft;
             Vector2 rowOffset = new Vector2(0, 25);
 
-            for (int x = 0; x < (int)ItemType.Max; x++)
+            for (int x = 0; x < (int)ItemType.MAXVALUE; x++)
             {
-                // This stops the loop rather than skipping, so any item type after Ammo is never
+                // This stops the loop rather than skipping, so any item type after Scroll is never
                 // listed either.
-                if(x == (int)ItemType.Ammo)
+                if(x == (int)ItemType.Scroll)
                     break;   //Skip ammo, since you shouldn't be able to check it anyway
 
                 Vector2 textOffset = new Vector2(100, 0);

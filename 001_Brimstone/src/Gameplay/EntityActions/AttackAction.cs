@@ -55,9 +55,9 @@ namespace Brimstone.Gameplay.EntityActions
                 //  Set the owners swing speed with our calculated value
                 byte swingSpeed = (byte)((float)this.Owner.GetStatisticTotal(Statistic.AttackSpeed)
                     * BrimstoneGameRules.CalculateFreezePercentage(this.Owner)
-                    / 30f * (this.Owner as IAnimatedSprite).GetAnimationArea(GameEntityAnimations.Attack)
+                    / 30f * (this.Owner as IAnimatedSprite).GetAnimationArea((int)EntityAnimationKeys.Attack)
                     .Width);
-                (this.Owner as IAnimatedSprite).SetAnimation(GameEntityAnimations.Attack, swingSpeed, AnimationType.Once);
+                (this.Owner as IAnimatedSprite).SetAnimation((int)EntityAnimationKeys.Attack, swingSpeed, AnimationType.Once);
             }
             this.Owner.TriggerSound(GameEntitySounds.Attack);
         }

@@ -33,10 +33,10 @@ namespace Brimstone.Gameplay.EntityActions
             : base(owner)
         {
             IsFinished = false;
-            // The death animation uses the south walk row; its frame timing is the row width times
+            // The death animation uses the Dying row; its frame timing is the row width times
             // 2, or 0.3 for the final boss, so five cells give 10, or 1 truncated for the boss.
-            byte deathFrames = (byte)(((IAnimatedSprite)Owner).GetAnimationArea((int)AnimationKeys.WalkSouth).Width * ((Owner.EntityType == EntityTypeKey.FinalBoss ? 0.3f : 2.0f)));
-            ((IAnimatedSprite)Owner).SetAnimation((int)AnimationKeys.WalkSouth, deathFrames, AnimationType.Once);
+            byte deathFrames = (byte)(((IAnimatedSprite)Owner).GetAnimationArea((int)EntityAnimationKeys.Dying).Width * ((Owner.EntityType == EntityTypeKey.FinalBoss ? 0.3f : 2.0f)));
+            ((IAnimatedSprite)Owner).SetAnimation((int)EntityAnimationKeys.Dying, deathFrames, AnimationType.Once);
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Brimstone.Gameplay.EntityActions
             }
 
             IsFinished = true;
-            ((IAnimatedSprite)Owner).SetAnimation((int)AnimationKeys.Death, 1, AnimationType.None);
+            ((IAnimatedSprite)Owner).SetAnimation((int)EntityAnimationKeys.Dead, 1, AnimationType.None);
         }
 
         /// <summary>

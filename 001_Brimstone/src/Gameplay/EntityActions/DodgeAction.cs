@@ -45,8 +45,8 @@ namespace Brimstone.Gameplay.EntityActions
 
             // This spreads the dodge frames over the travel time: frame width divided by the
             // number of seconds the dash takes.
-            byte animtime = (byte)(Owner.GetAnimationArea(EntityAnimationTypeKey.Dodge).Width / ((_newPosition - Owner.Position).Length() / _moveAmount.Length()));
-            Owner.SetAnimation(EntityAnimationTypeKey.Dodge, animtime, AnimationType.Once);
+            byte animtime = (byte)(Owner.GetAnimationArea((int)EntityAnimationKeys.Cast).Width / ((_newPosition - Owner.Position).Length() / _moveAmount.Length()));
+            Owner.SetAnimation((int)EntityAnimationKeys.Cast, animtime, AnimationType.Once);
             Vector2 delta = Owner.Position - _newPosition;
             // The owner faces away from the delta, plus 90 degrees, to match the sprite's facing.
             Owner.Rotation = (float)Math.Atan2(delta.Y, delta.X) + MathHelper.ToRadians(90);
