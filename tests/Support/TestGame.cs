@@ -1,8 +1,15 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
+using Brimstone.Gameplay;
+using EasyStorage;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Net;
+using Simian.Core;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -15,24 +22,24 @@ namespace Brimstone.Tests.Support
 	public static class TestGame
 	{
 		static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
-		static readonly Lazy<Game> _game = new Lazy<Game>(Create);
+		static readonly Lazy<BrimstoneGame> _game = new Lazy<BrimstoneGame>(Create);
 		static MethodInfo _pumpEvents;
 		static object _platform;
 
-		public static Game Game => _game.Value;
+		public static BrimstoneGame Game => _game.Value;
 
-		static Game Create()
+		static BrimstoneGame Create()
 		{
-			Game game = null;
+			// Saves go to a folder of the test run's own, not the user's.
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("brimstone-tests").FullName);
+			BrimstoneGame game = null;
 			Exception failure = null;
 			var ready = new ManualResetEventSlim();
 			var thread = new Thread(() =>
 			{
 				try
 				{
-					game = new Game { IsFixedTimeStep = false };
-					new GraphicsDeviceManager(game);
-					Simian.Core.GamePadHelper.Attach(game);
+					game = new BrimstoneGame();
 					FieldInfo platform = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic);
 					_platform = platform.GetValue(game);
 					_pumpEvents = _platform.GetType().GetMethod("SdlRunLoop", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -62,7 +69,7 @@ namespace Brimstone.Tests.Support
 		/// <summary>Runs the function on the game's thread and returns its result.</summary>
 		public static T Run<T>(Func<T> function)
 		{
-			Game game = Game;
+			BrimstoneGame game = Game;
 			T result = default(T);
 			Exception failure = null;
 			var done = new ManualResetEventSlim();
@@ -89,6 +96,47 @@ namespace Brimstone.Tests.Support
 					Game.Tick();
 				}
 			});
+		}
+	
+		/// <summary>
+		/// Starts a single-player game for the character as the menus do (pad one signed in, storage
+		/// chosen, a Local session, the Gameplay state) and runs frames until the character stands in
+		/// its first area.
+		/// </summary>
+		public static IGameLogic StartSinglePlayer(PlayerEntity player, int difficulty = 0)
+		{
+			VirtualPad.Connect();
+			Run(() =>
+			{
+				if (!PlayerIndex.One.GetIsSignedIn())
+					Guide.ShowSignIn(1, false);
+				Game.ActivePlayer = PlayerIndex.One;
+				if (Game.SaveDevice == null)
+				{
+					Game.SetSaveDevice(new PlayerSaveDevice(PlayerIndex.One));
+					Game.SaveDevice.PromptForDevice();
+				}
+				Game.ActivePlayerEntity = player;
+				Game.Difficulty = difficulty;
+				NetworkSession session = NetworkSession.Create(NetworkSessionType.Local,
+					new List<SignedInGamer> { PlayerIndex.One.GetSignedInGamer() }, 8, 0, null);
+				Game.StateManager.SetState(new GameStates.Gameplay(session));
+			});
+			for (int i = 0; i < 600 && !player.AreaID.HasValue; i++)
+				Step();
+			if (!player.AreaID.HasValue)
+				throw new InvalidOperationException("The character never entered the world.");
+			return GameLogic.SingletonReference;
+		}
+
+		/// <summary>Ends the running game as Save and Quit does, back to the menu.</summary>
+		public static void EndGame()
+		{
+			if (GameLogic.SingletonReference != null && GameLogic.SingletonReference.IsRunning)
+			{
+				Run(() => GameLogic.SingletonReference.StopRunning());
+				Step(3);
+			}
 		}
 	}
 }
