@@ -16,9 +16,9 @@ namespace Brimstone.Hud
    public class GameplayHudMonologuePanel : HudPanelBase
    {
       private BrimstoneGame _game;
-      private List<string> _details;
+      private List<string> _details = new List<string>();
       private IHudPanel _returnPanel;
-      private readonly int _panelWidth;
+      private readonly int _panelWidth = 600;
       private float paragraphWidth;
       private string workingString;
 
