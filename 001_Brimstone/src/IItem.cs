@@ -44,6 +44,11 @@ namespace Brimstone
         int Level { get; }
 
         /// <summary>
+        /// The gold the item is worth at a trader, set when the item is initialised.
+        /// </summary>
+        int SalesValue { get; }
+
+        /// <summary>
         /// At the item instance level, it still needs to represent the same name that has been determined, so we don't use the predeterminted one from the core type.
         /// </summary>
         string Name { get; }
