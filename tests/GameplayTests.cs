@@ -30,289 +30,328 @@ namespace Brimstone.Tests
         [Fact]
         public void StartSinglePlayer_NewCharacterArrivesInTownAtFullLifeWithTheStartKit()
         {
-            var player = new PlayerEntity("Tester", 0);
-            var logic = TestGame.StartSinglePlayer(player);
+            TestGame.Run(() =>
+            {
+                var player = new PlayerEntity("Tester", 0);
+                var logic = TestGame.StartSinglePlayer(player);
 
-            Assert.Equal(7, logic.AreaManager.AreaCount);
-            Assert.Contains(Entities(1), e => e is SkullImpEntity);
-            Assert.Equal((byte?)0, player.AreaID);
-            Assert.Equal(player.GetStatisticTotal(Statistic.MaxLife), player.CurrentLife);
-            Assert.Equal(new[] { "Sword", "Cuirass", "Boots" }, player.EquippedItems.Where(i => i != null).Select(i => i.Name));
-            Assert.Equal(4, player.OwnedItems.Count(i => i.Name == "Scroll of Lesser Healing"));
-            Assert.IsType<GameplayHudFootagePanel>(HudOf(player).ActivePanel);
+                Assert.Equal(7, logic.AreaManager.AreaCount);
+                Assert.Contains(Entities(1), e => e is SkullImpEntity);
+                Assert.Equal((byte?)0, player.AreaID);
+                Assert.Equal(player.GetStatisticTotal(Statistic.MaxLife), player.CurrentLife);
+                Assert.Equal(new[] { "Sword", "Cuirass", "Boots" }, player.EquippedItems.Where(i => i != null).Select(i => i.Name));
+                Assert.Equal(4, player.OwnedItems.Count(i => i.Name == "Scroll of Lesser Healing"));
+                Assert.IsType<GameplayHudFootagePanel>(HudOf(player).ActivePanel);
+            });
         }
 
         [Fact]
         public void MeleeAttack_KillsACreatureForExperience()
         {
-            var player = NewGame();
-            Descend(player);
-            var imp = Imp(player, 20);
-            imp.CurrentLife = 1;
-
-            // A swing can miss; each press after the cooldown swings again.
-            for (int i = 0; i < 20 && !imp.IsDead; i++)
+            TestGame.Run(() =>
             {
-                TestGame.Press(Buttons.X);
-                TestGame.Step(40);
-            }
+                var player = NewGame();
+                Descend(player);
+                var imp = Imp(player, 20);
+                imp.CurrentLife = 1;
 
-            Assert.True(imp.IsDead);
-            Assert.True(player.CurrentEXP > 0);
+                // A swing can miss; each press after the cooldown swings again.
+                for (int i = 0; i < 20 && !imp.IsDead; i++)
+                {
+                    TestGame.Press(Buttons.X);
+                    TestGame.Step(40);
+                }
+
+                Assert.True(imp.IsDead);
+                Assert.True(player.CurrentEXP > 0);
+            });
         }
 
         [Fact]
         public void CastMagic_WithAFrostWeapon_HurtsAndFreezesTheCreatureInFront()
         {
-            var player = NewGame();
-            Descend(player);
-            var frost = NewItem(1, "Blade", prefix: "Frost");
-            player.TryGiveItem(frost);
-            player.EquipItem(frost);
-            var imp = Imp(player, 20);
-            imp.SetStatisticBase(Statistic.Toughness, 100);
-            ushort life = imp.CurrentLife;
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                Descend(player);
+                var frost = NewItem(1, "Blade", prefix: "Frost");
+                player.TryGiveItem(frost);
+                player.EquipItem(frost);
+                var imp = Imp(player, 20);
+                imp.SetStatisticBase(Statistic.Toughness, 100);
+                ushort life = imp.CurrentLife;
 
-            TestGame.Press(Buttons.B);
-            TestGame.Step(60);
+                TestGame.Press(Buttons.B);
+                TestGame.Step(60);
 
-            Assert.Equal(MagicActionType.Ice, player.MagicType);
-            Assert.True(imp.CurrentLife < life);
-            Assert.True(imp.GetStatisticTotal(Statistic.Frozen) > 0);
+                Assert.Equal(MagicActionType.Ice, player.MagicType);
+                Assert.True(imp.CurrentLife < life);
+                Assert.True(imp.GetStatisticTotal(Statistic.Frozen) > 0);
+            });
         }
 
         [Fact]
         public void ThrowProjectile_HitsTheCreatureInFront()
         {
-            var player = NewGame();
-            Descend(player);
-            var imp = Imp(player, 30);
-            imp.SetStatisticBase(Statistic.Toughness, 100);
-            ushort life = imp.CurrentLife;
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                Descend(player);
+                var imp = Imp(player, 30);
+                imp.SetStatisticBase(Statistic.Toughness, 100);
+                ushort life = imp.CurrentLife;
 
-            TestGame.Press(Buttons.RightTrigger);
-            TestGame.Step(60);
+                TestGame.Press(Buttons.RightTrigger);
+                TestGame.Step(60);
 
-            Assert.True(imp.CurrentLife < life);
+                Assert.True(imp.CurrentLife < life);
+            });
         }
 
         [Fact]
         public void UseBestHealing_PicksTheClosestScroll_AndRefusesWhenFullOrWithoutScrolls()
         {
-            var player = NewGame();
-            TestGame.Press(Buttons.Y);
-            Assert.True(Notified("You are already fully healed!"));
-            Assert.Equal(4, player.OwnedItems.Count(i => i.HealingValue > 0));
-
-            player.SetStatisticBase(Statistic.Toughness, 40);
-            var greater = NewItem(1, "Scroll", suffix: "Greater Healing");
-            greater.IsIdentified = true;
-            player.TryGiveItem(greater);
-            player.TakeDamage(150);
-            ushort hurt = player.CurrentLife;
-            TestGame.Press(Buttons.Y);
-            Assert.True(Notified("You use a Scroll of Greater Healing."));
-            Assert.DoesNotContain(greater, player.OwnedItems);
-            TestGame.Step(60);
-            Assert.True(player.CurrentLife > hurt);
-
-            foreach (var scroll in player.OwnedItems.Where(i => i.HealingValue > 0).ToList())
+            TestGame.Run(() =>
             {
-                player.RemoveItem(scroll);
-            }
-            TestGame.Press(Buttons.Y);
-            Assert.True(Notified("You do not have any healing items!"));
+                var player = NewGame();
+                TestGame.Press(Buttons.Y);
+                Assert.True(Notified("You are already fully healed!"));
+                Assert.Equal(4, player.OwnedItems.Count(i => i.HealingValue > 0));
+
+                player.SetStatisticBase(Statistic.Toughness, 40);
+                var greater = NewItem(1, "Scroll", suffix: "Greater Healing");
+                greater.IsIdentified = true;
+                player.TryGiveItem(greater);
+                player.TakeDamage(150);
+                ushort hurt = player.CurrentLife;
+                TestGame.Press(Buttons.Y);
+                Assert.True(Notified("You use a Scroll of Greater Healing."));
+                Assert.DoesNotContain(greater, player.OwnedItems);
+                TestGame.Step(60);
+                Assert.True(player.CurrentLife > hurt);
+
+                foreach (var scroll in player.OwnedItems.Where(i => i.HealingValue > 0).ToList())
+                {
+                    player.RemoveItem(scroll);
+                }
+                TestGame.Press(Buttons.Y);
+                Assert.True(Notified("You do not have any healing items!"));
+            });
         }
 
         [Fact]
         public void Equip_RefusesAnItemAboveTheRequirement_AndKeepsACursedItemOn()
         {
-            var player = NewGame();
-            var sword = player.EquippedItems[(int)ItemType.Weapon];
-            var heavy = NewItem(20, "Sword");
-            var warped = NewItem(1, "Sword", prefix: "Warped");
-            heavy.IsIdentified = warped.IsIdentified = true;
-            player.TryGiveItem(heavy);
-            player.TryGiveItem(warped);
-            TestGame.Press(Buttons.LeftShoulder);
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                var sword = player.EquippedItems[(int)ItemType.Weapon];
+                var heavy = NewItem(20, "Sword");
+                var warped = NewItem(1, "Sword", prefix: "Warped");
+                heavy.IsIdentified = warped.IsIdentified = true;
+                player.TryGiveItem(heavy);
+                player.TryGiveItem(warped);
+                TestGame.Press(Buttons.LeftShoulder);
 
-            Select(player, heavy);
-            Assert.True(HudOf(player).MessageIsVisible);
-            HudOf(player).HideMessage();
-            Assert.Same(sword, player.EquippedItems[(int)ItemType.Weapon]);
+                Select(player, heavy);
+                Assert.True(HudOf(player).MessageIsVisible);
+                HudOf(player).HideMessage();
+                Assert.Same(sword, player.EquippedItems[(int)ItemType.Weapon]);
 
-            Select(player, warped);
-            Member(HudOf(player), "MessageOkAction");
-            HudOf(player).HideMessage();
-            Assert.Same(warped, player.EquippedItems[(int)ItemType.Weapon]);
+                Select(player, warped);
+                Member(HudOf(player), "MessageOkAction");
+                HudOf(player).HideMessage();
+                Assert.Same(warped, player.EquippedItems[(int)ItemType.Weapon]);
 
-            Select(player, sword);
-            Assert.True(HudOf(player).MessageIsVisible);
-            Assert.Same(warped, player.EquippedItems[(int)ItemType.Weapon]);
+                Select(player, sword);
+                Assert.True(HudOf(player).MessageIsVisible);
+                Assert.Same(warped, player.EquippedItems[(int)ItemType.Weapon]);
+            });
         }
 
         [Fact]
         public void SaveAndLoad_CharacterWithItemsComesBackEqual()
         {
-            var player = NewGame();
-            player.TryGiveItem(NewItem(3, "Charm", prefix: "Blessed", suffix: "Power"));
-            player.GiveGold(50);
-            string saved = Describe(player);
-            var stream = new MemoryStream();
-            player.WriteToStream(stream);
-            TestGame.EndGame();
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                player.TryGiveItem(NewItem(3, "Charm", prefix: "Blessed", suffix: "Power"));
+                player.GiveGold(50);
+                string saved = Describe(player);
+                var stream = new MemoryStream();
+                player.WriteToStream(stream);
+                TestGame.EndGame();
 
-            // Loading happens in the menu, before any game (and ItemManager) exists.
-            stream.Position = 0;
-            var loaded = new PlayerEntity("placeholder", 0);
-            loaded.ReadFromStream(stream);
-            Assert.Equal(player.EquippedItems.Select(i => i != null), loaded.EquippedItems.Select(i => i != null));
+                // Loading happens in the menu, before any game (and ItemManager) exists.
+                stream.Position = 0;
+                var loaded = new PlayerEntity("placeholder", 0);
+                loaded.ReadFromStream(stream);
+                Assert.Equal(player.EquippedItems.Select(i => i != null), loaded.EquippedItems.Select(i => i != null));
 
-            TestGame.StartSinglePlayer(loaded);
-            Assert.Equal(saved, Describe(loaded));
+                TestGame.StartSinglePlayer(loaded);
+                Assert.Equal(saved, Describe(loaded));
+            });
         }
 
         [Fact]
         public void SearchChest_TakeAllMovesTheLootIntoTheInventory()
         {
-            var player = NewGame();
-            var chest = Entities(1).First(e => e.EntityType == EntityTypeKey.Container);
-            Face(player, chest);
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                var chest = Entities(1).First(e => e.EntityType == EntityTypeKey.Container);
+                Face(player, chest);
 
-            TestGame.Press(Buttons.A);
-            var loot = ((IContainer)chest).Items.ToList();
-            Assert.NotEmpty(loot);
-            Assert.IsType<GameplayHudLootPanel>(HudOf(player).ActivePanel);
+                TestGame.Press(Buttons.A);
+                var loot = ((IContainer)chest).Items.ToList();
+                Assert.NotEmpty(loot);
+                Assert.IsType<GameplayHudLootPanel>(HudOf(player).ActivePanel);
 
-            TestGame.Press(Buttons.X);
-            Assert.Empty(((IContainer)chest).Items);
-            Assert.All(loot, item => Assert.Contains(item, player.OwnedItems));
+                TestGame.Press(Buttons.X);
+                Assert.Empty(((IContainer)chest).Items);
+                Assert.All(loot, item => Assert.Contains(item, player.OwnedItems));
+            });
         }
 
         [Fact]
         public void Die_LosesGoldAndCursedItems_ThenRespawnsInTown()
         {
-            var player = NewGame();
-            Descend(player);
-            var clunky = NewItem(1, "Cuirass", prefix: "Clunky");
-            clunky.IsIdentified = true;
-            player.TryGiveItem(clunky);
-            player.EquipItem(clunky);
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                Descend(player);
+                var clunky = NewItem(1, "Cuirass", prefix: "Clunky");
+                clunky.IsIdentified = true;
+                player.TryGiveItem(clunky);
+                player.EquipItem(clunky);
 
-            player.TakeDamage(player.CurrentLife);
-            Assert.Equal(90, player.Gold);
-            Assert.True(Notified("You lose 10 Gold."));
-            Assert.False(player.IsEquipped(clunky));
+                player.TakeDamage(player.CurrentLife);
+                Assert.Equal(90, player.Gold);
+                Assert.True(Notified("You lose 10 Gold."));
+                Assert.False(player.IsEquipped(clunky));
 
-            TestGame.Step(120);
-            Assert.True(HudOf(player).MessageIsVisible);
-            Member(HudOf(player), "MessageOkAction");
-            HudOf(player).HideMessage();
-            TestGame.Step(1);
+                TestGame.Step(120);
+                Assert.True(HudOf(player).MessageIsVisible);
+                Member(HudOf(player), "MessageOkAction");
+                HudOf(player).HideMessage();
+                TestGame.Step(1);
 
-            Assert.False(player.IsDead);
-            Assert.Equal((byte?)0, player.AreaID);
-            Assert.Equal(Vector2.Zero, player.Position);
-            Assert.Equal(player.GetStatisticTotal(Statistic.MaxLife), player.CurrentLife);
+                Assert.False(player.IsDead);
+                Assert.Equal((byte?)0, player.AreaID);
+                Assert.Equal(Vector2.Zero, player.Position);
+                Assert.Equal(player.GetStatisticTotal(Statistic.MaxLife), player.CurrentLife);
+            });
         }
 
         [Fact]
         public void TakeStairs_DescendsButStopsAtTheTrialDepth()
         {
-            var player = NewGame();
-            Assert.True(Guide.IsTrialMode);
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                Assert.True(Guide.IsTrialMode);
 
-            Face(player, Stairs(0, 1));
-            TestGame.Press(Buttons.A);
-            Assert.Equal((byte?)1, player.AreaID);
+                Face(player, Stairs(0, 1));
+                TestGame.Press(Buttons.A);
+                Assert.Equal((byte?)1, player.AreaID);
 
-            Face(player, Stairs(2, 3));
-            TestGame.Press(Buttons.A);
-            Assert.Equal((byte?)2, player.AreaID);
-            Assert.True(HudOf(player).MessageIsVisible);
+                Face(player, Stairs(2, 3));
+                TestGame.Press(Buttons.A);
+                Assert.Equal((byte?)2, player.AreaID);
+                Assert.True(HudOf(player).MessageIsVisible);
+            });
         }
 
         [Fact]
         public void ScrollOfReturn_AndPortal_MakeARoundTrip()
         {
-            var player = NewGame();
-            Descend(player);
-            var spot = player.Position;
-            var scroll = NewItem(1, "Scroll", suffix: "Return");
-            player.TryGiveItem(scroll);
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                Descend(player);
+                var spot = player.Position;
+                var scroll = NewItem(1, "Scroll", suffix: "Return");
+                player.TryGiveItem(scroll);
 
-            Assert.True(player.ConsumeItem(scroll));
-            Assert.Equal((byte?)0, player.AreaID);
+                Assert.True(player.ConsumeItem(scroll));
+                Assert.Equal((byte?)0, player.AreaID);
 
-            var portal = Entities(0).First(e => e.EntityType == EntityTypeKey.Portal);
-            Assert.Equal("Return to Dungeon", portal.UseContextTip);
-            Face(player, portal);
-            TestGame.Press(Buttons.A);
-            Assert.Equal((byte?)1, player.AreaID);
-            Assert.Equal(spot, player.Position);
+                var portal = Entities(0).First(e => e.EntityType == EntityTypeKey.Portal);
+                Assert.Equal("Return to Dungeon", portal.UseContextTip);
+                Face(player, portal);
+                TestGame.Press(Buttons.A);
+                Assert.Equal((byte?)1, player.AreaID);
+                Assert.Equal(spot, player.Position);
+            });
         }
 
         [Fact]
         public void LevelUp_HealsAndGivesPoints_UntilTheTrialCap()
         {
-            var player = NewGame();
-            Assert.True(Guide.IsTrialMode);
-            player.TakeDamage(10);
-
-            player.GainEXP(player.TargetEXP);
-            Assert.Equal(2, player.Level);
-            Assert.Equal(player.GetStatisticTotal(Statistic.MaxLife), player.CurrentLife);
-            Assert.Equal(5, player.UnallocatedAbilityPoints);
-
-            while (player.Level < 5)
+            TestGame.Run(() =>
             {
+                var player = NewGame();
+                Assert.True(Guide.IsTrialMode);
+                player.TakeDamage(10);
+
                 player.GainEXP(player.TargetEXP);
-            }
-            Assert.True(HudOf(player).MessageIsVisible);
-            player.GainEXP(player.TargetEXP);
-            Assert.Equal(5, player.Level);
-            Assert.Equal(0u, player.CurrentEXP);
+                Assert.Equal(2, player.Level);
+                Assert.Equal(player.GetStatisticTotal(Statistic.MaxLife), player.CurrentLife);
+                Assert.Equal(5, player.UnallocatedAbilityPoints);
+
+                while (player.Level < 5)
+                {
+                    player.GainEXP(player.TargetEXP);
+                }
+                Assert.True(HudOf(player).MessageIsVisible);
+                player.GainEXP(player.TargetEXP);
+                Assert.Equal(5, player.Level);
+                Assert.Equal(0u, player.CurrentEXP);
+            });
         }
 
         [Fact]
         public void QuestChain_HandsInThroughTheMagister()
         {
-            var player = NewGame();
-            var quests = GameLogic.SingletonReference.Variables;
-            var magister = Entities(0).First(e => e.EntityType == EntityTypeKey.Magister);
-            Guide.SimulateTrialMode = false;
-            try
+            TestGame.Run(() =>
             {
-                Assert.Equal(QuestStatus.Started, quests.GraveHourQuestStatus);
-                Face(player, Entities(2).First(e => e.EntityType == EntityTypeKey.UnaccountedWarrior));
-                TestGame.Press(Buttons.A);
-                Assert.Equal(QuestStatus.PendingHandIn, quests.GraveHourQuestStatus);
-                HudOf(player).HideMessage();
+                var player = NewGame();
+                var quests = GameLogic.SingletonReference.Variables;
+                var magister = Entities(0).First(e => e.EntityType == EntityTypeKey.Magister);
+                Guide.SimulateTrialMode = false;
+                try
+                {
+                    Assert.Equal(QuestStatus.Started, quests.GraveHourQuestStatus);
+                    Face(player, Entities(2).First(e => e.EntityType == EntityTypeKey.UnaccountedWarrior));
+                    TestGame.Press(Buttons.A);
+                    Assert.Equal(QuestStatus.PendingHandIn, quests.GraveHourQuestStatus);
+                    HudOf(player).HideMessage();
 
-                int gold = player.Gold;
-                Talk(player, magister);
-                Assert.Equal(QuestStatus.Complete, quests.GraveHourQuestStatus);
-                Assert.Equal(QuestStatus.Started, quests.GrinningMawQuestStatus);
-                Assert.Equal(gold + 500, player.Gold);
+                    int gold = player.Gold;
+                    Talk(player, magister);
+                    Assert.Equal(QuestStatus.Complete, quests.GraveHourQuestStatus);
+                    Assert.Equal(QuestStatus.Started, quests.GrinningMawQuestStatus);
+                    Assert.Equal(gold + 500, player.Gold);
 
-                var maw = Entities(3).First(e => e.EntityType == EntityTypeKey.MidBoss);
-                Face(player, Entities(3).First(e => e.EntityType == EntityTypeKey.CrystalHand));
-                maw.TakeDamage(maw.CurrentLife);
-                TestGame.Press(Buttons.A);
-                Assert.Equal(QuestStatus.PendingHandIn, quests.GrinningMawQuestStatus);
-                Assert.Equal(QuestStatus.PendingHandIn, quests.CrystalHandQuestStatus);
+                    var maw = Entities(3).First(e => e.EntityType == EntityTypeKey.MidBoss);
+                    Face(player, Entities(3).First(e => e.EntityType == EntityTypeKey.CrystalHand));
+                    maw.TakeDamage(maw.CurrentLife);
+                    TestGame.Press(Buttons.A);
+                    Assert.Equal(QuestStatus.PendingHandIn, quests.GrinningMawQuestStatus);
+                    Assert.Equal(QuestStatus.PendingHandIn, quests.CrystalHandQuestStatus);
 
-                gold = player.Gold;
-                Talk(player, magister);
-                Assert.Equal(QuestStatus.Complete, quests.GrinningMawQuestStatus);
-                Assert.Equal(QuestStatus.Complete, quests.CrystalHandQuestStatus);
-                Assert.Equal(QuestStatus.Started, quests.KorozQuestStatus);
-                Assert.Equal(gold + 2000, player.Gold);
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
-            }
+                    gold = player.Gold;
+                    Talk(player, magister);
+                    Assert.Equal(QuestStatus.Complete, quests.GrinningMawQuestStatus);
+                    Assert.Equal(QuestStatus.Complete, quests.CrystalHandQuestStatus);
+                    Assert.Equal(QuestStatus.Started, quests.KorozQuestStatus);
+                    Assert.Equal(gold + 2000, player.Gold);
+                }
+                finally
+                {
+                    Guide.SimulateTrialMode = true;
+                }
+            });
         }
 
         /// <summary>

@@ -27,118 +27,130 @@ namespace Brimstone.Tests
         [Fact]
         public void YesNoMessageRunsTheAnswerGivenOnThePad()
         {
-            PlayerEntity player = new PlayerEntity("Asker", 0);
-            TestGame.StartSinglePlayer(player);
-            IHud hud = Settle(player);
-            string answer = null;
+            TestGame.Run(() =>
+            {
+                PlayerEntity player = new PlayerEntity("Asker", 0);
+                TestGame.StartSinglePlayer(player);
+                IHud hud = Settle(player);
+                string answer = null;
 
-            hud.ShowMessage("Well?", () => answer = "yes", () => answer = "no", MessageType.YesNo);
-            VirtualPad.Tap(Buttons.A);
-            Assert.Equal("yes", answer);
-            Assert.False(hud.PanelsAreVisible);
+                hud.ShowMessage("Well?", () => answer = "yes", () => answer = "no", MessageType.YesNo);
+                VirtualPad.Tap(Buttons.A);
+                Assert.Equal("yes", answer);
+                Assert.False(hud.PanelsAreVisible);
 
-            hud.ShowMessage("Well?", () => answer = "yes", () => answer = "no", MessageType.YesNo);
-            VirtualPad.Tap(Buttons.B);
-            Assert.Equal("no", answer);
-            Assert.False(hud.PanelsAreVisible);
+                hud.ShowMessage("Well?", () => answer = "yes", () => answer = "no", MessageType.YesNo);
+                VirtualPad.Tap(Buttons.B);
+                Assert.Equal("no", answer);
+                Assert.False(hud.PanelsAreVisible);
+            });
         }
 
         [Fact]
         public void TraderSellsAnItemOnlyForEnoughGold()
         {
-            PlayerEntity player = new PlayerEntity("Buyer", 0);
-            GameLogic logic = TestGame.StartSinglePlayer(player);
-            IHud hud = Settle(player);
-            TraderEntity trader = logic.EntityManager.EntityDirectAccessArray.OfType<TraderEntity>().First();
-            StandBefore(player, trader);
+            TestGame.Run(() =>
+            {
+                PlayerEntity player = new PlayerEntity("Buyer", 0);
+                GameLogic logic = TestGame.StartSinglePlayer(player);
+                IHud hud = Settle(player);
+                TraderEntity trader = logic.EntityManager.EntityDirectAccessArray.OfType<TraderEntity>().First();
+                StandBefore(player, trader);
 
-            VirtualPad.Tap(Buttons.A);
-            Assert.IsType<GameplayHudTraderPanel>(hud.ActivePanel);
-            IItem item = trader.Items[0];
-            Assert.True(item.SalesValue > 0);
+                VirtualPad.Tap(Buttons.A);
+                Assert.IsType<GameplayHudTraderPanel>(hud.ActivePanel);
+                IItem item = trader.Items[0];
+                Assert.True(item.SalesValue > 0);
 
-            player.TakeGold(player.Gold);
-            VirtualPad.Tap(Buttons.A);
-            VirtualPad.Tap(Buttons.A);
-            Assert.True(hud.MessageIsVisible);
-            Assert.Contains(item, trader.Items);
-            Assert.DoesNotContain(item, player.OwnedItems);
-            VirtualPad.Tap(Buttons.A);
+                player.TakeGold(player.Gold);
+                VirtualPad.Tap(Buttons.A);
+                VirtualPad.Tap(Buttons.A);
+                Assert.True(hud.MessageIsVisible);
+                Assert.Contains(item, trader.Items);
+                Assert.DoesNotContain(item, player.OwnedItems);
+                VirtualPad.Tap(Buttons.A);
 
-            player.GiveGold(item.SalesValue);
-            VirtualPad.Tap(Buttons.A);
-            VirtualPad.Tap(Buttons.A);
-            Assert.DoesNotContain(item, trader.Items);
-            Assert.Contains(item, player.OwnedItems);
-            Assert.Equal(0, player.Gold);
+                player.GiveGold(item.SalesValue);
+                VirtualPad.Tap(Buttons.A);
+                VirtualPad.Tap(Buttons.A);
+                Assert.DoesNotContain(item, trader.Items);
+                Assert.Contains(item, player.OwnedItems);
+                Assert.Equal(0, player.Gold);
+            });
         }
 
         [Fact]
         public void MagisterConversationShowsTheChosenOption()
         {
-            PlayerEntity player = new PlayerEntity("Listener", 0);
-            GameLogic logic = TestGame.StartSinglePlayer(player);
-            IHud hud = Settle(player);
-            MagisterEntity magister = logic.EntityManager.EntityDirectAccessArray.OfType<MagisterEntity>().First();
-            StandBefore(player, magister);
-
-            // The introduction pops up at once in a monologue.
-            VirtualPad.Tap(Buttons.A);
-            Assert.IsType<GameplayHudMonologuePanel>(hud.ActivePanel);
-            for (int i = 0; i < 5 && !(hud.ActivePanel is GameplayHudConversationPanel); i++)
+            TestGame.Run(() =>
             {
-                VirtualPad.Tap(Buttons.B);
-            }
+                PlayerEntity player = new PlayerEntity("Listener", 0);
+                GameLogic logic = TestGame.StartSinglePlayer(player);
+                IHud hud = Settle(player);
+                MagisterEntity magister = logic.EntityManager.EntityDirectAccessArray.OfType<MagisterEntity>().First();
+                StandBefore(player, magister);
 
-            VirtualPad.Tap(Buttons.A);
-            Assert.IsType<GameplayHudMonologuePanel>(hud.ActivePanel);
+                // The introduction pops up at once in a monologue.
+                VirtualPad.Tap(Buttons.A);
+                Assert.IsType<GameplayHudMonologuePanel>(hud.ActivePanel);
+                for (int i = 0; i < 5 && !(hud.ActivePanel is GameplayHudConversationPanel); i++)
+                {
+                    VirtualPad.Tap(Buttons.B);
+                }
+
+                VirtualPad.Tap(Buttons.A);
+                Assert.IsType<GameplayHudMonologuePanel>(hud.ActivePanel);
+            });
         }
 
         [Fact]
         public void OldCharacterIsUpdatedSavedAndGoesOnToGameType()
         {
-            TestGame.SignIn();
-            TestGame.Game.SaveDevice.Save("Brimstone", "BrimstoneSaveSlot0", stream =>
+            TestGame.Run(() =>
             {
-                // A version 3 save: no appearance byte.
-                BinaryWriter writer = new BinaryWriter(stream);
-                writer.Write((byte)3);
-                writer.Write("Oldtimer");
-                writer.Write(100);
-                writer.Write((byte)1);
-                writer.Write(0u);
-                for (int i = 0; i < 4; i++)
+                TestGame.SignIn();
+                TestGame.Game.SaveDevice.Save("Brimstone", "BrimstoneSaveSlot0", stream =>
                 {
-                    writer.Write((ushort)5);
+                    // A version 3 save: no appearance byte.
+                    BinaryWriter writer = new BinaryWriter(stream);
+                    writer.Write((byte)3);
+                    writer.Write("Oldtimer");
+                    writer.Write(100);
+                    writer.Write((byte)1);
+                    writer.Write(0u);
+                    for (int i = 0; i < 4; i++)
+                    {
+                        writer.Write((ushort)5);
+                    }
+                    writer.Write((byte)0);
+                    writer.Write(1f);
+                    writer.Write(1f);
+                    writer.Write(false);
+                    writer.Flush();
+                });
+                MenuState state = new MenuState();
+                TestGame.Game.StateManager.SetState(state);
+                IHud hud = HudOf(state);
+
+                // Play, then A on slot 0 once the slots are scanned.
+                for (int i = 0; i < 50 && !(hud.ActivePanel is MenuHudUpdateCharacterPanel); i++)
+                {
+                    VirtualPad.Tap(Buttons.A);
+                    TestGame.Step(10);
                 }
-                writer.Write((byte)0);
-                writer.Write(1f);
-                writer.Write(1f);
-                writer.Write(false);
-                writer.Flush();
-            });
-            MenuState state = new MenuState();
-            TestGame.Game.StateManager.SetState(state);
-            IHud hud = HudOf(state);
-
-            // Play, then A on slot 0 once the slots are scanned.
-            for (int i = 0; i < 50 && !(hud.ActivePanel is MenuHudUpdateCharacterPanel); i++)
-            {
+                TestGame.Step(30);
+                VirtualPad.Tap(Buttons.DPadDown);
                 VirtualPad.Tap(Buttons.A);
-                TestGame.Step(10);
-            }
-            TestGame.Step(30);
-            VirtualPad.Tap(Buttons.DPadDown);
-            VirtualPad.Tap(Buttons.A);
-            TestGame.Step(30);
-            Assert.IsType<MenuHudUpdateMessagePanel>(hud.ActivePanel);
-            int version = 0;
-            TestGame.Game.SaveDevice.Load("Brimstone", "BrimstoneSaveSlot0", stream => version = stream.ReadByte());
-            Assert.Equal(4, version);
+                TestGame.Step(30);
+                Assert.IsType<MenuHudUpdateMessagePanel>(hud.ActivePanel);
+                int version = 0;
+                TestGame.Game.SaveDevice.Load("Brimstone", "BrimstoneSaveSlot0", stream => version = stream.ReadByte());
+                Assert.Equal(4, version);
 
-            VirtualPad.Tap(Buttons.A);
-            TestGame.Step(30);
-            Assert.IsType<MenuHudGameTypeSelection>(hud.ActivePanel);
+                VirtualPad.Tap(Buttons.A);
+                TestGame.Step(30);
+                Assert.IsType<MenuHudGameTypeSelection>(hud.ActivePanel);
+            });
         }
 
         /// <summary>

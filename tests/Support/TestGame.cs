@@ -24,6 +24,7 @@ namespace Brimstone.Tests.Support
 		static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
 		static readonly Lazy<BrimstoneGame> _game = new Lazy<BrimstoneGame>(Create);
 		static MethodInfo _pumpEvents;
+		static Thread _thread;
 		static object _platform;
 
 		public static BrimstoneGame Game => _game.Value;
@@ -35,7 +36,7 @@ namespace Brimstone.Tests.Support
 			BrimstoneGame game = null;
 			Exception failure = null;
 			var ready = new ManualResetEventSlim();
-			var thread = new Thread(() =>
+			_thread = new Thread(() =>
 			{
 				try
 				{
@@ -50,17 +51,28 @@ namespace Brimstone.Tests.Support
 					failure = e;
 				}
 				ready.Set();
-				foreach (Action action in _work.GetConsumingEnumerable())
-					action();
+				// Between the frames the tests ask for, graphics work that other threads hand to
+				// this one (content loads, render targets) is done here, as the game loop does it.
+				MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+					.GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+				while (true)
+				{
+					if (_work.TryTake(out Action action, 5))
+						action();
+					runQueued.Invoke(null, null);
+				}
 			}) { IsBackground = true, Name = "game" };
-			thread.Start();
+			_thread.Start();
 			ready.Wait();
 			if (failure != null)
 				throw new InvalidOperationException("The test game could not start.", failure);
 			return game;
 		}
 
-		/// <summary>Runs the action on the game's thread and waits for it.</summary>
+		/// <summary>
+		/// Runs the action on the game's thread and waits for it: a test's body runs there, since the
+		/// game's graphics work may only be done on the thread that owns the device.
+		/// </summary>
 		public static void Run(Action action)
 		{
 			Run<object>(() => { action(); return null; });
@@ -70,6 +82,8 @@ namespace Brimstone.Tests.Support
 		public static T Run<T>(Func<T> function)
 		{
 			BrimstoneGame game = Game;
+			if (Thread.CurrentThread == _thread)
+				return function();
 			T result = default(T);
 			Exception failure = null;
 			var done = new ManualResetEventSlim();
@@ -92,6 +106,8 @@ namespace Brimstone.Tests.Support
 			{
 				for (int i = 0; i < frames; i++)
 				{
+					// About a 60th of a second a frame, as the game runs.
+					Thread.Sleep(15);
 					_pumpEvents.Invoke(_platform, null);
 					Game.Tick();
 				}
@@ -103,7 +119,29 @@ namespace Brimstone.Tests.Support
 		/// chosen, a Local session, the Gameplay state) and runs frames until the character stands in
 		/// its first area.
 		/// </summary>
-		public static IGameLogic StartSinglePlayer(PlayerEntity player, int difficulty = 0)
+		public static GameLogic StartSinglePlayer(PlayerEntity player, int difficulty = 0)
+		{
+			SignIn();
+			Run(() =>
+			{
+				Game.ActivePlayerEntity = player;
+				Game.Difficulty = difficulty;
+				NetworkSession session = NetworkSession.Create(NetworkSessionType.Local,
+					new List<SignedInGamer> { PlayerIndex.One.GetSignedInGamer() }, 8, 0, null);
+				Game.StateManager.SetState(new GameStates.Gameplay(session));
+			});
+			for (int i = 0; i < 600 && !player.AreaID.HasValue; i++)
+				Step();
+			if (!player.AreaID.HasValue)
+				throw new InvalidOperationException("The character never entered the world.");
+			return (GameLogic)GameLogic.SingletonReference;
+		}
+
+		/// <summary>
+		/// Signs pad one's profile in, makes it the active player and chooses its storage, as the
+		/// Start screen does.
+		/// </summary>
+		public static void SignIn()
 		{
 			VirtualPad.Connect();
 			Run(() =>
@@ -116,17 +154,14 @@ namespace Brimstone.Tests.Support
 					Game.SetSaveDevice(new PlayerSaveDevice(PlayerIndex.One));
 					Game.SaveDevice.PromptForDevice();
 				}
-				Game.ActivePlayerEntity = player;
-				Game.Difficulty = difficulty;
-				NetworkSession session = NetworkSession.Create(NetworkSessionType.Local,
-					new List<SignedInGamer> { PlayerIndex.One.GetSignedInGamer() }, 8, 0, null);
-				Game.StateManager.SetState(new GameStates.Gameplay(session));
 			});
-			for (int i = 0; i < 600 && !player.AreaID.HasValue; i++)
-				Step();
-			if (!player.AreaID.HasValue)
-				throw new InvalidOperationException("The character never entered the world.");
-			return GameLogic.SingletonReference;
+			Step();
+		}
+
+		/// <summary>Presses a button (or pulls a trigger) on pad one for a frame, then lets go.</summary>
+		public static void Press(Microsoft.Xna.Framework.Input.Buttons button)
+		{
+			VirtualPad.Tap(button);
 		}
 
 		/// <summary>Ends the running game as Save and Quit does, back to the menu.</summary>

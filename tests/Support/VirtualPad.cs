@@ -60,7 +60,11 @@ namespace Brimstone.Tests.Support
 		public static void Set(Buttons button, bool down)
 		{
 			Connect();
-			SDL_JoystickSetVirtualButton(_pad, Array.IndexOf(Order, button), (byte)(down ? 1 : 0));
+			// A trigger is an axis that rests at its minimum.
+			if (button == Buttons.LeftTrigger || button == Buttons.RightTrigger)
+				SDL_JoystickSetVirtualAxis(_pad, button == Buttons.LeftTrigger ? 4 : 5, (short)(down ? 32767 : -32768));
+			else
+				SDL_JoystickSetVirtualButton(_pad, Array.IndexOf(Order, button), (byte)(down ? 1 : 0));
 		}
 
 		/// <summary>Presses a button for one frame and lets go of it in the next.</summary>
