@@ -177,8 +177,15 @@ namespace Simian.Core {
 		/// <summary>
 		/// Render text
 		/// </summary>
-		public void RenderText(string text, Vector2 position, Color color, Vector2? renderOffset = null) {
+		public void RenderText(string text, Vector2 position, Color color, Vector2? renderOffset) {
 			RenderText(text, position, color, Vector2.One, renderOffset);
+		}
+
+		/// <summary>
+		/// Renders text in screen space, with no render offset
+		/// </summary>
+		public void RenderText(string text, Vector2 position, Color color) {
+			RenderText(text, position, color, Vector2.Zero);
 		}
 
 		public void RenderText(string text, Vector2 position) {
