@@ -81,8 +81,12 @@ namespace Brimstone.Tests
                 imp.SetStatisticBase(Statistic.Toughness, 100);
                 ushort life = imp.CurrentLife;
 
+                // The freeze lasts 6 s of game time, so look as soon as the spell lands.
                 TestGame.Press(Buttons.B);
-                TestGame.Step(60);
+                for (int i = 0; i < 60 && imp.CurrentLife == life; i++)
+                {
+                    TestGame.Step();
+                }
 
                 Assert.Equal(MagicActionType.Ice, player.MagicType);
                 Assert.True(imp.CurrentLife < life);
@@ -101,8 +105,22 @@ namespace Brimstone.Tests
                 imp.SetStatisticBase(Statistic.Toughness, 100);
                 ushort life = imp.CurrentLife;
 
-                TestGame.Press(Buttons.RightTrigger);
-                TestGame.Step(60);
+                // The game steps by the real frame time, and a dart is checked for hits once a
+                // frame, as the game assumes 60 frames a second. A slow renderer's frame lets the
+                // dart pass through the imp unchecked, so the game runs at 60 Hz steps here.
+                TestGame.Game.IsFixedTimeStep = true;
+                try
+                {
+                    TestGame.Press(Buttons.RightTrigger);
+                    for (int i = 0; i < 60 && imp.CurrentLife == life; i++)
+                    {
+                        TestGame.Step();
+                    }
+                }
+                finally
+                {
+                    TestGame.Game.IsFixedTimeStep = false;
+                }
 
                 Assert.True(imp.CurrentLife < life);
             });
@@ -355,7 +373,8 @@ namespace Brimstone.Tests
         }
 
         /// <summary>
-        /// Starts a game with a new character and closes the intro and the first-play prompt.
+        /// Starts a game with a new character and closes the intro and the first-play prompt, then
+        /// runs a frame with them closed: cast and attack need a press made after the last panel.
         /// </summary>
         private static PlayerEntity NewGame()
         {
@@ -365,6 +384,7 @@ namespace Brimstone.Tests
             TestGame.Step(1);
             HudOf(player).HideMessage();
             HudOf(player).HideAllPanels();
+            TestGame.Step(1);
             return player;
         }
 
@@ -388,11 +408,13 @@ namespace Brimstone.Tests
         }
 
         /// <summary>
-        /// Stands the player just above the entity, facing it (a new player faces down).
+        /// Stands the player just above the entity, facing it (a new player faces down), and runs
+        /// a frame so the view takes it as the target, as the frames of walking there would.
         /// </summary>
         private static void Face(PlayerEntity player, IEntity entity)
         {
             player.ThinkAreaTransition(entity.AreaID.Value, entity.Position - new Vector2(0, 31));
+            TestGame.Step(1);
         }
 
         /// <summary>
