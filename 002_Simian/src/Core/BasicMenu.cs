@@ -60,10 +60,10 @@ namespace Simian.Core
             }
             set
             {
-                // The index is reset before the list is swapped, so it is clamped against the old
+                // The index is reset after the list is swapped, so it is clamped against the new
                 // list; it is clamped again when read.
-                SelectedItemIndex = 0;
                 _items = value;
+                SelectedItemIndex = 0;
             }
         }
         public MenuUseDirection Direction
