@@ -12,17 +12,13 @@ namespace Brimstone
 		{
 			try
 			{
-				using (BrimstoneGame game = new BrimstoneGame())
-				{
-					game.Run();
-				}
+				new BrimstoneGame().Run();
 			}
 			catch (Exception exception)
 			{
-				using (SimianErrorCatcherGame game = new SimianErrorCatcherGame(exception))
-				{
-					game.Run();
-				}
+				// The failed game is left undisposed: tearing its window down first makes the
+				// error screen's own window fail.
+				new SimianErrorCatcherGame(exception).Run();
 			}
 		}
 	}
