@@ -15,7 +15,7 @@ namespace Brimstone.Hud
         private string[] _lines;
 
         public MenuHudUpdateMessagePanel(IHud parent)
-            : base(parent, new Rectangle((int)BrimstoneGame.SingletonReference.Renderer.CentreScreen.X - 200, 280, 400, 140))
+            : base(parent, new Rectangle((int)BrimstoneGame.SingletonReference.Renderer.CentreScreen.X - 200, 270, 400, 170))
         {
             _game = BrimstoneGame.SingletonReference;
             this.Title = "Character Update";
