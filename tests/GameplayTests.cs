@@ -177,7 +177,7 @@ namespace Brimstone.Tests
                 Assert.Same(sword, player.EquippedItems[(int)ItemType.Weapon]);
 
                 Select(player, warped);
-                Member(HudOf(player), "MessageOkAction");
+                Private.Member(HudOf(player), "MessageOkAction");
                 HudOf(player).HideMessage();
                 Assert.Same(warped, player.EquippedItems[(int)ItemType.Weapon]);
 
@@ -250,7 +250,7 @@ namespace Brimstone.Tests
 
                 TestGame.Step(120);
                 Assert.True(HudOf(player).MessageIsVisible);
-                Member(HudOf(player), "MessageOkAction");
+                Private.Member(HudOf(player), "MessageOkAction");
                 HudOf(player).HideMessage();
                 TestGame.Step(1);
 
@@ -441,7 +441,7 @@ namespace Brimstone.Tests
         /// </summary>
         private static void Select(PlayerEntity player, IItem item)
         {
-            var inventory = (BasicMenu<IItem>)Member(HudOf(player).ActivePanel, "Inventory");
+            var inventory = (BasicMenu<IItem>)Private.Member(HudOf(player).ActivePanel, "Inventory");
             inventory.SelectedItemIndex = inventory.Items.IndexOf(item);
             TestGame.Press(Buttons.A);
         }
@@ -472,31 +472,12 @@ namespace Brimstone.Tests
 
         private static IHud HudOf(PlayerEntity player)
         {
-            return (IHud)Member(player, "_hud");
+            return (IHud)Private.Member(player, "_hud");
         }
 
         private static bool Notified(string text)
         {
-            return ((IEnumerable)Member(GameLogic.SingletonReference, "_messages")).Cast<object>().Any(m => (string)Member(m, "Text") == text);
-        }
-
-        /// <summary>
-        /// Reads a field or property, or calls a method, of any visibility on the object's type
-        /// or its base types.
-        /// </summary>
-        private static object Member(object target, string name)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, flags);
-                if (field != null) return field.GetValue(target);
-                PropertyInfo property = type.GetProperty(name, flags);
-                if (property != null) return property.GetValue(target);
-                MethodInfo method = type.GetMethod(name, flags, null, Type.EmptyTypes, null);
-                if (method != null) return method.Invoke(target, null);
-            }
-            throw new MissingMemberException(target.GetType().Name, name);
+            return ((IEnumerable)Private.Member(GameLogic.SingletonReference, "_messages")).Cast<object>().Any(m => (string)Private.Member(m, "Text") == text);
         }
     }
 }

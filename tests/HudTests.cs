@@ -158,7 +158,7 @@ namespace Brimstone.Tests
         /// </summary>
         private static IHud HudOf(object owner)
         {
-            return (IHud)owner.GetType().GetField("_hud", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return (IHud)Private.Member(owner, "_hud");
         }
 
         /// <summary>

@@ -172,8 +172,8 @@ namespace Brimstone.Tests
                 Assert.False(TestGame.Game.SaveDevice.FileExists("Brimstone", "BrimstoneSaveSlot0"));
 
                 VirtualPad.Tap(Buttons.DPadDown);
-                object details = Field(selection, "_detailsPanel");
-                Assert.Equal("Keeper", ((MenuHudCharacterSelection.CharacterSlot)Field(details, "_slot")).Name);
+                object details = Private.Member(selection, "_detailsPanel");
+                Assert.Equal("Keeper", ((MenuHudCharacterSelection.CharacterSlot)Private.Member(details, "_slot")).Name);
 
                 VirtualPad.Tap(Buttons.A);
                 Await<MenuHudGameTypeSelection>(hud);
@@ -223,7 +223,7 @@ namespace Brimstone.Tests
             TestGame.Run(() =>
             {
                 IHud hud = ToSystemLinkGames();
-                Assert.Equal("FinishedWithNoResults", Field(hud.ActivePanel, "_state").ToString());
+                Assert.Equal("FinishedWithNoResults", Private.Member(hud.ActivePanel, "_state").ToString());
 
                 VirtualPad.Tap(Buttons.X);
                 NetworkSession session = LeaveAtGameStart(hud);
@@ -248,7 +248,7 @@ namespace Brimstone.Tests
                 TestGame.Run(() =>
                 {
                     IHud hud = ToSystemLinkGames();
-                    Assert.Equal("FinishedWithResults", Field(hud.ActivePanel, "_state").ToString());
+                    Assert.Equal("FinishedWithResults", Private.Member(hud.ActivePanel, "_state").ToString());
 
                     VirtualPad.Tap(Buttons.A);
                     NetworkSession session = LeaveAtGameStart(hud);
@@ -270,7 +270,7 @@ namespace Brimstone.Tests
             TestGame.SignIn();
             MenuState state = new MenuState();
             TestGame.Game.StateManager.SetState(state);
-            IHud hud = (IHud)Field(state, "_hud");
+            IHud hud = (IHud)Private.Member(state, "_hud");
             Await<MenuHudTitleMenu>(hud);
             return hud;
         }
@@ -294,7 +294,7 @@ namespace Brimstone.Tests
             IHud hud = ToGameType();
             VirtualPad.Tap(Buttons.DPadDown);
             VirtualPad.Tap(Buttons.A);
-            Assert.Equal(NetworkSessionType.SystemLink, Field(Await<MenuHudGameDifficultySelection>(hud), "_sessionType"));
+            Assert.Equal(NetworkSessionType.SystemLink, Private.Member(Await<MenuHudGameDifficultySelection>(hud), "_sessionType"));
             VirtualPad.Tap(Buttons.A);
             Await<MenuHudCreateOrFindGamesPanel>(hud);
             return hud;
@@ -307,7 +307,7 @@ namespace Brimstone.Tests
         private static NetworkSession LeaveAtGameStart(IHud hud)
         {
             WaitFor(() => hud.ActivePanel is MenuHudGameplayStartPanel);
-            NetworkSession session = (NetworkSession)Field(hud.ActivePanel, "_session");
+            NetworkSession session = (NetworkSession)Private.Member(hud.ActivePanel, "_session");
             TestGame.Game.StateManager.SetState(new Start(false));
             session.Dispose();
             return session;
@@ -345,7 +345,7 @@ namespace Brimstone.Tests
         /// <summary>Runs frames until the panel is shown and its fade is over, so it takes input.</summary>
         private static T Await<T>(IHud hud) where T : class
         {
-            WaitFor(() => hud.ActivePanel is T && Field(hud, "_nextPanel") == null);
+            WaitFor(() => hud.ActivePanel is T && Private.Member(hud, "_nextPanel") == null);
             return (T)hud.ActivePanel;
         }
 
@@ -353,13 +353,13 @@ namespace Brimstone.Tests
         private static MenuHudCharacterSelection AwaitSlots(IHud hud)
         {
             MenuHudCharacterSelection selection = Await<MenuHudCharacterSelection>(hud);
-            WaitFor(() => Field(selection, "_getCharactersState").ToString() == "Complete");
+            WaitFor(() => Private.Member(selection, "_getCharactersState").ToString() == "Complete");
             return selection;
         }
 
         private static string SlotName(MenuHudCharacterSelection selection, int slot)
         {
-            object menu = Field(selection, "_menu");
+            object menu = Private.Member(selection, "_menu");
             var items = (List<MenuHudCharacterSelection.CharacterSlot>)menu.GetType().GetProperty("Items").GetValue(menu);
             return items[slot].Name;
         }
@@ -367,12 +367,12 @@ namespace Brimstone.Tests
         private static string MessageText(IHud hud)
         {
             Assert.True(hud.MessageIsVisible);
-            return string.Join(" ", (List<string>)Field(hud.ActivePanel, "_details"));
+            return string.Join(" ", (List<string>)Private.Member(hud.ActivePanel, "_details"));
         }
 
         private static object State()
         {
-            return Field(TestGame.Game.StateManager, "_currentState");
+            return Private.Member(TestGame.Game.StateManager, "_currentState");
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -382,19 +382,6 @@ namespace Brimstone.Tests
                 TestGame.Step();
             }
             Assert.True(condition());
-        }
-
-        private static object Field(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (field != null)
-                {
-                    return field.GetValue(owner);
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
         }
     }
 }
