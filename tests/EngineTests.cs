@@ -75,5 +75,22 @@ namespace Brimstone.Tests
 			TestGame.Step();
 			Assert.Equal(1, selected);
 		}
+
+		[Fact]
+		public void MenuFilledAfterItIsMadeSelectsItsFirstRowOnItsFirstPass()
+		{
+			// As the difficulty panel builds its menu: made with an empty list, then filled.
+			var menu = new BasicMenu<string>(new List<string>());
+			menu.Items.Add("Regular");
+			menu.Items.Add("Sinister");
+			int selected = -1;
+			menu.ItemSelected += (player, index) => selected = index;
+			VirtualPad.Set(Buttons.A, true);
+			TestGame.Step();
+			menu.HandleInput(At(6000));
+			VirtualPad.Set(Buttons.A, false);
+			TestGame.Step();
+			Assert.Equal(0, selected);
+		}
 	}
 }

@@ -64,8 +64,9 @@ namespace Brimstone.Hud
             // Flushes the last line in progress.
             ProcessWord(" ", true);
 
-            // 115 pixels of frame plus 25 per line, centred on the screen.
-            int panelHeight = 115 + (_details.Count * 25);
+            // 115 pixels of frame plus 25 per line, and 35 more for the Y prompt's row above the
+            // bottom one, centred on the screen.
+            int panelHeight = 115 + (_details.Count * 25) + (string.IsNullOrEmpty(MessageY) ? 0 : 35);
             Vector2 centre = _game.Renderer.CentreScreen;
             PanelArea = new Rectangle((int)centre.X - _panelWidth / 2, (int)centre.Y - panelHeight / 2, _panelWidth, panelHeight);
         }

@@ -60,10 +60,10 @@ namespace Simian.Core
             }
             set
             {
-                // The index is reset after the list is swapped, so it is clamped against the new
-                // list; it is clamped again when read.
+                // The index goes back to the first row without a clamp, so a list that is filled
+                // in place after it is given also starts there; it is clamped when read.
                 _items = value;
-                SelectedItemIndex = 0;
+                _selectedItemIndex = 0;
             }
         }
         public MenuUseDirection Direction
