@@ -46,6 +46,64 @@ namespace Brimstone.Tests
         }
 
         [Fact]
+        public void LeftStick_MovesAndTurnsThePlayer_AClosedDoorStopsHim_AndAOpensIt()
+        {
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                var door = Enumerable.Range(1, 5).SelectMany(Entities).First(e => e.EntityType == EntityTypeKey.Door);
+                // The floor's creatures are laid dead (with no loot to take A), so only the door
+                // stands in the way.
+                foreach (var creature in Entities(door.AreaID.Value).Where(e => e.IsCreature))
+                {
+                    creature.CurrentLife = 0;
+                }
+                // A door across the way (rotation 0) is passed going down, one along it going
+                // right; the player starts facing up (rotation 0).
+                Vector2 way = door.Rotation == 0f ? new Vector2(0, 1) : new Vector2(1, 0);
+                player.ThinkAreaTransition(door.AreaID.Value, door.Position - way * 64);
+                Func<float> progress = () => Vector2.Dot(player.Position - door.Position, way);
+
+                VirtualPad.Stick(way.X, -way.Y);
+                TestGame.Step(60);
+                VirtualPad.Stick(0, 0);
+                TestGame.Step(2);
+                Assert.Equal(way.Y > 0 ? MathHelper.Pi : MathHelper.PiOver2, player.Rotation, 2);
+                Assert.InRange(progress(), -63, -1);
+
+                TestGame.Press(Buttons.A);
+                Assert.Equal("Close", door.UseContextTip);
+                VirtualPad.Stick(way.X, -way.Y);
+                // Through when his 32-pixel body is clear of the 12-pixel door.
+                for (int i = 0; i < 200 && progress() < 24; i++)
+                {
+                    TestGame.Step();
+                }
+                VirtualPad.Stick(0, 0);
+                Assert.True(progress() >= 24);
+            });
+        }
+
+        [Fact]
+        public void Back_ShowsTheMap_TheDPadScrollsIt_AndBackHidesIt()
+        {
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                TestGame.Press(Buttons.Back);
+                Assert.True((bool)Private.Member(player, "_renderMap"));
+
+                VirtualPad.Set(Buttons.DPadDown, true);
+                TestGame.Step(5);
+                VirtualPad.Set(Buttons.DPadDown, false);
+                Assert.True(((Vector2)Private.Member(player, "_mapOffset")).Y < 0);
+
+                TestGame.Press(Buttons.Back);
+                Assert.False((bool)Private.Member(player, "_renderMap"));
+            });
+        }
+
+        [Fact]
         public void MeleeAttack_KillsACreatureForExperience()
         {
             TestGame.Run(() =>
@@ -188,6 +246,55 @@ namespace Brimstone.Tests
         }
 
         [Fact]
+        public void Inventory_PagesFiltersDestroys_AndUsesScrolls()
+        {
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                while (player.OwnedItems.Count < 20)
+                {
+                    player.TryGiveItem(NewItem(1, "Charm"));
+                }
+                var junk = player.OwnedItems.Last();
+                TestGame.Press(Buttons.LeftShoulder);
+                var inventory = (BasicMenu<IItem>)Private.Member(HudOf(player).ActivePanel, "Inventory");
+
+                TestGame.Press(Buttons.RightTrigger);
+                Assert.Equal(13, inventory.SelectedItemIndex);
+                TestGame.Press(Buttons.LeftTrigger);
+                Assert.Equal(0, inventory.SelectedItemIndex);
+
+                inventory.SelectedItemIndex = inventory.Items.IndexOf(junk);
+                TestGame.Press(Buttons.X);
+                TestGame.Press(Buttons.A);
+                Assert.DoesNotContain(junk, player.OwnedItems);
+
+                // An unidentified Scroll of Knowing says what it was and identifies the rest.
+                var knowing = NewItem(1, "Scroll", suffix: "Knowing");
+                player.TryGiveItem(knowing);
+                Assert.Contains(player.OwnedItems, i => !i.IsIdentified);
+                Select(player, knowing);
+                Assert.Contains("You use a Scroll of Knowing.", Message(player));
+                TestGame.Press(Buttons.A);
+                Assert.All(player.OwnedItems, i => Assert.True(i.IsIdentified));
+
+                var warped = NewItem(1, "Sword", prefix: "Warped");
+                var purity = NewItem(1, "Scroll", suffix: "Purity");
+                purity.IsIdentified = true;
+                player.TryGiveItem(warped);
+                player.TryGiveItem(purity);
+                player.EquipItem(warped);
+                Select(player, purity);
+                Assert.False(HudOf(player).MessageIsVisible);
+                Assert.False(player.IsEquipped(warped));
+
+                TestGame.Press(Buttons.Y);
+                Assert.NotEmpty(inventory.Items);
+                Assert.All(inventory.Items, i => Assert.Equal(ItemType.Weapon, i.ItemType));
+            });
+        }
+
+        [Fact]
         public void SaveAndLoad_CharacterWithItemsComesBackEqual()
         {
             TestGame.Run(() =>
@@ -228,6 +335,45 @@ namespace Brimstone.Tests
                 TestGame.Press(Buttons.X);
                 Assert.Empty(((IContainer)chest).Items);
                 Assert.All(loot, item => Assert.Contains(item, player.OwnedItems));
+            });
+        }
+
+        [Fact]
+        public void LootPanel_TakesOne_TakeAllStopsAtAFullInventory_AndDestroyAllEmptiesIt()
+        {
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                var chest = Entities(1).First(e => e.EntityType == EntityTypeKey.Container);
+                Face(player, chest);
+                TestGame.Press(Buttons.A);
+                var items = ((IContainer)chest).Items;
+                while (items.Count < 4)
+                {
+                    items.Add(NewItem(1, "Charm"));
+                }
+
+                var first = items[0];
+                TestGame.Press(Buttons.A);
+                Assert.Contains(first, player.OwnedItems);
+                Assert.DoesNotContain(first, items);
+
+                // Room for one more item: Take All takes it and stops at the next.
+                while (player.TryGiveItem(NewItem(1, "Charm")))
+                {
+                }
+                player.RemoveItem(player.OwnedItems.Last());
+                int left = items.Count;
+                TestGame.Press(Buttons.X);
+                Assert.Equal(left - 1, items.Count);
+                Assert.Contains("Your inventory is full.", Message(player));
+                TestGame.Press(Buttons.A);
+
+                TestGame.Press(Buttons.Y);
+                Assert.NotEmpty(items);
+                TestGame.Press(Buttons.A);
+                Assert.Empty(items);
+                Assert.False(HudOf(player).PanelsAreVisible);
             });
         }
 
@@ -473,6 +619,15 @@ namespace Brimstone.Tests
         private static IHud HudOf(PlayerEntity player)
         {
             return (IHud)Private.Member(player, "_hud");
+        }
+
+        /// <summary>
+        /// The text of the message box the player's HUD shows.
+        /// </summary>
+        private static string Message(PlayerEntity player)
+        {
+            Assert.True(HudOf(player).MessageIsVisible);
+            return string.Join(" ", (List<string>)Private.Member(HudOf(player).ActivePanel, "_details"));
         }
 
         private static bool Notified(string text)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,7 +8,9 @@ using Brimstone.GameStates;
 using Brimstone.Hud;
 using Brimstone.Tests.Support;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Simian.Core;
 using Xunit;
 
 namespace Brimstone.Tests
@@ -104,6 +107,114 @@ namespace Brimstone.Tests
         }
 
         [Fact]
+        public void FirstGameOffersTheControls_AndHelpDetailsFollowThePadBackToThePauseMenu()
+        {
+            TestGame.Run(() =>
+            {
+                PlayerEntity player = new PlayerEntity("Newcomer", 0);
+                TestGame.StartSinglePlayer(player);
+                IHud hud = HudOf(player);
+                for (int i = 0; i < 100 && !hud.MessageIsVisible; i++)
+                {
+                    VirtualPad.Tap(Buttons.B);
+                }
+                Assert.Contains("first time playing", MessageText(hud));
+
+                VirtualPad.Tap(Buttons.A);
+                GameplayHudHelpPanel help = Assert.IsType<GameplayHudHelpPanel>(hud.ActivePanel);
+                Assert.Equal("Controls", Heading(help));
+                VirtualPad.Tap(Buttons.DPadDown);
+                Assert.Equal("Attributes", Heading(help));
+                VirtualPad.Tap(Buttons.RightTrigger);
+                Assert.Equal("Statistic: Magical Resist", Heading(help));
+
+                VirtualPad.Tap(Buttons.B);
+                Assert.IsType<GameplayHudStartPanel>(hud.ActivePanel);
+            });
+        }
+
+        [Fact]
+        public void OptionsStepTheMusicVolumeByATenthAndWrapToZero_AndTheNextSaveKeepsIt()
+        {
+            TestGame.Run(() =>
+            {
+                PlayerEntity player = new PlayerEntity("Tuner", 0);
+                TestGame.StartSinglePlayer(player);
+                IHud hud = Settle(player);
+                Audio2D audio = TestGame.Game.Audio;
+                audio.MusicVolume = 0.9f;
+                VirtualPad.Tap(Buttons.Start);
+                VirtualPad.Tap(Buttons.DPadDown);
+                VirtualPad.Tap(Buttons.DPadDown);
+                VirtualPad.Tap(Buttons.A);
+                Assert.IsType<GameplayHudOptionsPanel>(hud.ActivePanel);
+
+                VirtualPad.Tap(Buttons.A);
+                Assert.Equal(1.0, audio.MusicVolume, 3);
+                VirtualPad.Tap(Buttons.A);
+                Assert.Equal(0.0, audio.MusicVolume, 3);
+                VirtualPad.Tap(Buttons.A);
+                Assert.Equal(0.1, audio.MusicVolume, 3);
+
+                TestGame.Game.SaveCharacterData(false);
+                audio.MusicVolume = 1f;
+                TestGame.Game.SaveDevice.Load("Brimstone", "BrimstoneSaveSlot" + TestGame.Game.ActiveSaveSlot,
+                    new PlayerEntity("placeholder", 0).ReadFromStream);
+                Assert.Equal(0.1, audio.MusicVolume, 3);
+            });
+        }
+
+        [Fact]
+        public void CharacterPanelAddsAPointToTheHighlightedAttribute_UntilNoneAreLeft()
+        {
+            TestGame.Run(() =>
+            {
+                PlayerEntity player = new PlayerEntity("Grower", 0);
+                TestGame.StartSinglePlayer(player);
+                Settle(player);
+                player.GainEXP(player.TargetEXP);
+                Assert.Equal(5, player.UnallocatedAbilityPoints);
+                VirtualPad.Tap(Buttons.RightShoulder);
+                VirtualPad.Tap(Buttons.DPadDown);
+
+                VirtualPad.Tap(Buttons.A);
+                Assert.Equal(6, player.GetStatisticBase(Statistic.Toughness));
+                Assert.Equal(4, player.UnallocatedAbilityPoints);
+                for (int i = 0; i < 5; i++)
+                {
+                    VirtualPad.Tap(Buttons.A);
+                }
+                Assert.Equal(10, player.GetStatisticBase(Statistic.Toughness));
+                Assert.Equal(0, player.UnallocatedAbilityPoints);
+                Assert.Equal(5, player.GetStatisticBase(Statistic.Strength));
+            });
+        }
+
+        [Fact]
+        public void PauseMenuYInTheTrialAsksForPurchasePrivileges_AndAnUnpluggedPadIsReported()
+        {
+            TestGame.Run(() =>
+            {
+                PlayerEntity player = new PlayerEntity("Trialist", 0);
+                TestGame.StartSinglePlayer(player);
+                IHud hud = Settle(player);
+                Assert.True(Guide.IsTrialMode);
+                VirtualPad.Tap(Buttons.Start);
+                VirtualPad.Tap(Buttons.Y);
+                Assert.Contains("privileges required to purchase", MessageText(hud));
+                VirtualPad.Tap(Buttons.A);
+                VirtualPad.Tap(Buttons.B);
+                Assert.False(hud.PanelsAreVisible);
+
+                VirtualPad.Unplug();
+                Assert.Contains("controller has been disconnected", MessageText(hud));
+                VirtualPad.Connect();
+                VirtualPad.Tap(Buttons.A);
+                Assert.False(hud.PanelsAreVisible);
+            });
+        }
+
+        [Fact]
         public void OldCharacterIsUpdatedSavedAndGoesOnToGameType()
         {
             TestGame.Run(() =>
@@ -173,6 +284,20 @@ namespace Brimstone.Tests
                 TestGame.Step(60);
             }
             return hud;
+        }
+
+        private static string MessageText(IHud hud)
+        {
+            Assert.True(hud.MessageIsVisible);
+            return string.Join(" ", (List<string>)Private.Member(hud.ActivePanel, "_details"));
+        }
+
+        /// <summary>
+        /// The topic shown in the help panel's details.
+        /// </summary>
+        private static string Heading(GameplayHudHelpPanel help)
+        {
+            return (string)Private.Member(Private.Member(help, "_details"), "_heading");
         }
 
         /// <summary>

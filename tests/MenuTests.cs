@@ -10,6 +10,7 @@ using Brimstone.Hud;
 using Brimstone.Tests.Support;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
@@ -28,6 +29,27 @@ namespace Brimstone.Tests
         [DllImport(Sdl)] static extern int SDL_JoystickDetachVirtual(int index);
         [DllImport(Sdl)] static extern IntPtr SDL_JoystickOpen(int index);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+
+        [Fact]
+        public void Boot_SaveWarningPassesOnItsOwn_ThenAPressSkipsEachLogo_UpToStart()
+        {
+            TestGame.Run(() =>
+            {
+                VirtualPad.Connect();
+                TestGame.Game.StateManager.SetState(new SaveWarning());
+                WaitFor(() => State() is LogoSplash);
+
+                // Each logo shows for about 1.75 s on its own; A moves on at once.
+                foreach (string logo in new[] { "punchbaglogo", "associationLogo", "junLogo" })
+                {
+                    object splash = State();
+                    Assert.Equal(logo, ((Texture2D)Private.Member(splash, "_texture")).Name);
+                    VirtualPad.Tap(Buttons.A);
+                    Assert.NotSame(splash, State());
+                }
+                Assert.IsType<Start>(State());
+            });
+        }
 
         [Fact]
         public void Start_AsksAnUnsignedPadToSignIn_ThenOpensTheTitleOnceStorageIsChosen()
@@ -214,6 +236,56 @@ namespace Brimstone.Tests
                 NetworkSession session = LeaveAtGameStart(hud);
                 Assert.Equal(NetworkSessionType.Local, session.SessionType);
                 Assert.Equal(1, TestGame.Game.Difficulty);
+            });
+        }
+
+        [Fact]
+        public void SinglePlayer_StartsInTown_PausesAndResumes_ThenSavesAndQuitsToTheTitle()
+        {
+            TestGame.Run(() =>
+            {
+                IHud hud = ToGameType();
+                VirtualPad.Tap(Buttons.A);
+                Await<MenuHudGameDifficultySelection>(hud);
+                VirtualPad.Tap(Buttons.A);
+                WaitFor(() => hud.ActivePanel is MenuHudGameplayStartPanel);
+                WaitFor(() => State() is GameStates.Gameplay);
+                PlayerEntity player = (PlayerEntity)TestGame.Game.ActivePlayerEntity;
+                WaitFor(() => player.AreaID == 0);
+
+                // The intro, then the controls offer of a first game, are passed by.
+                IHud game = (IHud)Private.Member(player, "_hud");
+                WaitFor(() =>
+                {
+                    if (game.ActivePanel is GameplayHudFootagePanel)
+                        VirtualPad.Tap(Buttons.B);
+                    return game.MessageIsVisible;
+                });
+                VirtualPad.Tap(Buttons.B);
+                VirtualPad.Tap(Buttons.Start);
+                Assert.IsType<GameplayHudStartPanel>(game.ActivePanel);
+                VirtualPad.Tap(Buttons.A);
+                Assert.False(game.PanelsAreVisible);
+
+                player.GiveGold(7);
+                VirtualPad.Tap(Buttons.Start);
+                for (int i = 0; i < 3; i++)
+                {
+                    VirtualPad.Tap(Buttons.DPadDown);
+                }
+                VirtualPad.Tap(Buttons.A);
+                Assert.Contains("quit", MessageText(game));
+                VirtualPad.Tap(Buttons.A);
+
+                WaitFor(() => State() is MenuState);
+                Await<MenuHudTitleMenu>((IHud)Private.Member(State(), "_hud"));
+                TestGame.Game.SaveDevice.Load("Brimstone", "BrimstoneSaveSlot0", stream =>
+                {
+                    BinaryReader reader = new BinaryReader(stream);
+                    reader.ReadByte();
+                    Assert.Equal("Player", reader.ReadString());
+                    Assert.Equal(107, reader.ReadInt32());
+                });
             });
         }
 

@@ -29,6 +29,7 @@ namespace Brimstone.Tests.Support
 		static readonly string[] Names = { "a", "b", "x", "y", "back", "guide", "start", "leftstick", "rightstick",
 			"leftshoulder", "rightshoulder", "dpup", "dpdown", "dpleft", "dpright" };
 		static IntPtr _pad;
+		static int _index;
 
 		/// <summary>Plugs the pad in (once) and lets the game see it.</summary>
 		public static void Connect()
@@ -46,14 +47,22 @@ namespace Brimstone.Tests.Support
 					map.Append(Names[i] + ":b" + i + ",");
 				map.Append("leftx:a0,lefty:a1,rightx:a2,righty:a3,lefttrigger:a4,righttrigger:a5,");
 				SDL_GameControllerAddMapping(map.ToString());
-				index = SDL_JoystickAttachVirtual(1, 6, Order.Length, 0);
-				_pad = SDL_JoystickOpen(index);
+				_index = SDL_JoystickAttachVirtual(1, 6, Order.Length, 0);
+				_pad = SDL_JoystickOpen(_index);
 				SDL_JoystickSetVirtualAxis(_pad, 4, -32768);
 				SDL_JoystickSetVirtualAxis(_pad, 5, -32768);
 			});
 			TestGame.Step(2);
 			if (!GamePad.GetState(PlayerIndex.One).IsConnected)
 				throw new InvalidOperationException("The virtual pad did not connect.");
+		}
+
+		/// <summary>Unplugs the pad, as a player pulls its cable; Connect plugs it in again.</summary>
+		public static void Unplug()
+		{
+			TestGame.Run(() => SDL_JoystickDetachVirtual(_index));
+			_pad = IntPtr.Zero;
+			TestGame.Step(2);
 		}
 
 		/// <summary>Holds or lets go of a button; the game sees it from the next frame.</summary>

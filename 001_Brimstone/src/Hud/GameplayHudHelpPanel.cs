@@ -126,13 +126,16 @@ namespace Brimstone.Hud
             if(GamePadHelper.Pressed(_game.ActivePlayer,Buttons.LeftTrigger))
             {
                 // Triggers jump a whole page of 18 items; how an out-of-range index is clamped or
-                // wrapped is left to BrimstoneMenu.
+                // wrapped is left to BrimstoneMenu. Setting the index raises no selection change,
+                // so the details are rebuilt here.
                 Topics.SelectedItemIndex-=_itemsPerPage;
+                MenuItemSelectionChanged(_game.ActivePlayer,Topics.SelectedItemIndex);
                 return true;
             }
             if(GamePadHelper.Pressed(_game.ActivePlayer,Buttons.RightTrigger))
             {
                 Topics.SelectedItemIndex+=_itemsPerPage;
+                MenuItemSelectionChanged(_game.ActivePlayer,Topics.SelectedItemIndex);
                 return true;
             }
 

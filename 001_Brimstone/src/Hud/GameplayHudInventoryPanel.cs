@@ -44,11 +44,13 @@ namespace Brimstone.Hud
             // consume the item
             if (selectedItem.UseType == ItemUseType.Consume)
             {
+                // Using an item identifies it, so whether it was known is read beforehand.
+                bool wasIdentified = selectedItem.IsIdentified;
                 if (_player.ConsumeItem(selectedItem))
                 {
                     // Only unidentified items get a message, since their effect isn't shown
                     // beforehand.
-                    if (!selectedItem.IsIdentified)
+                    if (!wasIdentified)
                     {
                         Parent.ShowMessage(String.Format("You use a {0}.", selectedItem.Name), null, null, MessageType.Ok);
                     }
