@@ -372,6 +372,53 @@ namespace Brimstone.Tests
             });
         }
 
+        [Fact]
+        public void TheEnd_KorozFalls_TheMagisterHandsIn_StairsRefuse_AndTheTraderGivesTheEndGameItem()
+        {
+            TestGame.Run(() =>
+            {
+                var player = NewGame();
+                var quests = GameLogic.SingletonReference.Variables;
+                Guide.SimulateTrialMode = false;
+                try
+                {
+                    // The Grinning Maw's hand-in has started The Old Evil (see QuestChain_HandsInThroughTheMagister).
+                    quests.KorozQuestStatus = QuestStatus.Started;
+                    var koroz = Entities(6).First(e => e.EntityType == EntityTypeKey.FinalBoss);
+                    Face(player, koroz);
+                    koroz.TakeDamage(koroz.CurrentLife);
+                    for (int i = 0; i < 120 && !(HudOf(player).ActivePanel is GameplayHudFootagePanel); i++)
+                    {
+                        TestGame.Step();
+                    }
+                    Assert.Equal(QuestStatus.PendingHandIn, quests.KorozQuestStatus);
+                    Assert.IsType<GameplayHudFootagePanel>(HudOf(player).ActivePanel);
+                    Assert.Equal((byte?)0, player.AreaID);
+                    HudOf(player).HideAllPanels();
+
+                    int gold = player.Gold;
+                    Talk(player, Entities(0).First(e => e.EntityType == EntityTypeKey.Magister));
+                    Assert.Equal(QuestStatus.Complete, quests.KorozQuestStatus);
+                    Assert.Equal(gold + 6000, player.Gold);
+
+                    Face(player, Stairs(0, 1));
+                    TestGame.Press(Buttons.A);
+                    Assert.Equal((byte?)0, player.AreaID);
+                    Assert.StartsWith("Koroz has been defeated", string.Concat((List<string>)Private.Member(HudOf(player).ActivePanel, "_details")));
+                    TestGame.Press(Buttons.A);
+
+                    Face(player, Entities(0).First(e => e.EntityType == EntityTypeKey.Trader));
+                    TestGame.Press(Buttons.A);
+                    var stock = (BasicMenu<IItem>)Private.Member(HudOf(player).ActivePanel, "Inventory");
+                    Assert.Contains(stock.Items.Single().Name, new[] { "Garloon's Guide", "Garloon's Reality", "Garloon's Belief", "Garloon's Touch" });
+                }
+                finally
+                {
+                    Guide.SimulateTrialMode = true;
+                }
+            });
+        }
+
         /// <summary>
         /// Starts a game with a new character and closes the intro and the first-play prompt, then
         /// runs a frame with them closed: cast and attack need a press made after the last panel.
