@@ -1,7 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using Brimstone.Gameplay;
 using Brimstone.Tests.Support;
@@ -16,47 +17,9 @@ namespace Brimstone.Tests
     public class SystemLinkTests
     {
         [Fact]
-        public void SystemLinkSessionIsFoundJoinedAndCarriesPackets()
+        public void SystemLinkHost_SendsAJoinerItsWorld_AndAnnouncesItsComingAndGoing()
         {
             Environment.SetEnvironmentVariable("BRIMSTONE_SYSTEMLINK_ADDRESS", "127.0.0.1");
-            NetworkSessionProperties difficulty = new NetworkSessionProperties();
-            difficulty[0] = 1;
-            using NetworkSession host = NetworkSession.Create(NetworkSessionType.SystemLink,
-                new[] { new SignedInGamer(PlayerIndex.One, "Hoster") }, 8, 0, difficulty);
-            List<NetworkGamer> hostSaw = new List<NetworkGamer>(), joinerSaw = new List<NetworkGamer>();
-            host.GamerJoined += (s, e) => hostSaw.Add(e.Gamer);
-
-            // Finding and joining wait for the host's answers, which its game thread gives in Update.
-            AvailableNetworkSessionCollection found = WhileHostUpdates(host, () => NetworkSession.EndFind(
-                NetworkSession.BeginFind(NetworkSessionType.SystemLink, new[] { new SignedInGamer(PlayerIndex.Two, "Joiner") },
-                    difficulty, null, null)));
-            Assert.Equal("Hoster", Assert.Single(found).HostGamertag);
-            using NetworkSession joiner = WhileHostUpdates(host, () => NetworkSession.Join(found[0]));
-            joiner.GamerJoined += (s, e) => joinerSaw.Add(e.Gamer);
-            Pump(host, joiner, () => hostSaw.Count == 2 && joinerSaw.Count == 2);
-
-            NetworkGamer joinerAtHost = Assert.Single(host.RemoteGamers), hostAtJoiner = Assert.Single(joiner.RemoteGamers);
-            Assert.Equal(("Joiner", false), (joinerAtHost.Gamertag, joinerAtHost.IsHost));
-            Assert.Equal(("Hoster", true), (hostAtJoiner.Gamertag, hostAtJoiner.IsHost));
-            Assert.NotEqual(host.LocalGamers[0].Id, joiner.LocalGamers[0].Id);
-
-            PacketWriter writer = new PacketWriter();
-            PacketReader reader = new PacketReader();
-            writer.Write((ushort)65534);
-            writer.Write("seed");
-            host.LocalGamers[0].SendData(writer, SendDataOptions.Reliable, joinerAtHost);
-            writer.Write(12345);
-            joiner.LocalGamers[0].SendData(writer, SendDataOptions.None, hostAtJoiner);
-            Pump(host, joiner, () => host.LocalGamers[0].IsDataAvailable && joiner.LocalGamers[0].IsDataAvailable);
-            joiner.LocalGamers[0].ReceiveData(reader, out NetworkGamer sender);
-            Assert.Equal((hostAtJoiner, 65534, "seed"), (sender, (int)reader.ReadUInt16(), reader.ReadString()));
-            host.LocalGamers[0].ReceiveData(reader, out sender);
-            Assert.Equal((joinerAtHost, 4, 12345), (sender, reader.Length, reader.ReadInt32()));
-
-            bool ended = false;
-            joiner.SessionEnded += (s, e) => ended = true;
-            host.Dispose();
-            Pump(host, joiner, () => ended);
 
             // The world seed snapshot a host's game sends lets the joiner generate the same areas: the
             // test's game hosts a System Link game as the menus start one, so its world is generated.
@@ -83,8 +46,9 @@ namespace Brimstone.Tests
                     joining.Result.Update();
             }
             using NetworkSession joined = joining.Result;
-            joined.LocalGamers[0].ReceiveData(reader, out sender);
-            Assert.True(sender.IsHost);
+            PacketReader reader = new PacketReader();
+            joined.LocalGamers[0].ReceiveData(reader, out NetworkGamer host);
+            Assert.True(host.IsHost);
             Assert.Equal(0, reader.ReadByte()); // Logic group, GameStateSnapshot
 
             // The joiner's game reads the areas' seeds from it and generates them, as GenerateGameWorldFromPacket does.
@@ -99,7 +63,35 @@ namespace Brimstone.Tests
                 return Layout(logic);
             });
             Assert.Equal(hostWorld, joinerWorld);
+
+            // The joiner's game sends its player's initial data as the player enters the world, headed as
+            // GameLogic's SendPacket heads it; the host announces the player, and its leaving.
+            PacketWriter writer = new PacketWriter();
+            int header = 0;
+            SimianUtils.ArithmeticEncode(ref header, 3, (byte)NetworkDataGroup.Player);
+            SimianUtils.ArithmeticEncode(ref header, 11, (byte)NetworkDataType.EntityInitialData);
+            writer.Write((byte)header);
+            TestGame.Run(() => new PlayerEntity("Wanderer", 1) { AreaID = 0 }.WritePacket(NetworkDataType.EntityInitialData, writer));
+            joined.LocalGamers[0].SendData(writer, SendDataOptions.Reliable, host);
+            StepUntilNotified("Wanderer has joined our world.");
+            joined.Dispose();
+            StepUntilNotified("Wanderer has left our world.");
             TestGame.EndGame();
+        }
+
+        /// <summary>Runs frames until the game's GameLogic shows the notification (or fails).</summary>
+        static void StepUntilNotified(string text)
+        {
+            for (int i = 0; i < 300 && !Notified(text); i++)
+                TestGame.Step();
+            Assert.True(Notified(text), "Not shown: " + text);
+        }
+
+        /// <summary>Whether the running GameLogic shows the notification.</summary>
+        static bool Notified(string text)
+        {
+            return TestGame.Run(() => ((IEnumerable)Private.Member(GameLogic.SingletonReference, "_messages")).Cast<object>()
+                .Any(m => (string)Private.Member(m, "Text") == text));
         }
 
         /// <summary>Each area's seed, rooms and the number of entities generated.</summary>
@@ -117,28 +109,6 @@ namespace Brimstone.Tests
                             layout += " " + room.Bounds;
             }
             return layout;
-        }
-
-        static T WhileHostUpdates<T>(NetworkSession host, Func<T> work)
-        {
-            Task<T> task = Task.Run(work);
-            while (!task.IsCompleted)
-            {
-                host.Update();
-                Thread.Sleep(10);
-            }
-            return task.Result;
-        }
-
-        static void Pump(NetworkSession host, NetworkSession joiner, Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                host.Update();
-                joiner.Update();
-                Thread.Sleep(10);
-            }
-            Assert.True(done());
         }
     }
 }
