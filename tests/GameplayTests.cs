@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -139,11 +138,15 @@ namespace Brimstone.Tests
                 imp.SetStatisticBase(Statistic.Toughness, 100);
                 ushort life = imp.CurrentLife;
 
-                // The freeze lasts 6 s of game time, so look as soon as the spell lands.
-                TestGame.Press(Buttons.B);
-                for (int i = 0; i < 60 && imp.CurrentLife == life; i++)
+                // The freeze lasts 6 s of game time, so look as soon as the spell lands. A hard hit
+                // from the imp makes the player flinch, which cuts a cast short: cast again then.
+                for (int cast = 0; cast < 5 && imp.CurrentLife == life; cast++)
                 {
-                    TestGame.Step();
+                    TestGame.Press(Buttons.B);
+                    for (int i = 0; i < 60 && imp.CurrentLife == life; i++)
+                    {
+                        TestGame.Step();
+                    }
                 }
 
                 Assert.Equal(MagicActionType.Ice, player.MagicType);
@@ -191,7 +194,7 @@ namespace Brimstone.Tests
             {
                 var player = NewGame();
                 TestGame.Press(Buttons.Y);
-                Assert.True(Notified("You are already fully healed!"));
+                Assert.True(TestGame.Notified("You are already fully healed!"));
                 Assert.Equal(4, player.OwnedItems.Count(i => i.HealingValue > 0));
 
                 player.SetStatisticBase(Statistic.Toughness, 40);
@@ -201,7 +204,7 @@ namespace Brimstone.Tests
                 player.TakeDamage(150);
                 ushort hurt = player.CurrentLife;
                 TestGame.Press(Buttons.Y);
-                Assert.True(Notified("You use a Scroll of Greater Healing."));
+                Assert.True(TestGame.Notified("You use a Scroll of Greater Healing."));
                 Assert.DoesNotContain(greater, player.OwnedItems);
                 TestGame.Step(60);
                 Assert.True(player.CurrentLife > hurt);
@@ -211,7 +214,7 @@ namespace Brimstone.Tests
                     player.RemoveItem(scroll);
                 }
                 TestGame.Press(Buttons.Y);
-                Assert.True(Notified("You do not have any healing items!"));
+                Assert.True(TestGame.Notified("You do not have any healing items!"));
             });
         }
 
@@ -274,7 +277,7 @@ namespace Brimstone.Tests
                 player.TryGiveItem(knowing);
                 Assert.Contains(player.OwnedItems, i => !i.IsIdentified);
                 Select(player, knowing);
-                Assert.Contains("You use a Scroll of Knowing.", Message(player));
+                Assert.Contains("You use a Scroll of Knowing.", TestGame.MessageText(HudOf(player)));
                 TestGame.Press(Buttons.A);
                 Assert.All(player.OwnedItems, i => Assert.True(i.IsIdentified));
 
@@ -366,7 +369,7 @@ namespace Brimstone.Tests
                 int left = items.Count;
                 TestGame.Press(Buttons.X);
                 Assert.Equal(left - 1, items.Count);
-                Assert.Contains("Your inventory is full.", Message(player));
+                Assert.Contains("Your inventory is full.", TestGame.MessageText(HudOf(player)));
                 TestGame.Press(Buttons.A);
 
                 TestGame.Press(Buttons.Y);
@@ -391,7 +394,7 @@ namespace Brimstone.Tests
 
                 player.TakeDamage(player.CurrentLife);
                 Assert.Equal(90, player.Gold);
-                Assert.True(Notified("You lose 10 Gold."));
+                Assert.True(TestGame.Notified("You lose 10 Gold."));
                 Assert.False(player.IsEquipped(clunky));
 
                 TestGame.Step(120);
@@ -550,7 +553,7 @@ namespace Brimstone.Tests
                     Face(player, Stairs(0, 1));
                     TestGame.Press(Buttons.A);
                     Assert.Equal((byte?)0, player.AreaID);
-                    Assert.StartsWith("Koroz has been defeated", string.Concat((List<string>)Private.Member(HudOf(player).ActivePanel, "_details")));
+                    Assert.StartsWith("Koroz has been defeated", TestGame.MessageText(HudOf(player)));
                     TestGame.Press(Buttons.A);
 
                     Face(player, Entities(0).First(e => e.EntityType == EntityTypeKey.Trader));
@@ -666,20 +669,6 @@ namespace Brimstone.Tests
         private static IHud HudOf(PlayerEntity player)
         {
             return (IHud)Private.Member(player, "_hud");
-        }
-
-        /// <summary>
-        /// The text of the message box the player's HUD shows.
-        /// </summary>
-        private static string Message(PlayerEntity player)
-        {
-            Assert.True(HudOf(player).MessageIsVisible);
-            return string.Join(" ", (List<string>)Private.Member(HudOf(player).ActivePanel, "_details"));
-        }
-
-        private static bool Notified(string text)
-        {
-            return ((IEnumerable)Private.Member(GameLogic.SingletonReference, "_messages")).Cast<object>().Any(m => (string)Private.Member(m, "Text") == text);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -118,7 +117,7 @@ namespace Brimstone.Tests
                 {
                     VirtualPad.Tap(Buttons.B);
                 }
-                Assert.Contains("first time playing", MessageText(hud));
+                Assert.Contains("first time playing", TestGame.MessageText(hud));
 
                 VirtualPad.Tap(Buttons.A);
                 GameplayHudHelpPanel help = Assert.IsType<GameplayHudHelpPanel>(hud.ActivePanel);
@@ -201,13 +200,13 @@ namespace Brimstone.Tests
                 Assert.True(Guide.IsTrialMode);
                 VirtualPad.Tap(Buttons.Start);
                 VirtualPad.Tap(Buttons.Y);
-                Assert.Contains("privileges required to purchase", MessageText(hud));
+                Assert.Contains("privileges required to purchase", TestGame.MessageText(hud));
                 VirtualPad.Tap(Buttons.A);
                 VirtualPad.Tap(Buttons.B);
                 Assert.False(hud.PanelsAreVisible);
 
                 VirtualPad.Unplug();
-                Assert.Contains("controller has been disconnected", MessageText(hud));
+                Assert.Contains("controller has been disconnected", TestGame.MessageText(hud));
                 VirtualPad.Connect();
                 VirtualPad.Tap(Buttons.A);
                 Assert.False(hud.PanelsAreVisible);
@@ -284,12 +283,6 @@ namespace Brimstone.Tests
                 TestGame.Step(60);
             }
             return hud;
-        }
-
-        private static string MessageText(IHud hud)
-        {
-            Assert.True(hud.MessageIsVisible);
-            return string.Join(" ", (List<string>)Private.Member(hud.ActivePanel, "_details"));
         }
 
         /// <summary>

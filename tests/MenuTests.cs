@@ -120,7 +120,7 @@ namespace Brimstone.Tests
                 Guide.SimulateTrialMode = true;
                 IHud hud = OpenTitle();
                 VirtualPad.Tap(Buttons.Y);
-                Assert.Contains("privileges", MessageText(hud));
+                Assert.Contains("privileges", TestGame.MessageText(hud));
                 VirtualPad.Tap(Buttons.A);
                 Assert.False(hud.MessageIsVisible);
 
@@ -128,7 +128,7 @@ namespace Brimstone.Tests
                 VirtualPad.Tap(Buttons.DPadDown);
                 VirtualPad.Tap(Buttons.DPadDown);
                 VirtualPad.Tap(Buttons.A);
-                Assert.Contains("quit", MessageText(hud));
+                Assert.Contains("quit", TestGame.MessageText(hud));
                 VirtualPad.Tap(Buttons.B);
                 Assert.False(hud.MessageIsVisible);
                 Assert.IsType<MenuHudTitleMenu>(hud.ActivePanel);
@@ -154,7 +154,7 @@ namespace Brimstone.Tests
                 foreach (string bad in new[] { "Bad Name!", "Thirteenchars" })
                 {
                     Enter(bad);
-                    Assert.Contains("not valid", MessageText(hud));
+                    Assert.Contains("not valid", TestGame.MessageText(hud));
                     VirtualPad.Tap(Buttons.A);
                 }
                 Enter("Hero");
@@ -187,7 +187,7 @@ namespace Brimstone.Tests
                 MenuHudCharacterSelection selection = AwaitSlots(hud);
 
                 VirtualPad.Tap(Buttons.Y);
-                Assert.Contains("Goner", MessageText(hud));
+                Assert.Contains("Goner", TestGame.MessageText(hud));
                 VirtualPad.Tap(Buttons.A);
                 AwaitSlots(hud);
                 Assert.Equal(" - ", SlotName(selection, 0));
@@ -214,7 +214,7 @@ namespace Brimstone.Tests
                 VirtualPad.Tap(Buttons.DPadDown);
                 VirtualPad.Tap(Buttons.DPadDown);
                 VirtualPad.Tap(Buttons.A);
-                Assert.Contains("disabled for the trial", MessageText(hud));
+                Assert.Contains("disabled for the trial", TestGame.MessageText(hud));
                 VirtualPad.Tap(Buttons.A);
 
                 VirtualPad.Tap(Buttons.DPadUp);
@@ -226,7 +226,7 @@ namespace Brimstone.Tests
                 TestGame.Game.Difficulty = 3;
                 VirtualPad.Tap(Buttons.DPadDown);
                 VirtualPad.Tap(Buttons.A);
-                Assert.Contains("level 18", MessageText(hud));
+                Assert.Contains("level 18", TestGame.MessageText(hud));
                 VirtualPad.Tap(Buttons.B);
                 Assert.IsType<MenuHudGameDifficultySelection>(hud.ActivePanel);
                 Assert.Equal(3, TestGame.Game.Difficulty);
@@ -274,7 +274,7 @@ namespace Brimstone.Tests
                     VirtualPad.Tap(Buttons.DPadDown);
                 }
                 VirtualPad.Tap(Buttons.A);
-                Assert.Contains("quit", MessageText(game));
+                Assert.Contains("quit", TestGame.MessageText(game));
                 VirtualPad.Tap(Buttons.A);
 
                 WaitFor(() => State() is MenuState);
@@ -434,12 +434,6 @@ namespace Brimstone.Tests
             object menu = Private.Member(selection, "_menu");
             var items = (List<MenuHudCharacterSelection.CharacterSlot>)menu.GetType().GetProperty("Items").GetValue(menu);
             return items[slot].Name;
-        }
-
-        private static string MessageText(IHud hud)
-        {
-            Assert.True(hud.MessageIsVisible);
-            return string.Join(" ", (List<string>)Private.Member(hud.ActivePanel, "_details"));
         }
 
         private static object State()

@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Brimstone.Gameplay;
@@ -82,16 +80,9 @@ namespace Brimstone.Tests
         /// <summary>Runs frames until the game's GameLogic shows the notification (or fails).</summary>
         static void StepUntilNotified(string text)
         {
-            for (int i = 0; i < 300 && !Notified(text); i++)
+            for (int i = 0; i < 300 && !TestGame.Notified(text); i++)
                 TestGame.Step();
-            Assert.True(Notified(text), "Not shown: " + text);
-        }
-
-        /// <summary>Whether the running GameLogic shows the notification.</summary>
-        static bool Notified(string text)
-        {
-            return TestGame.Run(() => ((IEnumerable)Private.Member(GameLogic.SingletonReference, "_messages")).Cast<object>()
-                .Any(m => (string)Private.Member(m, "Text") == text));
+            Assert.True(TestGame.Notified(text), "Not shown: " + text);
         }
 
         /// <summary>Each area's seed, rooms and the number of entities generated.</summary>

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Brimstone.Gameplay;
+using Brimstone.Hud;
 using EasyStorage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -162,6 +165,20 @@ namespace Brimstone.Tests.Support
 		public static void Press(Microsoft.Xna.Framework.Input.Buttons button)
 		{
 			VirtualPad.Tap(button);
+		}
+
+		/// <summary>The text of the message box the HUD shows (failing when it shows none).</summary>
+		public static string MessageText(IHud hud)
+		{
+			Xunit.Assert.True(hud.MessageIsVisible);
+			return string.Join(" ", (List<string>)Private.Member(hud.ActivePanel, "_details"));
+		}
+
+		/// <summary>Whether the running game shows the notification.</summary>
+		public static bool Notified(string text)
+		{
+			return Run(() => ((IEnumerable)Private.Member(GameLogic.SingletonReference, "_messages")).Cast<object>()
+				.Any(m => (string)Private.Member(m, "Text") == text));
 		}
 
 		/// <summary>Ends the running game as Save and Quit does, back to the menu.</summary>
