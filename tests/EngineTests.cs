@@ -16,6 +16,16 @@ namespace Brimstone.Tests
 	{
 		static GameTime At(double milliseconds) => new GameTime(TimeSpan.FromMilliseconds(milliseconds), TimeSpan.FromMilliseconds(16));
 
+		/// <summary>Holds the button for the frame in which the menu reads its input, then lets go.</summary>
+		static void PressFor(BasicMenu<string> menu, Buttons button, double milliseconds)
+		{
+			VirtualPad.Set(button, true);
+			TestGame.Step();
+			menu.HandleInput(At(milliseconds));
+			VirtualPad.Set(button, false);
+			TestGame.Step();
+		}
+
 		[Fact]
 		public void PressAndReleaseAreSeenForOneUpdateEach()
 		{
@@ -63,16 +73,8 @@ namespace Brimstone.Tests
 			var menu = new BasicMenu<string>(new List<string> { "Appearance", "Confirm" }, MenuUseDirection.Both);
 			int selected = -1;
 			menu.ItemSelected += (player, index) => selected = index;
-			VirtualPad.Set(Buttons.DPadRight, true);
-			TestGame.Step();
-			menu.HandleInput(At(5000));
-			VirtualPad.Set(Buttons.DPadRight, false);
-			TestGame.Step();
-			VirtualPad.Set(Buttons.A, true);
-			TestGame.Step();
-			menu.HandleInput(At(5100));
-			VirtualPad.Set(Buttons.A, false);
-			TestGame.Step();
+			PressFor(menu, Buttons.DPadRight, 5000);
+			PressFor(menu, Buttons.A, 5100);
 			Assert.Equal(1, selected);
 		}
 
@@ -85,11 +87,7 @@ namespace Brimstone.Tests
 			menu.Items.Add("Sinister");
 			int selected = -1;
 			menu.ItemSelected += (player, index) => selected = index;
-			VirtualPad.Set(Buttons.A, true);
-			TestGame.Step();
-			menu.HandleInput(At(6000));
-			VirtualPad.Set(Buttons.A, false);
-			TestGame.Step();
+			PressFor(menu, Buttons.A, 6000);
 			Assert.Equal(0, selected);
 		}
 	}
