@@ -90,5 +90,29 @@ namespace Brimstone.Tests
 			PressFor(menu, Buttons.A, 6000);
 			Assert.Equal(0, selected);
 		}
+
+		[Fact]
+		public void Animations_ATwoWayLoopTurnsAtEachEnd_AndAOneShotEndsOnceAfterALongGap()
+		{
+			var sprite = new AnimatedSprite(null);
+			sprite.SetAnimationArea(0, new Rectangle(0, 0, 3, 1));
+			sprite.SetAnimation(0, 10, AnimationType.LoopTwoWay);
+			sprite.Update(At(1000));
+			var frames = new List<int>();
+			for (int step = 1; step <= 6; step++)
+			{
+				sprite.Update(At(1050 + step * 100));
+				frames.Add(sprite.CurrentFrame);
+			}
+			Assert.Equal(new[] { 0, 1, 2, 1, 0, 1 }, frames);
+
+			int finished = 0;
+			sprite.AnimationFinished += (s, e) => finished++;
+			sprite.SetAnimation(0, 10, AnimationType.Once);
+			sprite.Update(At(2000));
+			sprite.Update(At(5000));
+			Assert.Equal(1, finished);
+			Assert.Equal(2, sprite.CurrentFrame);
+		}
 	}
 }

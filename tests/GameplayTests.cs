@@ -51,6 +51,11 @@ namespace Brimstone.Tests
             {
                 var player = NewGame();
                 var door = Enumerable.Range(1, 5).SelectMany(Entities).First(e => e.EntityType == EntityTypeKey.Door);
+                // A door turned upright closes both view tiles of its doorway, above and below its
+                // centre.
+                var upright = Enumerable.Range(1, 5).SelectMany(Entities).First(e => e.EntityType == EntityTypeKey.Door && e.Rotation != 0f);
+                Assert.Equal(FieldOfViewTileType.BlockViewing, ViewTile(upright, new Vector2(0, -16)));
+                Assert.Equal(FieldOfViewTileType.BlockViewing, ViewTile(upright, new Vector2(0, 16)));
                 // The floor's creatures are laid dead (with no loot to take A), so only the door
                 // stands in the way.
                 foreach (var creature in Entities(door.AreaID.Value).Where(e => e.IsCreature))
@@ -80,6 +85,34 @@ namespace Brimstone.Tests
                 }
                 VirtualPad.Stick(0, 0);
                 Assert.True(progress() >= 24);
+            });
+        }
+
+        [Fact]
+        public void Floors_HangEachTorchOnAWallOfItsRoom_AndCutTheBossFloorFromOnePicture()
+        {
+            TestGame.Run(() =>
+            {
+                NewGame();
+                // Three rooms in an L: the corner room's right and bottom walls are shared, so its
+                // torch goes on the top or left wall, whichever comes first after the one it tries.
+                var rooms = new List<IAreaRoom> { new AreaRoom(new Rectangle(0, 0, 320, 320)), new AreaRoom(new Rectangle(320, 0, 320, 320)), new AreaRoom(new Rectangle(0, 320, 320, 320)) };
+                var spots = rooms.Select(r => r.Bounds).SelectMany(b => new[] { new Vector2(b.Center.X - 16, b.Top + 14), new Vector2(b.Right - 14, b.Center.Y - 16), new Vector2(b.Center.X - 16, b.Bottom - 14), new Vector2(b.Left + 14, b.Center.Y - 16) }).ToList();
+                for (int seed = 0; seed < 8; seed++)
+                {
+                    var generator = new DungeonEntityGenerator(1, new List<EntityDistribution> { new EntityDistribution(EntityTypeKey.SkullImp, 1) });
+                    foreach (var torch in generator.GenerateEntities(rooms, seed).Where(e => e.EntityType == EntityTypeKey.Torch))
+                    {
+                        Assert.Contains(torch.Position, spots);
+                    }
+                }
+
+                // Apart from the exit rooms' repeated tiles, the final boss floor's rooms take their
+                // tiles from where they lie in one picture, 32 pixels a tile, so they meet without a
+                // seam.
+                var bossRooms = new FinalBossRoomGenerator().GenerateRooms(0).Where(r => r.FloorTileSetSourceArea.Width == r.Bounds.Width * 32).ToList();
+                Assert.Equal(9, bossRooms.Count);
+                Assert.All(bossRooms, r => Assert.Equal(new Point(384, 256), r.FloorTileSetSourceArea.Location - new Point(r.Bounds.X * 32, r.Bounds.Y * 32)));
             });
         }
 
@@ -664,6 +697,18 @@ namespace Brimstone.Tests
         {
             return string.Join("|", new object[] { player.Name, player.Gold, player.Level }.Concat(player.OwnedItems.Select(i =>
                 string.Join(",", i.Name, i.ItemType, i.Level, i.Rarity, i.IsIdentified, player.IsEquipped(i)))));
+        }
+
+        /// <summary>
+        /// The view tile (block or free) under a point beside the entity, in its area's grid.
+        /// </summary>
+        private static FieldOfViewTileType ViewTile(IEntity entity, Vector2 offset)
+        {
+            object area = GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value];
+            var grid = (FieldOfViewGrid)Private.Member(area, "_fieldOfView");
+            var bounds = (Rectangle)Private.Member(area, "_areaBounds");
+            Vector2 at = entity.Position + offset - new Vector2(bounds.X, bounds.Y);
+            return (FieldOfViewTileType)grid._tileData[(int)at.X / Area.AreaScale + (int)at.Y / Area.AreaScale * (bounds.Width / Area.AreaScale)];
         }
 
         private static IHud HudOf(PlayerEntity player)

@@ -296,6 +296,12 @@ namespace Brimstone.Tests
             {
                 IHud hud = ToSystemLinkGames();
                 Assert.Equal("FinishedWithNoResults", Private.Member(hud.ActivePanel, "_state").ToString());
+                // A search that fails (a host name where an address belongs) ends as one that
+                // found nothing.
+                Environment.SetEnvironmentVariable("BRIMSTONE_SYSTEMLINK_ADDRESS", "localhost");
+                VirtualPad.Tap(Buttons.Y);
+                Environment.SetEnvironmentVariable("BRIMSTONE_SYSTEMLINK_ADDRESS", "127.0.0.1");
+                Assert.Equal("FinishedWithNoResults", Private.Member(hud.ActivePanel, "_state").ToString());
 
                 VirtualPad.Tap(Buttons.X);
                 NetworkSession session = LeaveAtGameStart(hud);

@@ -21,6 +21,10 @@ namespace Brimstone
         double _frameInterval, _nextFrameTime;
         AnimationType _animationType;
         bool _animationFinished;
+        /// <summary>
+        /// Set while a two-way loop plays its strip back down to frame 0.
+        /// </summary>
+        bool _playingBackward;
         int _thisIndex;
         /// <summary>
         /// Each constructed sprite receives the next free block, and ResetStatics makes these
@@ -80,12 +84,17 @@ namespace Brimstone
                 _nextFrameTime = time.TotalGameTime.TotalSeconds + _frameInterval;
 
             // A loop is used so that a long gap between updates catches up several frames, raising
-            // FrameChanged for each one.
-            while (time.TotalGameTime.TotalSeconds > _nextFrameTime)
+            // FrameChanged for each one. It stops where a one-shot animation ends, or where a
+            // handler sets a new animation, which starts on the next Update.
+            while (!_animationFinished && _nextFrameTime != 0 && time.TotalGameTime.TotalSeconds > _nextFrameTime)
             {
                 _nextFrameTime += _frameInterval;
 
-                if (++CurrentFrame >= _animationAreas[GetGlobalIndex(CurrentAnimation)].Width)
+                if (_playingBackward)
+                {
+                    _playingBackward = --CurrentFrame > 0;
+                }
+                else if (++CurrentFrame >= _animationAreas[GetGlobalIndex(CurrentAnimation)].Width)
                 {
                     switch (_animationType)
                     {
@@ -93,6 +102,9 @@ namespace Brimstone
                             CurrentFrame = 0;
                             break;
                         case AnimationType.LoopTwoWay:
+                            // Past the last frame the strip plays back down to frame 0.
+                            CurrentFrame = Math.Max(_animationAreas[GetGlobalIndex(CurrentAnimation)].Width - 2, 0);
+                            _playingBackward = CurrentFrame > 0;
                             break;
                         case AnimationType.Once:
                             CurrentFrame = _animationAreas[GetGlobalIndex(CurrentAnimation)].Width - 1;
@@ -172,6 +184,7 @@ namespace Brimstone
             _animationType = animationType;
             _nextFrameTime = 0;
             _animationFinished = false;
+            _playingBackward = false;
         }
 
         #endregion

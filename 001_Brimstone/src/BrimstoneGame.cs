@@ -181,7 +181,7 @@ namespace Brimstone
 			// Returning to the start state drops the current character, since there is no device
 			// left to save it to.
 			StateManager.SetState( new Start( true ) );
-			SaveDevice = null;
+			SetSaveDevice( null );
 			ActivePlayerEntity = null;
 			// Nothing tells EasyStorage not to prompt the player itself; the game handles the
 			// return to the menu.

@@ -21,8 +21,9 @@ namespace Brimstone
             int hitchance = (int)Math.Max(40, Math.Min(75 + (accuracydelta/8), 100));
             int rolled = _random.Next(100);
 
-            // Next(100) gives 0 to 99, and the test uses <=, so a chance of 100 always hits.
-            return rolled <= hitchance;
+            // Next(100) gives 0 to 99, and the test uses <, so a chance of 40 hits 40 rolls in 100
+            // and a chance of 100 always hits.
+            return rolled < hitchance;
         }
 
         public static ushort CalculateHealingAmount(IEntity healer, IEntity target, int playerCount)

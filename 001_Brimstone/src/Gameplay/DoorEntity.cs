@@ -236,16 +236,16 @@ namespace Brimstone.Gameplay
 
         /// <summary>
         /// The closed footprint in area space, with width and height swapped when the rotation lies
-        /// outside the first and third quadrants.
+        /// outside the first and third quadrants, so a door turned 90 degrees stands upright.
         /// </summary>
         private Rectangle ClosedRelativeBounds()
         {
-            int height = (_closedRotation >= 0f && _closedRotation <= MathHelper.PiOver2) 
-                || (_closedRotation >= MathHelper.Pi && _closedRotation <= MathHelper.PiOver2 + MathHelper.Pi) 
+            int height = (_closedRotation >= 0f && _closedRotation < MathHelper.PiOver2) 
+                || (_closedRotation >= MathHelper.Pi && _closedRotation < MathHelper.PiOver2 + MathHelper.Pi) 
                 ? this.BoundsSize.Y / 2 : this.BoundsSize.X / 2;
 
-            int width = (_closedRotation >= 0f && _closedRotation <= MathHelper.PiOver2) 
-                || (_closedRotation >= MathHelper.Pi && _closedRotation <= MathHelper.PiOver2 + MathHelper.Pi) 
+            int width = (_closedRotation >= 0f && _closedRotation < MathHelper.PiOver2) 
+                || (_closedRotation >= MathHelper.Pi && _closedRotation < MathHelper.PiOver2 + MathHelper.Pi) 
                 ? this.BoundsSize.X / 2 : this.BoundsSize.Y / 2;
 
             // For a 64x12 door at rotation 0, this gives a 64x12 rectangle centred on the closed

@@ -113,13 +113,14 @@ namespace Brimstone.Gameplay
                     var randomSide = _random.Next(4);
                     var torch = _parent.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.Torch, 1);
                     var side = randomSide;
-                    var xOffset = 0;
-                    var yOffset = 0;
                     var didSpawnTorch = false;
                 
                     while (!didSpawnTorch)
                     {
                         var roomForTorch = Rectangle.Empty;
+                        // Each wall tried sets only its own offset, so both start from 0.
+                        var xOffset = 0;
+                        var yOffset = 0;
 
                         switch (side)
                         {
@@ -144,7 +145,7 @@ namespace Brimstone.Gameplay
                                 break;
                         }
 
-                        // The probe is inflated 20 along the wall and a further 16 across it, so a
+                        // The probe is inflated 20 across the wall and a further 16 along it, so a
                         // torch is only placed where no neighbouring room or doorway touches that
                         // stretch of wall.
                         roomForTorch.Inflate(20 + (xOffset == 0 ? 16 : 0), 20 + (yOffset == 0 ? 16 : 0));                    

@@ -79,7 +79,7 @@ namespace Brimstone.Gameplay
             rooms.Add(room);
 
             room = new AreaRoom(new Rectangle(0, 7, 6, 6));
-            room.FloorTileSetSourceArea = new Rectangle(384, 478, 192, 192);
+            room.FloorTileSetSourceArea = new Rectangle(384, 480, 192, 192);
             // This tag is the lookup key for the final boss room.
             room.UniqueIdentifier = "finalboss";
             rooms.Add(room);

@@ -129,7 +129,7 @@ namespace Brimstone.Hud
 					Vector2 contextDimensions = _game.Renderer.DefaultFont.MeasureString( _lastTarget.UseContextTip ) + new Vector2( 20, 0 );
 					// Panel width is the text width plus 20 padding, plus the 78-pixel left cap
 					// and the 50-pixel right cap.
-					var contextPanelRect = new Rectangle( 0, (int)namePosition.Y + 22, (int)contextDimensions.X + 76 + 50, 48 );
+					var contextPanelRect = new Rectangle( 0, (int)namePosition.Y + 22, (int)contextDimensions.X + 78 + 50, 48 );
 					contextPanelRect.X = (int)_game.Renderer.CentreScreen.X - contextPanelRect.Width / 2;
 
 					_game.Renderer.AlphaBlendSpriteBatch.Draw( _hudTexture, new Rectangle( contextPanelRect.X, contextPanelRect.Y, 78, contextPanelRect.Height ), new Rectangle( 192, 144, 78, contextPanelRect.Height ), color );

@@ -226,13 +226,20 @@ namespace Brimstone.Hud
 
         /// <summary>
         /// Async callback from BeginFind; it rebuilds both lists together so their indices stay
-        /// matched.
+        /// matched, and sets the state last, so Render never reads the lists while they change.
         /// </summary>
         private void FindGameResult(IAsyncResult result)
         {
-            AvailableNetworkSessionCollection availableSessions = NetworkSession.EndFind(result);
-
-            _state = availableSessions.Count > 0 ? FindGameState.FinishedWithResults : FindGameState.FinishedWithNoResults;
+            IList<AvailableNetworkSession> availableSessions;
+            // A search that fails ends as one that found nothing.
+            try
+            {
+                availableSessions = NetworkSession.EndFind(result);
+            }
+            catch
+            {
+                availableSessions = new List<AvailableNetworkSession>();
+            }
 
             List<string> items = new List<string>();
             _serverDetails.Clear();
@@ -246,6 +253,7 @@ namespace Brimstone.Hud
             }
 
             _menu.Items = items;
+            _state = availableSessions.Count > 0 ? FindGameState.FinishedWithResults : FindGameState.FinishedWithNoResults;
         }
 
         private NetworkSession CreateNetworkSession(PlayerIndex playerIndex, NetworkSessionType sessionType)

@@ -189,7 +189,9 @@ namespace Brimstone.Gameplay.EntityActions
                     {
                         for (int y = -2; y <= 2; y++)
                         {
-                            if (x != 0 || y != 0)
+                            // An offset with both parts even, such as (2, 0), points the same way
+                            // as a shorter one, so it is skipped: 16 directions, one shot each.
+                            if (x % 2 != 0 || y % 2 != 0)
                             {
                                 Vector2 newDirection = new Vector2(x, y);
                                 if (newDirection.LengthSquared() != 1)
