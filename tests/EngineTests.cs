@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Brimstone.Tests.Support;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Simian.Core;
+using Simian.Pattern;
 using Xunit;
 
 namespace Brimstone.Tests
@@ -51,7 +54,9 @@ namespace Brimstone.Tests
 			TestGame.Step();
 			menu.HandleInput(At(1000));
 			Assert.Equal(1, menu.SelectedItemIndex);
+			// The idle pads two to four, read after pad one, do not cut the delay short.
 			menu.HandleInput(At(1100));
+			menu.HandleInput(At(1200));
 			Assert.Equal(1, menu.SelectedItemIndex);
 			menu.HandleInput(At(1400));
 			Assert.Equal(2, menu.SelectedItemIndex);
@@ -113,6 +118,46 @@ namespace Brimstone.Tests
 			sprite.Update(At(5000));
 			Assert.Equal(1, finished);
 			Assert.Equal(2, sprite.CurrentFrame);
+		}
+
+		[Fact]
+		public void EventHub_OneHandlerServesTwoEventTypesRegisteredInOneFrame()
+		{
+			var hub = new EventHub();
+			int calls = 0;
+			EventHandlerDelegate handler = e => calls++;
+			hub.RegisterEventHandler("opened", handler);
+			hub.RegisterEventHandler("closed", handler);
+			hub.Update();
+			hub.RaiseEvent("opened", null);
+			hub.RaiseEvent("closed", null);
+			Assert.Equal(2, calls);
+		}
+
+		[Fact]
+		public void AudioThatDidNotLoad_PlaysAndStopsNothing()
+		{
+			var audio = new Audio2D();
+			audio.PlayCue("panelchange");
+			Assert.Null(audio.GetCue("intro"));
+			audio.StopAllCues();
+		}
+
+		[Fact]
+		public void Metaballs_SpawnDownTheWholeHeightOfATallTexture()
+		{
+			TestGame.Run(() =>
+			{
+				GraphicsDevice device = TestGame.Game.GraphicsDevice;
+				using (var balls = new MetaballsTexture(device, 64, 512, 50, 10f, 20f, 8, 9, null))
+				{
+					balls.PrepareRender(At(16));
+					device.SetRenderTarget(null);
+					var pixels = new Color[64 * 512];
+					balls.GetData(pixels);
+					Assert.Contains(pixels.Skip(64 * 256), pixel => pixel.R > 0);
+				}
+			});
 		}
 	}
 }

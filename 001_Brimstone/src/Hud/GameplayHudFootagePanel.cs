@@ -38,7 +38,8 @@ namespace Brimstone.Hud
             _startTime = BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime.TotalSeconds;
 
             _cue = _game.Audio.GetCue(clip == AudioClip.Intro ? "intro" : "outro");
-            _cue.Play();
+            if (_cue != null)
+                _cue.Play();
             
             // The finish time is the fade time plus a fixed duration for each clip: 0.5 plus 21.4
             // seconds for the intro, 0.5 plus 20.2 for the outro.

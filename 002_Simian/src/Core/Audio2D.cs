@@ -139,13 +139,19 @@ namespace Simian.Core
             }
         }
 
+        /// <summary>
+        /// Null when the audio did not load.
+        /// </summary>
         public Cue GetCue(string cueName)
         {
-            return _soundBank.GetCue(cueName);
+            return _audioEngine != null ? _soundBank.GetCue(cueName) : null;
         }
         public void PlayCue(string cueName)
         {
-            _soundBank.PlayCue(cueName);
+            if (_audioEngine != null)
+            {
+                _soundBank.PlayCue(cueName);
+            }
         }
         public void PlayCue(string cueName, AudioEmitter emitter)
         {
@@ -170,7 +176,10 @@ namespace Simian.Core
         }
         public void StopAllCues()
         {
-            _audioEngine.GetCategory("Default").Stop(AudioStopOptions.Immediate);
+            if (_audioEngine != null)
+            {
+                _audioEngine.GetCategory("Default").Stop(AudioStopOptions.Immediate);
+            }
         }
     }
 }

@@ -134,9 +134,9 @@ namespace Simian.Core
         private double _nextSelectionChangeTime;
         /// <summary>
         /// A change of direction, including letting go, skips the repeat delay so the next move is
-        /// immediate.
+        /// immediate. Each player's pad keeps its own.
         /// </summary>
-        private int _lastSelectionDirection = 0;
+        private int[] _lastSelectionDirection = new int[4];
         public void HandleInput(GameTime time)
         {
             if (ActivePlayerIndexInputOnly)
@@ -228,7 +228,7 @@ namespace Simian.Core
             }
 
             bool hasSelectionChanged = false;
-            if (time.TotalGameTime.TotalMilliseconds > _nextSelectionChangeTime || selectionDirection != _lastSelectionDirection)
+            if (time.TotalGameTime.TotalMilliseconds > _nextSelectionChangeTime || selectionDirection != _lastSelectionDirection[(int)p])
             {
                 int oldSelectedItemIndex = SelectedItemIndex;
                 SelectedItemIndex += selectionDirection;
@@ -246,9 +246,9 @@ namespace Simian.Core
                     hasSelectionChanged = true;
                 }
             }
-            // Stored for every checked player, so with several pads a neutral pad checked later
-            // resets it.
-            _lastSelectionDirection = selectionDirection;
+            // Stored per player, so a neutral pad checked later does not reset the direction
+            // another pad holds.
+            _lastSelectionDirection[(int)p] = selectionDirection;
             return hasSelectionChanged;
         }
     }

@@ -19,6 +19,7 @@ namespace Simian.Core
         private float _maxVelocity;
         private Random _random;
         private Texture2D _ballTexture;
+        private bool _ownsBallTexture;
 
         public MetaballsTexture(GraphicsDevice device, int width, int height, int ballCount, float minVelocity, float maxVelocity, int minRadius, int maxRadius, Texture2D ballTexture)
             : base(device, width, height)
@@ -63,7 +64,25 @@ namespace Simian.Core
                     }
                 }
                 _ballTexture.SetData(ballTextureData);
+                _ownsBallTexture = true;
             }
+        }
+
+        /// <summary>
+        /// Releases the sprite batch, and the ball texture when it was generated here; a given
+        /// texture belongs to its owner.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _spriteBatch.Dispose();
+                if (_ownsBallTexture)
+                {
+                    _ballTexture.Dispose();
+                }
+            }
+            base.Dispose(disposing);
         }
 
         private void ResetBall(Metaball ball)
@@ -71,11 +90,10 @@ namespace Simian.Core
             // Random.Next excludes its upper bound, so the radius is from minRadius to maxRadius -
             // 1.
             ball.Radius = (int)_random.Next(_minRadius, _maxRadius);
-            // Spawns just off the left edge. Y only spans 0 to 2*maxRadius rather than the full
-            // height.
+            // Spawns just off the left edge, anywhere down the full height.
             ball.Position = new Vector2(
                 -ball.Radius,
-                _random.Next(0, _maxRadius * 2));
+                _random.Next(0, Height));
 
             ball.Velocity = Vector2.Zero;
             ball.Rotation = (float)_random.NextDouble() * (float)Math.PI * 2.0f;

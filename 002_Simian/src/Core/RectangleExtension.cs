@@ -41,7 +41,7 @@ namespace Simian.Core
 
 		public static bool IsFlat(this Rectangle rectangle)
 		{
-			bool toReturn = rectangle.Width == 0 &&
+			bool toReturn = rectangle.Width == 0 ||
 							rectangle.Height == 0;
 			return toReturn;
 		}

@@ -88,6 +88,7 @@ namespace Simian.Core {
 			GraphicsDeviceManager.PreferredBackBufferWidth = resolutionWidth;
 			GraphicsDeviceManager.PreferredBackBufferHeight = resolutionHeight;
 			GraphicsDeviceManager.SynchronizeWithVerticalRetrace = vSyncEnabled;
+			GraphicsDeviceManager.PreparingDeviceSettings += OnPreparingDeviceSettings;
 
 			GlobalScale = Vector2.One;
 		}

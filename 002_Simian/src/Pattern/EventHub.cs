@@ -20,17 +20,16 @@ namespace Simian.Pattern
         private Dictionary<string, List<EventHandlerDelegate>> _listeners =
             new Dictionary<string, List<EventHandlerDelegate>>();
         /// <summary>
-        /// Keyed by delegate, so a handler can be queued for only one event type per frame; a
-        /// second add of the same delegate before Update throws.
+        /// Pairs of handler and event type in the order they were queued, so one handler can be
+        /// queued for several event types in a frame.
         /// </summary>
-        private Dictionary<EventHandlerDelegate, string> _pendingListenerAdd =
-            new Dictionary<EventHandlerDelegate, string>();
+        private List<KeyValuePair<EventHandlerDelegate, string>> _pendingListenerAdd =
+            new List<KeyValuePair<EventHandlerDelegate, string>>();
         /// <summary>
-        /// Removals are keyed by delegate the same way, so one delegate can be queued for removal
-        /// from only one type per Update.
+        /// Removals are queued the same way.
         /// </summary>
-        private Dictionary<EventHandlerDelegate, string> _pendingListenerRemove = 
-            new Dictionary<EventHandlerDelegate, string>();
+        private List<KeyValuePair<EventHandlerDelegate, string>> _pendingListenerRemove = 
+            new List<KeyValuePair<EventHandlerDelegate, string>>();
 
         /// <summary>
         /// Immediately invoke event handlers for a given event type
@@ -111,7 +110,7 @@ namespace Simian.Pattern
         public void RegisterEventHandler(string eventType, EventHandlerDelegate eventHandler)
         {
             // Takes effect only at the next Update, not for events raised earlier.
-            _pendingListenerAdd.Add(eventHandler, eventType);
+            _pendingListenerAdd.Add(new KeyValuePair<EventHandlerDelegate, string>(eventHandler, eventType));
         }
 
         /// <summary>
@@ -122,7 +121,7 @@ namespace Simian.Pattern
         public void UnregisterEventHandler(string eventType, EventHandlerDelegate eventHandler)
         {
             // Deferred like registration; the handler keeps receiving events until Update runs.
-            _pendingListenerRemove.Add(eventHandler, eventType);
+            _pendingListenerRemove.Add(new KeyValuePair<EventHandlerDelegate, string>(eventHandler, eventType));
         }
     }
 }
