@@ -176,13 +176,15 @@ namespace Microsoft.Xna.Framework.Net
                 if (matches)
                     found.Add(session);
             };
+            // The address is read first, so one that can't be read leaves no search running.
+            string address = Environment.GetEnvironmentVariable(AddressVariable);
+            IPEndPoint hosts = new IPEndPoint(IPAddress.Parse(string.IsNullOrEmpty(address) ? "255.255.255.255" : address),
+                SystemLinkPort);
             NetManager net = new NetManager(listener) { AutoRecycle = true, IPv6Enabled = false, UnconnectedMessagesEnabled = true };
             net.Start();
             NetDataWriter request = new NetDataWriter();
             request.Put(Key);
-            string address = Environment.GetEnvironmentVariable(AddressVariable);
-            net.SendUnconnectedMessage(request, new IPEndPoint(IPAddress.Parse(string.IsNullOrEmpty(address) ?
-                "255.255.255.255" : address), SystemLinkPort));
+            net.SendUnconnectedMessage(request, hosts);
             for (Stopwatch time = Stopwatch.StartNew(); time.ElapsedMilliseconds < FindMilliseconds; Thread.Sleep(10))
                 net.PollEvents();
             net.Stop();
