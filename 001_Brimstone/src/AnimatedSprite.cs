@@ -103,7 +103,7 @@ namespace Brimstone
                             break;
                         case AnimationType.LoopTwoWay:
                             // Past the last frame the strip plays back down to frame 0.
-                            CurrentFrame = Math.Max(_animationAreas[GetGlobalIndex(CurrentAnimation)].Width - 2, 0);
+                            CurrentFrame = Math.Max(FrameCount - 2, 0);
                             _playingBackward = CurrentFrame > 0;
                             break;
                         case AnimationType.Once:
