@@ -24,11 +24,9 @@ namespace Simian.Core {
 		/// </summary>
 		public void Render(GameTime time, SpriteBatch spriteBatch, SpriteFont font, Vector2 position, Color color) {
 			// Render ignores time; the caption and value are drawn as one string.
-			Vector2 positionCopy = position;
-
 			// A null Caption draws only the number, since string concatenation treats null as
 			// empty.
-			spriteBatch.DrawString(font, Caption + Value, positionCopy, color);
+			spriteBatch.DrawString(font, Caption + Value, position, color);
 		}
 	}
 }

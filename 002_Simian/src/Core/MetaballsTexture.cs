@@ -56,7 +56,7 @@ namespace Simian.Core
                     for (int x = 0; x < maxRadius * 2; x++)
                     {
                         float dist = Vector2.Distance(new Vector2(x, y), new Vector2(maxRadius, maxRadius));
-                        float radiusPercent = dist / (float)maxRadius;
+                        float radiusPercent = dist / maxRadius;
                         // The square root makes brightness fall off steeply near the centre,
                         // reaching 0 at the radius; past the radius it is clamped to black.
                         radiusPercent = 1 - Math.Max(0, Math.Min(1, (float)Math.Sqrt(radiusPercent)));
@@ -89,7 +89,7 @@ namespace Simian.Core
         {
             // Random.Next excludes its upper bound, so the radius is from minRadius to maxRadius -
             // 1.
-            ball.Radius = (int)_random.Next(_minRadius, _maxRadius);
+            ball.Radius = _random.Next(_minRadius, _maxRadius);
             // Spawns just off the left edge, anywhere down the full height.
             ball.Position = new Vector2(
                 -ball.Radius,
@@ -141,7 +141,7 @@ namespace Simian.Core
             {
                 // The scale is radius / texture width, so a ball is drawn about radius pixels
                 // wide, half its nominal diameter.
-                _spriteBatch.Draw(_ballTexture, ball.Position, null, Color.White, ball.Rotation, new Vector2(_ballTexture.Width / 2, _ballTexture.Height / 2), (float)ball.Radius / (float)_ballTexture.Width, SpriteEffects.None, 0);
+                _spriteBatch.Draw(_ballTexture, ball.Position, null, Color.White, ball.Rotation, new Vector2(_ballTexture.Width / 2, _ballTexture.Height / 2), (float)ball.Radius / _ballTexture.Width, SpriteEffects.None, 0);
             }
             _spriteBatch.End();
         }

@@ -65,8 +65,7 @@ namespace Simian.Core
 			long elapsedTicks = Stopwatch.GetTimestamp() - _startTime;
 			// Frequency / 100000 is ticks per 10 microseconds, so the result is in hundredths of a
 			// millisecond; 150 means 1.5 ms.
-			long convertedTicks = elapsedTicks / (Stopwatch.Frequency / (1000L * 100L));
-			return convertedTicks;
+			return elapsedTicks / (Stopwatch.Frequency / (1000L * 100L));
 		}
 
 		/// <summary>

@@ -203,12 +203,12 @@ namespace Simian.Core {
 		public void RenderText(string text, Vector2 position, SpriteFont spriteFont, Color color,
 			Vector2 origin, Vector2 scale, Vector2? renderOffset) {
 			// Null or empty text, or a null font, draws nothing.
-			if (text != null && spriteFont != null && text != string.Empty && text != "") {
+			if (text != null && spriteFont != null && text != string.Empty) {
 				// Position is (offset + position) * GlobalScale, so offset (10,0), position (5,5)
 				// and scale 2 gives (30,10); only scale.X is passed, so text scales uniformly and
 				// GlobalScale does not resize the glyphs.
 				AlphaBlendSpriteBatch.DrawBorderedText(spriteFont, text,
-					GlobalScale * (((renderOffset.HasValue ? renderOffset.Value : DefaultRenderOffset) + position)),
+					GlobalScale * ((renderOffset.HasValue ? renderOffset.Value : DefaultRenderOffset) + position),
 					color, 0.0f, origin, scale.X, SpriteEffects.None, 0.0f, new Color(0, 0, 0, color.A / 256.0f), 1);
 			}
 		}

@@ -92,10 +92,10 @@ namespace Simian.Core
 			// Now let's draw our rectangle         
 			if (fillColor.A > 0)
 			{
-				float fx = x + (float)borderWidth;
-				float fy = y + (float)borderWidth;
-				float fw = w - (float)(borderWidth * 2);
-				float fh = h - (float)(borderWidth * 2);
+				float fx = x + borderWidth;
+				float fy = y + borderWidth;
+				float fw = w - borderWidth * 2;
+				float fh = h - borderWidth * 2;
 				// Float version: the 1x1 texture is scaled to the size, so positions and sizes
 				// below a pixel are kept rather than rounded.
 				spriteBatch.Draw(_texture, new Vector2(fx, fy), null, fillColor, 0f, Vector2.Zero, new Vector2(fw, fh), SpriteEffects.None, 0f);
@@ -104,13 +104,13 @@ namespace Simian.Core
 			if (borderWidth > 0 && borderColor.A > 0)
 			{
 				// Top border
-				spriteBatch.Draw(_texture, new Vector2(x, y), null, borderColor, 0f, Vector2.Zero, new Vector2(w, (float)borderWidth), SpriteEffects.None, 0f);
+				spriteBatch.Draw(_texture, new Vector2(x, y), null, borderColor, 0f, Vector2.Zero, new Vector2(w, borderWidth), SpriteEffects.None, 0f);
 				// Bottom border
-				spriteBatch.Draw(_texture, new Vector2(x, y + h - (float)borderWidth), null, borderColor, 0f, Vector2.Zero, new Vector2(w, (float)borderWidth), SpriteEffects.None, 0f);
+				spriteBatch.Draw(_texture, new Vector2(x, y + h - borderWidth), null, borderColor, 0f, Vector2.Zero, new Vector2(w, borderWidth), SpriteEffects.None, 0f);
 				// Left border
-				spriteBatch.Draw(_texture, new Vector2(x, y + (float)borderWidth), null, borderColor, 0f, Vector2.Zero, new Vector2((float)borderWidth, h - (float)(borderWidth * 2)), SpriteEffects.None, 0f);
+				spriteBatch.Draw(_texture, new Vector2(x, y + borderWidth), null, borderColor, 0f, Vector2.Zero, new Vector2(borderWidth, h - borderWidth * 2), SpriteEffects.None, 0f);
 				// Right border
-				spriteBatch.Draw(_texture, new Vector2(x + w - (float)borderWidth, y + (float)borderWidth), null, borderColor, 0f, Vector2.Zero, new Vector2((float)borderWidth, h - (float)(borderWidth * 2)), SpriteEffects.None, 0f);
+				spriteBatch.Draw(_texture, new Vector2(x + w - borderWidth, y + borderWidth), null, borderColor, 0f, Vector2.Zero, new Vector2(borderWidth, h - borderWidth * 2), SpriteEffects.None, 0f);
 			}
 		}
 

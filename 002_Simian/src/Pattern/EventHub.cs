@@ -89,14 +89,13 @@ namespace Simian.Pattern
             _pendingListenerAdd.Clear();
 
             //process all pending event listener removals
-            List<EventHandlerDelegate> secondList;
             foreach (KeyValuePair<EventHandlerDelegate, string> kvp in _pendingListenerRemove)
             {
-                if (_listeners.TryGetValue(kvp.Value, out secondList))
+                if (_listeners.TryGetValue(kvp.Value, out list))
                 {
                     // Removes only the first matching entry; a delegate registered twice over
                     // separate frames stays once.
-                    secondList.Remove(kvp.Key);
+                    list.Remove(kvp.Key);
                 }
             }
             _pendingListenerRemove.Clear();
