@@ -41,9 +41,7 @@ namespace Simian.Core
 
 		public static bool IsFlat(this Rectangle rectangle)
 		{
-			bool toReturn = rectangle.Width == 0 ||
-							rectangle.Height == 0;
-			return toReturn;
+			return rectangle.Width == 0 || rectangle.Height == 0;
 		}
 
 		/// <summary>
@@ -53,7 +51,6 @@ namespace Simian.Core
 		public static void GetLineSegmentIntersectPoints(this Rectangle rectangle, Vector2 lineStart, Vector2 lineEnd, ref List<Vector2> result)
 		{
 			result.Clear();
-			Vector2 lineB = lineEnd;
 
 			_rect[0] = new Vector2();
 			_rect[0].X = rectangle.Left;
@@ -76,30 +73,30 @@ namespace Simian.Core
 				Vector2 rA = _rect[i];
 				Vector2 rB = i < 3 ? _rect[i + 1] : _rect[0];
 
-				float denominator = (rB.X - rA.X) * (lineStart.Y - rA.Y) - (rB.Y - rA.Y) * (lineStart.X - rA.X);
-				float numerator1 = (lineB.X - lineStart.X) * (lineStart.Y - rA.Y) - (lineB.Y - lineStart.Y) * (lineStart.X - rA.X);
-				float numerator2 = (rB.Y - rA.Y) * (lineB.X - lineStart.X) - (rB.X - rA.X) * (lineB.Y - lineStart.Y);
+				float lineRatio = (rB.X - rA.X) * (lineStart.Y - rA.Y) - (rB.Y - rA.Y) * (lineStart.X - rA.X);
+				float edgeRatio = (lineEnd.X - lineStart.X) * (lineStart.Y - rA.Y) - (lineEnd.Y - lineStart.Y) * (lineStart.X - rA.X);
+				float denominator = (rB.Y - rA.Y) * (lineEnd.X - lineStart.X) - (rB.X - rA.X) * (lineEnd.Y - lineStart.Y);
 
 				// Near-zero cross product means the segment is parallel to this edge.
-				if (Math.Abs(numerator2) <= 0.00001f)
+				if (Math.Abs(denominator) <= 0.00001f)
 				{
-					if (Math.Abs(denominator) <= 0.00001f && Math.Abs(numerator1) <= 0.00001f)
+					if (Math.Abs(lineRatio) <= 0.00001f && Math.Abs(edgeRatio) <= 0.00001f)
 					{
-						Vector2 px = (lineStart + lineB) / 2;
+						Vector2 px = (lineStart + lineEnd) / 2;
 						result.Add(px);
 					}
 				}
 				else
 				{
-					denominator /= numerator2;
-					numerator1 /= numerator2;
+					lineRatio /= denominator;
+					edgeRatio /= denominator;
 
 					// Both ratios in 0..1 mean the point lies on both the segment and the edge.
-					if (denominator >= 0 && denominator <= 1 && numerator1 >= 0 && numerator1 <= 1)
+					if (lineRatio >= 0 && lineRatio <= 1 && edgeRatio >= 0 && edgeRatio <= 1)
 					{
 						Vector2 px = new Vector2();
-						px.X = lineStart.X + denominator * (lineB.X - lineStart.X);
-						px.Y = lineStart.Y + denominator * (lineB.Y - lineStart.Y);
+						px.X = lineStart.X + lineRatio * (lineEnd.X - lineStart.X);
+						px.Y = lineStart.Y + lineRatio * (lineEnd.Y - lineStart.Y);
 
 						result.Add(px);
 					}
