@@ -125,11 +125,11 @@ namespace Simian.Core
             _music.Stop(AudioStopOptions.Immediate);
         }
         /// <summary>
-        /// True pauses and false resumes, despite the parameter name.
+        /// True pauses and false resumes.
         /// </summary>
-        public void PauseMusic(bool bTogglePause)
+        public void PauseMusic(bool bPause)
         {
-            if (bTogglePause)
+            if (bPause)
             {
                 _music.Pause();
             }

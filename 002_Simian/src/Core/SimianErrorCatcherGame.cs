@@ -14,7 +14,7 @@ namespace Simian.Core
 
 		string _errString;
 		string _topString;
-		SpriteFont _DebugFont;
+		SpriteFont _debugFont;
 
 		Vector2 _textPos;
 		Rectangle _topRect;
@@ -45,9 +45,9 @@ namespace Simian.Core
 		{
 			GraphicsDevice.Clear(Color.Black);
 			_spriteBatch.Begin();
-			_spriteBatch.DrawString(_DebugFont, _errString, _textPos, Color.LimeGreen);
+			_spriteBatch.DrawString(_debugFont, _errString, _textPos, Color.LimeGreen);
 			
-			_spriteBatch.DrawString(_DebugFont, _topString, new Vector2(_topRect.X + 2, _topRect.Y + 2), Color.White);
+			_spriteBatch.DrawString(_debugFont, _topString, new Vector2(_topRect.X + 2, _topRect.Y + 2), Color.White);
 			_spriteBatch.End();
 
 			base.Draw(pTime);
@@ -57,14 +57,14 @@ namespace Simian.Core
 		{
 			_spriteBatch = new SpriteBatch(GraphicsDevice);
 
-			_DebugFont = Content.Load<SpriteFont>("debugFont");
+			_debugFont = Content.Load<SpriteFont>("debugFont");
 			// Header box sits inside the title-safe area with a 4 pixel margin and is as tall as
 			// the measured header text plus 4.
 			_topRectB = new Rectangle(
 				GraphicsDevice.Viewport.TitleSafeArea.X + 4,
 				GraphicsDevice.Viewport.TitleSafeArea.Y + 4,
 				GraphicsDevice.Viewport.TitleSafeArea.Width - 8,
-				(int)_DebugFont.MeasureString(_topString).Y + 4);
+				(int)_debugFont.MeasureString(_topString).Y + 4);
 			_topRect = new Rectangle(
 				_topRectB.X + 1,
 				_topRectB.Y + 1,
@@ -75,7 +75,7 @@ namespace Simian.Core
 			_textPos = new Vector2(
 				GraphicsDevice.Viewport.TitleSafeArea.X,
 				_topRect.Bottom + 16);
-			_errSize = _DebugFont.MeasureString(_errString);
+			_errSize = _debugFont.MeasureString(_errString);
 
 		}
 
@@ -107,7 +107,7 @@ namespace Simian.Core
 					if (_debugSize > 6)
 						_debugSize = 6;
 					_lastTime = pTime.TotalGameTime.TotalMilliseconds;
-					_errSize = _DebugFont.MeasureString(_errString);
+					_errSize = _debugFont.MeasureString(_errString);
 				}
 				if (
 					GamePad.GetState(PlayerIndex.One).Buttons.B == ButtonState.Pressed ||
@@ -119,22 +119,22 @@ namespace Simian.Core
 					if (_debugSize < 0)
 						_debugSize = 0;
 					_lastTime = pTime.TotalGameTime.TotalMilliseconds;
-					_errSize = _DebugFont.MeasureString(_errString);
+					_errSize = _debugFont.MeasureString(_errString);
 				}
 			}
 			
-			Vector2 temp = Vector2.Zero;
-			temp.X = GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X +
+			Vector2 movement = Vector2.Zero;
+			movement.X = GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X +
 						GamePad.GetState(PlayerIndex.Two).ThumbSticks.Left.X +
 						GamePad.GetState(PlayerIndex.Three).ThumbSticks.Left.X +
 						GamePad.GetState(PlayerIndex.Four).ThumbSticks.Left.X;
 			// Stick Y is positive upward while screen Y grows downward, so the sum is negated.
-			temp.Y = 0 - (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y +
+			movement.Y = 0 - (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y +
 						GamePad.GetState(PlayerIndex.Two).ThumbSticks.Left.Y +
 						GamePad.GetState(PlayerIndex.Three).ThumbSticks.Left.Y +
 						GamePad.GetState(PlayerIndex.Four).ThumbSticks.Left.Y);
 			// All four sticks add up, so at full tilt one pad moves the text 4 pixels per frame.
-			_textPos += temp * 4;
+			_textPos += movement * 4;
 			// Clamps keep at least part of the text on screen: its left/top edge stays at or
 			// before the middle of the safe area, and its right/bottom edge stays past it.
 			if (_textPos.X > GraphicsDevice.Viewport.TitleSafeArea.Width / 2)
