@@ -28,7 +28,7 @@ namespace Brimstone
 
         public static ushort CalculateHealingAmount(IEntity healer, IEntity target, int playerCount)
         {
-            float healingamt = _random.Next((int)healer.GetStatisticTotal(Statistic.MagicalDamageLow), healer.GetStatisticTotal(Statistic.MagicalDamageHigh) + 1);
+            float healingamt = _random.Next(healer.GetStatisticTotal(Statistic.MagicalDamageLow), healer.GetStatisticTotal(Statistic.MagicalDamageHigh) + 1);
             // Adding 1 keeps healing at least 1 even when both bounds are zero.
             return (ushort)(healingamt + 1);
         }
@@ -54,7 +54,7 @@ namespace Brimstone
         private static ushort CalculateDamage(IEntity attacker, IEntity target, int playerCount, 
             Statistic lowDamageStatistic, Statistic highDamageStatistic, Statistic resistStatistic)
         {
-            float damagetable = (float)_random.Next((int)attacker.GetStatisticTotal(lowDamageStatistic), attacker.GetStatisticTotal(highDamageStatistic) + 1);
+            float damagetable = _random.Next(attacker.GetStatisticTotal(lowDamageStatistic), attacker.GetStatisticTotal(highDamageStatistic) + 1);
 
             if (attacker.IsCreature)
             {
