@@ -179,7 +179,7 @@ namespace Brimstone
             if (animationAreaIndex >= _maxAnimationAreas) return;
 
             CurrentAnimation = animationAreaIndex;
-            _frameInterval = (1.0 / (double)framesPerSecond);
+            _frameInterval = (1.0 / framesPerSecond);
             CurrentFrame = -1;
             _animationType = animationType;
             _nextFrameTime = 0;
