@@ -64,7 +64,7 @@ namespace Brimstone.GameStates
             {
                 Vector2 titleSize = _font.MeasureString(Title);
                 Vector2 position = new Vector2(BrimstoneGame.SingletonReference.Renderer.CentreScreen.X - (titleSize.X / 2),
-                    (float)_game.Renderer.TitleSafeArea.Y);
+                    _game.Renderer.TitleSafeArea.Y);
 
                 SpriteBatchExtension.DrawBorderedText(_game.Renderer.AlphaBlendSpriteBatch, _font, Title, position,
                     BrimstoneConstants.PanelHeaderTextInternalColor, BrimstoneConstants.PanelHeaderTextBorderColor,
@@ -79,7 +79,7 @@ namespace Brimstone.GameStates
 
                 // The prompt is anchored to the bottom-right corner of the title-safe area. The
                 // text width plus 60 pixels of space for the button icon is subtracted.
-                Vector2 position = new Vector2(safe.Right, (float)_game.Renderer.TitleSafeArea.Bottom) - new Vector2(size.X + 60, size.Y / 2);
+                Vector2 position = new Vector2(safe.Right, _game.Renderer.TitleSafeArea.Bottom) - new Vector2(size.X + 60, size.Y / 2);
 
                 // The first 64x64 cell of the hud set is drawn as this prompt's button icon. It is
                 // centred on its 32,32 origin.
@@ -96,7 +96,7 @@ namespace Brimstone.GameStates
                 size = _game.Renderer.DefaultFont.MeasureString(b) + (size.X > 0 ? new Vector2(size.X + 96, 0) : Vector2.Zero);
                 Rectangle safe = _game.Renderer.TitleSafeArea;
 
-                Vector2 position = new Vector2(safe.Right, (float)_game.Renderer.TitleSafeArea.Bottom) - new Vector2(size.X + 60, size.Y / 2);
+                Vector2 position = new Vector2(safe.Right, _game.Renderer.TitleSafeArea.Bottom) - new Vector2(size.X + 60, size.Y / 2);
 
                 // The second 64x64 cell of the hud set supplies B's button icon.
                 _game.Renderer.RenderTextureAlphaBlend(_buttonTexture, position, new Rectangle(64, 0, 64, 64), Color.White, 0, new Vector2(32, 32), BrimstoneConstants.PanelButtonScale, SpriteEffects.None, Vector2.Zero);

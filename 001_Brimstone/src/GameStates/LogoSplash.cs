@@ -61,7 +61,7 @@ namespace Brimstone.GameStates
             
             // The overlay colour and alpha are clamped to 0..255. The raw value ranges from about
             // -800 up to 510.
-            int colour = (int)MathHelper.Clamp((float)_alphaValue, 0f, 255f);
+            int colour = (int)MathHelper.Clamp(_alphaValue, 0f, 255f);
             // The overlay covers a fixed 1280x720 region.
             _game.Renderer.RenderRectangle(new Rectangle(0, 0, 1280, 720), 0, new Color(colour, colour, colour, colour), Color.Black);
             

@@ -56,7 +56,7 @@ namespace Brimstone.GameStates
          }
 
          _sprite.Update(time);
-         _sprite.Render(time, _game.Renderer.CentreScreen + new Vector2(0, 36), new Vector2(32, 32), 0f, Vector2.One, Color.White, new Vector2?(Vector2.Zero));
+         _sprite.Render(time, _game.Renderer.CentreScreen + new Vector2(0, 36), new Vector2(32, 32), 0f, Vector2.One, Color.White, Vector2.Zero);
 
          // Fading
          int fade = (int)Math.Max(0f, Math.Min(255f, _alphaValue));
