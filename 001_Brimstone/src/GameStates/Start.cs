@@ -46,11 +46,11 @@ namespace Brimstone.GameStates
 
             for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; ++i)
             {
-                bool NewButtonPressed =
+                bool newButtonPressed =
                     GamePadHelper.Pressed(i, Buttons.Start) ||
                     GamePadHelper.Pressed(i, Buttons.A);
 
-                if (!NewButtonPressed)
+                if (!newButtonPressed)
                 {
                     continue;
                 }
