@@ -28,6 +28,6 @@ namespace Brimstone
         /// <summary>
         /// Area indices must match those set through SetAnimationArea.
         /// </summary>
-        void SetAnimation(int animationAreaIndex, byte FramesPerSecond, AnimationType animationType);
+        void SetAnimation(int animationAreaIndex, byte framesPerSecond, AnimationType animationType);
     }
 }
