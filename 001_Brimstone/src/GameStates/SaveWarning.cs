@@ -49,7 +49,7 @@ namespace Brimstone.GameStates
          _game.Renderer.DefaultRenderOffset = Vector2.Zero;
          _game.Renderer.BeginRender();
 
-         var warningLines = ("This game saves and loads data automatically at certain points\nPlease do not switch off the console when the below icon is visible").Split('\n');
+         var warningLines = BrimstoneStrings.MessageSaveWarning.Split('\n');
          for (int i = 0; i < warningLines.Count(); i++)
          {
             _game.Renderer.RenderText(warningLines[i], _game.Renderer.CentreScreen - new Vector2(_game.Renderer.DefaultFont.MeasureString(warningLines[i]).X/2, (90 - (warningLines.Count() - i) * 25)), Color.White, Vector2.Zero);
