@@ -135,11 +135,11 @@ namespace Brimstone
 			{
 				// The slot number is part of the file name, so each character slot keeps its own
 				// save; ActivePlayerEntity and SaveDevice must both be set before this is called.
-				SaveDevice.SaveAsync( "Brimstone", "BrimstoneSaveSlot" + ActiveSaveSlot, ActivePlayerEntity.WriteToStream );
+				SaveDevice.SaveAsync( BrimstoneConstants.ContainerName, BrimstoneConstants.SaveSlotPrefix + ActiveSaveSlot, ActivePlayerEntity.WriteToStream );
 			}
 			else
 			{
-				SaveDevice.Save( "Brimstone", "BrimstoneSaveSlot" + ActiveSaveSlot, ActivePlayerEntity.WriteToStream );
+				SaveDevice.Save( BrimstoneConstants.ContainerName, BrimstoneConstants.SaveSlotPrefix + ActiveSaveSlot, ActivePlayerEntity.WriteToStream );
 			}
         }
 
