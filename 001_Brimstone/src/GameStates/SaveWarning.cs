@@ -49,14 +49,14 @@ namespace Brimstone.GameStates
          _game.Renderer.DefaultRenderOffset = Vector2.Zero;
          _game.Renderer.BeginRender();
 
-         var warningLines = ("This game saves and loads data automatically at certain points\nPlease do not switch off the console when the below icon is visible").Split('\n');
+         var warningLines = BrimstoneStrings.MessageSaveWarning.Split('\n');
          for (int i = 0; i < warningLines.Count(); i++)
          {
             _game.Renderer.RenderText(warningLines[i], _game.Renderer.CentreScreen - new Vector2(_game.Renderer.DefaultFont.MeasureString(warningLines[i]).X/2, (90 - (warningLines.Count() - i) * 25)), Color.White, Vector2.Zero);
          }
 
          _sprite.Update(time);
-         _sprite.Render(time, _game.Renderer.CentreScreen + new Vector2(0, 36), new Vector2(32, 32), 0f, Vector2.One, Color.White, new Vector2?(Vector2.Zero));
+         _sprite.Render(time, _game.Renderer.CentreScreen + new Vector2(0, 36), new Vector2(32, 32), 0f, Vector2.One, Color.White, Vector2.Zero);
 
          // Fading
          int fade = (int)Math.Max(0f, Math.Min(255f, _alphaValue));
