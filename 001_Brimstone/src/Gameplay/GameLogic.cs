@@ -432,7 +432,7 @@ namespace Brimstone.Gameplay
 					{
 						IPlayerEntity local = gamer.Tag as IPlayerEntity;
 						if (local != null && local.AreaID != null &&
-							SingletonReference.AreaManager.AreaDirectAccessArray[(int)(Byte)local.AreaID] !=
+							SingletonReference.AreaManager.AreaDirectAccessArray[(Byte)local.AreaID] !=
 							null)
 							local.RenderAssociatedView(time);
 					}
@@ -512,7 +512,7 @@ namespace Brimstone.Gameplay
 
 		private void CreateAreas()
 		{
-			Byte areaIndex = (Byte)1;
+			Byte areaIndex = 1;
 			this.AreaManager.CreateAreaFromNew("City Reliquary", 0,
 				new StartAreaRoomGenerator(),
 				new StartAreaEntityGenerator());
@@ -611,8 +611,8 @@ namespace Brimstone.Gameplay
 			{
 				IPlayerEntity player = gamer.Tag as IPlayerEntity;
 				if (player != null && player.AreaID != null &&
-					this.AreaManager.AreaDirectAccessArray[(int)(Byte)player.AreaID] != null)
-					this.AreaManager.AreaDirectAccessArray[(int)(Byte)player.AreaID].AddEntity(player);
+					this.AreaManager.AreaDirectAccessArray[(Byte)player.AreaID] != null)
+					this.AreaManager.AreaDirectAccessArray[(Byte)player.AreaID].AddEntity(player);
 				else if (player != null && gamer.IsLocal)
 					this.AreaManager.AreaDirectAccessArray[0].AddEntity(player, Vector2.Zero);
 			}

@@ -90,7 +90,7 @@ namespace Brimstone.Gameplay
         /// </summary>
         private int CalculateLeveledModifier(int level)
         {
-            return (int)((float)_baseModifier * (float)level * 0.8f);
+            return (int)((float)_baseModifier * level * 0.8f);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Brimstone.Gameplay
         /// </summary>
         private int CalculateLeveledRequirement(int level)
         {
-            return (int)(_baseRequirement * ((float)level * 1.1f));
+            return (int)(_baseRequirement * (level * 1.1f));
 
         }
 

@@ -21,7 +21,7 @@ namespace Brimstone.Gameplay
         public void ApplyEffect(IEntity targetEntity)
         {
             // Adds half of the base toughness, truncated. For example, base 15 gives +7.
-            targetEntity.AddStatisticEffect(Statistic.Toughness, (int)((float)targetEntity.GetStatisticBase(Statistic.Toughness) * 0.5f));
+            targetEntity.AddStatisticEffect(Statistic.Toughness, (int)(targetEntity.GetStatisticBase(Statistic.Toughness) * 0.5f));
         }
     }
 }
