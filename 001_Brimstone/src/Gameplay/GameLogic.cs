@@ -271,7 +271,7 @@ namespace Brimstone.Gameplay
 						mySelf.ReceiveData(_packetReader, out senderGamer);
 						bool success = true;
 						if (!senderGamer.IsLocal)
-							while (_packetReader.Position < _packetReader.Length && success != false)
+							while (_packetReader.Position < _packetReader.Length && success)
 								success = HandleNetworkPacket(senderGamer, _packetReader);
 					}
 					catch
