@@ -370,7 +370,7 @@ namespace Brimstone.Gameplay
 			switch (dataGroup)
 			{
 				case NetworkDataGroup.Logic:
-					if ((Byte)dataType == 0 && sender.IsHost)
+					if (dataType == NetworkDataType.GameStateSnapshot && sender.IsHost)
 					{
 						GenerateGameWorldFromPacket(reader);
 						return true;
