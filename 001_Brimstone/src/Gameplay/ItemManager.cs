@@ -240,80 +240,80 @@ namespace Brimstone.Gameplay
 
             _weaponCoreEnd = _itemCoreCount;
 
-            ItemType armor = ItemType.Armor;
+            ItemType itemType = ItemType.Armor;
 
             _armorCoreStart = _itemCoreCount;
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Platemail", armor, Statistic.Strength,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Platemail", itemType, Statistic.Strength,
                 2.5f, ResistType.Physical, 100f, 8f);
             _startItemIDs.Add(_itemCoreCount);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Cuirass", armor, Statistic.Dexterity,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Cuirass", itemType, Statistic.Dexterity,
                 2.5f, ResistType.Physical, 50f, 16f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Robe", armor, Statistic.Magic, 2.5f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Robe", itemType, Statistic.Magic, 2.5f,
                 ResistType.Magical, 50f, 4f);
 
             _armorCoreEnd = _itemCoreCount;
 
-            armor = ItemType.Helm;
+            itemType = ItemType.Helm;
 
             _helmCoreStart = _itemCoreCount;
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Hood", armor, Statistic.Magic, 1.7f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Hood", itemType, Statistic.Magic, 1.7f,
                 ResistType.Magical, 3f, 4f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Headband", armor, Statistic.Magic, 1.9f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Headband", itemType, Statistic.Magic, 1.9f,
                 ResistType.Magical, 5f, 1.6f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Cap", armor, Statistic.Dexterity, 1.7f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Cap", itemType, Statistic.Dexterity, 1.7f,
                 ResistType.Physical, 2f, 4f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Sallet", armor, Statistic.Strength, 1.7f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Sallet", itemType, Statistic.Strength, 1.7f,
                 ResistType.Physical, 4f, 2f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Hounskull", armor, Statistic.Strength, 1.9f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Hounskull", itemType, Statistic.Strength, 1.9f,
                 ResistType.Physical, 5f, 2.4f);
 
             _helmCoreEnd = _itemCoreCount;
 
-            armor = ItemType.OffHand;
+            itemType = ItemType.OffHand;
 
             _offHandCoreStart = _itemCoreCount;
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Tome", armor, Statistic.Magic, 1.7f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Tome", itemType, Statistic.Magic, 1.7f,
                 ResistType.Magical, 4f, 1.6f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Buckler", armor, Statistic.Strength, 1.7f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Buckler", itemType, Statistic.Strength, 1.7f,
                 ResistType.Physical, 2f, 4f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Kiteshield", armor, Statistic.Strength, 1.9f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Kiteshield", itemType, Statistic.Strength, 1.9f,
                 ResistType.Physical, 3f, 4.8f);
 
             _offHandCoreEnd = _itemCoreCount;
 
-            armor = ItemType.Boots;
+            itemType = ItemType.Boots;
 
             _bootsCoreStart = _itemCoreCount;
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Slippers", armor, Statistic.Magic, 1.7f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Slippers", itemType, Statistic.Magic, 1.7f,
                 ResistType.Magical, 2f, 3.2f);
             _startItemIDs.Add(_itemCoreCount);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Boots", armor, Statistic.Dexterity, 2f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Boots", itemType, Statistic.Dexterity, 2f,
                 ResistType.Physical, 3f, 2f);
 
-            ItemCores[_itemCoreCount++] = new ItemArmorCore("Sabatons", armor, Statistic.Strength, 2f,
+            ItemCores[_itemCoreCount++] = new ItemArmorCore("Sabatons", itemType, Statistic.Strength, 2f,
                 ResistType.Physical, 5f, 1.2f);
 
             _bootsCoreEnd = _itemCoreCount;
 
-            armor = ItemType.Amulet;
+            itemType = ItemType.Amulet;
 
             _amuletCoreStart = _itemCoreCount;
 
-            ItemCores[_itemCoreCount++] = new ItemCharmCore("Charm", armor);
-            ItemCores[_itemCoreCount++] = new ItemCharmCore("Talisman", armor);
+            ItemCores[_itemCoreCount++] = new ItemCharmCore("Charm", itemType);
+            ItemCores[_itemCoreCount++] = new ItemCharmCore("Talisman", itemType);
 
             _amuletCoreEnd = _itemCoreCount;
 
@@ -475,13 +475,13 @@ namespace Brimstone.Gameplay
             // is added.
             List<IItem> loot = CreateLoot(level, 1, 4, 80, false);
             ushort coreId = (ushort)(_midBossItemStart + BrimstoneGame.SingletonReference.Random.Next(_midBossItemEnd - _midBossItemStart));
-            Item endgameItem = new Item(level, ItemRarity.Named, (ushort)this._midBossEffect, coreId, null);
-            endgameItem.IsIdentified = true;
-            endgameItem.Initialize();
+            Item midBossItem = new Item(level, ItemRarity.Named, (ushort)this._midBossEffect, coreId, null);
+            midBossItem.IsIdentified = true;
+            midBossItem.Initialize();
 
             // The named item is inserted at an index from 0 to Count - 1, which hides it among the
             // other drops.
-            loot.Insert(BrimstoneGame.SingletonReference.Random.Next(loot.Count), endgameItem);
+            loot.Insert(BrimstoneGame.SingletonReference.Random.Next(loot.Count), midBossItem);
 
             return loot;
         }
@@ -708,7 +708,7 @@ namespace Brimstone.Gameplay
         private IItem GenerateItem(byte level, int rangeStart, int rangeEnd, int prefixChance,
             int suffixChance)
         {
-            ushort item = (ushort)BrimstoneGame.SingletonReference.Random.Next(rangeStart, rangeEnd);
+            ushort coreId = (ushort)BrimstoneGame.SingletonReference.Random.Next(rangeStart, rangeEnd);
             ushort? prefix = null;
             ushort? suffix = null;
 
@@ -717,7 +717,7 @@ namespace Brimstone.Gameplay
                 // Only weapons can get the patch prefixes. The roll runs from 0 to 14 (9 base
                 // prefixes, 2 patch prefixes and 4 extra), and rolls of 9 and up (6 in 15) take a
                 // patch prefix.
-                if (ItemCores[item].ItemType == ItemType.Weapon
+                if (ItemCores[coreId].ItemType == ItemType.Weapon
                         && BrimstoneGame.SingletonReference.Random.Next((this._prefixEffectEnd - this._prefixEffectStart) +
                         (this._patch1PrefixEffectEnd - this._patch1PrefixEffectStart) + 4)
                             >= (this._prefixEffectEnd - this._prefixEffectStart))
@@ -752,7 +752,7 @@ namespace Brimstone.Gameplay
                 rarity += 1;
             }
 
-            Item generated = new Item(level, rarity, prefix, item, suffix);
+            Item generated = new Item(level, rarity, prefix, coreId, suffix);
             generated.Initialize();
 
             return generated;
