@@ -622,13 +622,10 @@ namespace Brimstone.Gameplay
         public IItem CreateScroll(byte level, int effectChance)
         {
             ushort scrollCore = (ushort)this._scrollCore;
-            ushort scrollEffect = 0;
 
-            {
-                // Picks any scroll effect with equal chance: the three heals, Return, Knowing and
-                // Purity. The roll is one of six.
-                scrollEffect = (ushort)BrimstoneGame.SingletonReference.Random.Next(this._scrollEffectStart, this._scrollEffectEnd);
-            }
+            // Picks any scroll effect with equal chance: the three heals, Return, Knowing and
+            // Purity. The roll is one of six.
+            ushort scrollEffect = (ushort)BrimstoneGame.SingletonReference.Random.Next(this._scrollEffectStart, this._scrollEffectEnd);
 
             Item item = new Item(level, ItemRarity.Common, null, scrollCore, scrollEffect);
             item.IsIdentified = true;
