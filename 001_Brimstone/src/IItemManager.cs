@@ -62,66 +62,66 @@ namespace Brimstone
         /// <param name="level">Maximum level of items generated - minimum is always 1</param>
         /// <param name="minimumItems">This amount of items will always be generated at a minimum</param>
         /// <param name="maximumItems">This amount of items will be safely above the amount of items a unit is allowed to carry (usually 6)</param>
-        /// <param name="EffectChance">For weapons and armors only, the chance between 0 and 1 that a such an item will have an extra effect other than direct statistic increases</param>
+        /// <param name="effectChance">For weapons and armors only, the chance between 0 and 1 that a such an item will have an extra effect other than direct statistic increases</param>
         /// <param name="allowCursed">Because this is used in the story mode, there should be a testable way to disbar this outside of the end game</param>
         /// <returns>Items generated from the source</returns>
-        List<IItem> CreateLoot(byte level, byte minimumItems, byte maximumItems, int EffectChance, bool allowCursed);
+        List<IItem> CreateLoot(byte level, byte minimumItems, byte maximumItems, int effectChance, bool allowCursed);
 
         /// <summary>
         /// General use scroll - such as healing or magic equalisation
         /// </summary>
         /// <param name="level">Quality of the effect - will use low value normally</param>
-        /// <param name="EffectChance">Chance between 0 and 1 that an extra effect might be applied - with weaker use events like trap loot</param>
+        /// <param name="effectChance">Chance between 0 and 1 that an extra effect might be applied - with weaker use events like trap loot</param>
         /// <returns>Item to be used</returns>
-        IItem CreateScroll(byte level, int EffectChance);
+        IItem CreateScroll(byte level, int effectChance);
 
         /// <summary>
         /// Create the equippable item that the player holds in the right hand
         /// </summary>
         /// <param name="level">Quality of the item generated</param>
-        /// <param name="EffectChance">Chance between 0 and 1 that an extra effect will be applied</param>
+        /// <param name="effectChance">Chance between 0 and 1 that an extra effect will be applied</param>
         /// <returns></returns>
-        IItem CreateWeapon(byte level, int EffectChance);
+        IItem CreateWeapon(byte level, int effectChance);
 
         /// <summary>
         /// Item that primarily affects resistance
         /// </summary>
         /// <param name="level">Quality of the item generated</param>
-        /// <param name="EffectChance">Chance between 0 and 1 that an extra effect will be applied</param>
+        /// <param name="effectChance">Chance between 0 and 1 that an extra effect will be applied</param>
         /// <returns></returns>
-        IItem CreateArmor(byte level, int EffectChance);
+        IItem CreateArmor(byte level, int effectChance);
 
         /// <summary>
         /// Shield item or spellbook item affecting spell or melee attack accuracy 
         /// </summary>
         /// <param name="level">Quality of the item generated</param>
-        /// <param name="EffectChance">Chance between 0 and 1 that an extra effect will be applied</param>
+        /// <param name="effectChance">Chance between 0 and 1 that an extra effect will be applied</param>
         /// <returns></returns>
-        IItem CreateOffHand(byte level, int EffectChance);
+        IItem CreateOffHand(byte level, int effectChance);
 
         /// <summary>
         /// Item worn that extends speed statistics, but that does make the player an easier target
         /// </summary>
         /// <param name="level">Quality of the item generated</param>
-        /// <param name="EffectChance">Chance between 0 and 1 that an extra effect will be applied</param>
+        /// <param name="effectChance">Chance between 0 and 1 that an extra effect will be applied</param>
         /// <returns></returns>
-        IItem CreateHelm(byte level, int EffectChance);
+        IItem CreateHelm(byte level, int effectChance);
 
         /// <summary>
         /// Item worn that extends dexterity and magic, which works well with helms and weapons.  The most varied effects (such as poison and magic resistance)
         /// </summary>
         /// <param name="level">Quality of the item generated</param>
-        /// <param name="EffectChance">Chance between 0 and 1 that an extra effect will be applied</param>
+        /// <param name="effectChance">Chance between 0 and 1 that an extra effect will be applied</param>
         /// <returns></returns>
-        IItem CreateAmulet(byte level, int EffectChance);
+        IItem CreateAmulet(byte level, int effectChance);
 
         /// <summary>
         /// Item worn that effects moveseped and still has a little bit of a smattering of extra effects
         /// </summary>
         /// <param name="level">Quality of the item generated</param>
-        /// <param name="EffectChance">Chance between 0 and 1 that an extra effect will be applied</param>
+        /// <param name="effectChance">Chance between 0 and 1 that an extra effect will be applied</param>
         /// <returns></returns>
-        IItem CreateBoots(byte level, int EffectChance);
+        IItem CreateBoots(byte level, int effectChance);
 
         /// <summary>
         /// Item that just gives the player a small amount of healing - restoring a chunk of their inventory space when consumed

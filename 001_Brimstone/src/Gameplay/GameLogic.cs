@@ -317,8 +317,8 @@ namespace Brimstone.Gameplay
 			if ((Byte)dataGroup * (Byte)dataType >= 256)
 				throw new Exception("DataGroup or DataType granularity will be lost during network transfer");
 			int header = 0;
-			SimianUtils.ArithmeticEncode(ref header, 3, (Byte)dataGroup);
-			SimianUtils.ArithmeticEncode(ref header, 11, (Byte)dataType);
+			SimianUtils.ArithmeticEncode(ref header, (int)NetworkDataGroup.MAXVALUE, (Byte)dataGroup);
+			SimianUtils.ArithmeticEncode(ref header, (int)NetworkDataType.MAXVALUE, (Byte)dataType);
 			if (recipient != null)
 			{ // send directly to the person specified
 				_packetWriter.Write((Byte)header);
@@ -365,8 +365,8 @@ namespace Brimstone.Gameplay
 		private bool HandleNetworkPacket(NetworkGamer sender, PacketReader reader)
 		{
 			int header = reader.ReadByte();
-			NetworkDataType dataType = (NetworkDataType)(Byte)SimianUtils.ArithmeticDecode(ref header, 11);
-			NetworkDataGroup dataGroup = (NetworkDataGroup)(Byte)SimianUtils.ArithmeticDecode(ref header, 3);
+			NetworkDataType dataType = (NetworkDataType)SimianUtils.ArithmeticDecode(ref header, (int)NetworkDataType.MAXVALUE);
+			NetworkDataGroup dataGroup = (NetworkDataGroup)SimianUtils.ArithmeticDecode(ref header, (int)NetworkDataGroup.MAXVALUE);
 			switch (dataGroup)
 			{
 				case NetworkDataGroup.Logic:

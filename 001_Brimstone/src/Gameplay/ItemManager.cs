@@ -645,7 +645,7 @@ namespace Brimstone.Gameplay
             return item;
         }
 
-        public IItem CreateWeapon(byte level, int EffectChance)
+        public IItem CreateWeapon(byte level, int effectChance)
         {
             // Roll from 0 to 9 across 6 base cores, 2 patch cores and 2 extra. Rolls of 6 and up
             // (4 in 10) pick the patch range, and the core is then picked within that range.
@@ -653,17 +653,17 @@ namespace Brimstone.Gameplay
                     + (_patch1WeaponCoreEnd - _patch1WeaponCoreStart)) + 2)
                             >= (_weaponCoreEnd - _weaponCoreStart))
             {
-                return GenerateItem(level, _patch1WeaponCoreStart, _patch1WeaponCoreEnd, EffectChance);
+                return GenerateItem(level, _patch1WeaponCoreStart, _patch1WeaponCoreEnd, effectChance);
             }
-            return GenerateItem(level, _weaponCoreStart, _weaponCoreEnd, EffectChance);
+            return GenerateItem(level, _weaponCoreStart, _weaponCoreEnd, effectChance);
         }
 
-        public IItem CreateArmor(byte level, int EffectChance)
+        public IItem CreateArmor(byte level, int effectChance)
         {
-            return GenerateItem(level, _armorCoreStart, _armorCoreEnd, EffectChance);
+            return GenerateItem(level, _armorCoreStart, _armorCoreEnd, effectChance);
         }
 
-        public IItem CreateOffHand(byte level, int EffectChance)
+        public IItem CreateOffHand(byte level, int effectChance)
         {
             // Roll from 0 to 5 across 3 base cores, 1 patch core and 2 extra. Rolls of 3 and up
             // (half the time) pick the patch off-hand.
@@ -671,26 +671,26 @@ namespace Brimstone.Gameplay
                     + (_patch1offHandCoreEnd - _patch1offHandCoreStart)) + 2)
                             >= (_offHandCoreEnd - _offHandCoreStart))
             {
-                return GenerateItem(level, _patch1offHandCoreStart, _patch1offHandCoreEnd, EffectChance);
+                return GenerateItem(level, _patch1offHandCoreStart, _patch1offHandCoreEnd, effectChance);
             }
-            return GenerateItem(level, _offHandCoreStart, _offHandCoreEnd, EffectChance);
+            return GenerateItem(level, _offHandCoreStart, _offHandCoreEnd, effectChance);
         }
 
-        public IItem CreateHelm(byte level, int EffectChance)
+        public IItem CreateHelm(byte level, int effectChance)
         {
-            return GenerateItem(level, _helmCoreStart, _helmCoreEnd, EffectChance);
+            return GenerateItem(level, _helmCoreStart, _helmCoreEnd, effectChance);
         }
 
-        public IItem CreateAmulet(byte level, int EffectChance)
+        public IItem CreateAmulet(byte level, int effectChance)
         {
             // Amulets always get a suffix, a stat suffix, whatever the effect chance. Their prefix
             // still uses the given chance.
-            return GenerateItem(level, _amuletCoreStart, _amuletCoreEnd, EffectChance, 100);
+            return GenerateItem(level, _amuletCoreStart, _amuletCoreEnd, effectChance, 100);
         }
 
-        public IItem CreateBoots(byte level, int EffectChance)
+        public IItem CreateBoots(byte level, int effectChance)
         {
-            return GenerateItem(level, _bootsCoreStart, _bootsCoreEnd, EffectChance);
+            return GenerateItem(level, _bootsCoreStart, _bootsCoreEnd, effectChance);
         }
 
         private IItem GenerateItem(byte level, int rangeStart, int rangeEnd, int effectChance)
