@@ -195,7 +195,7 @@ namespace Brimstone.Gameplay
 
 
 			//Get the position of the chest sprite
-			int yPos = 2 * ( GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[ (int)AreaID.Value ].ID - 1 );
+			int yPos = 2 * ( GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[ AreaID.Value ].ID - 1 );
 			// Each area ID picks a sprite two cells apart, for example ID 3 gives yPos 4; from 10
 			// up the index wraps to the next row, so ID 7 gives yPos 2 and xPos 13.
 			int xPos = 12;

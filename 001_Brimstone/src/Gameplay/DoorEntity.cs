@@ -218,7 +218,7 @@ namespace Brimstone.Gameplay
                     this.TargetPosition = _closedPosition + (new Vector2(direction, 1) * _positionOffset);
                 }
 
-                this.TargetRotation = _closedRotation + ((float)direction * MathHelper.ToRadians(90));
+                this.TargetRotation = _closedRotation + (direction * MathHelper.ToRadians(90));
             }
 
             // Position and rotation snap at once, with no animation.

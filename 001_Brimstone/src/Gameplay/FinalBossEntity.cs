@@ -62,14 +62,14 @@ namespace Brimstone.Gameplay
             // on game time already being past 10 seconds.
             if (_nextCast < StandardNextCast)
             {
-                _nextCast = (double)time.TotalGameTime.TotalSeconds + StandardCastMinTime + (double)BrimstoneGame.SingletonReference.Random.Next((int)StandardCastMaxTime);
+                _nextCast = time.TotalGameTime.TotalSeconds + StandardCastMinTime + BrimstoneGame.SingletonReference.Random.Next((int)StandardCastMaxTime);
             }
-            if ((double)time.TotalGameTime.TotalSeconds > _nextCast)
+            if (time.TotalGameTime.TotalSeconds > _nextCast)
             {
                 AttackMode = CreatureEntity.AttackType.ProjectileMagical;
                 // The following cast comes 2 + Random.Next(2) seconds later, that is 2 to 3
                 // seconds.
-                _nextCast = (double)time.TotalGameTime.TotalSeconds + StandardAttackMinTime + (double)BrimstoneGame.SingletonReference.Random.Next((int)StandardAttackMaxTime);
+                _nextCast = time.TotalGameTime.TotalSeconds + StandardAttackMinTime + BrimstoneGame.SingletonReference.Random.Next((int)StandardAttackMaxTime);
             }
             base.Think(time);
         }

@@ -22,8 +22,8 @@ namespace Brimstone.Gameplay
          this.Name = "Wretch";
          this.AlwaysOnBottom = true;
 
-         this.SetStatisticBase(Statistic.MoveSpeed, (ushort)180);
-         this.SetStatisticBase(Statistic.AttackSpeed, (ushort)80);
+         this.SetStatisticBase(Statistic.MoveSpeed, 180);
+         this.SetStatisticBase(Statistic.AttackSpeed, 80);
          this.SetStatisticBase(Statistic.Strength, (ushort)level);
          // Dexterity grows three times as fast as the other level-scaled stats.
          this.SetStatisticBase(Statistic.Dexterity, (ushort)(level * 3));

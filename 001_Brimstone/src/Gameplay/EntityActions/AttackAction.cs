@@ -53,7 +53,7 @@ namespace Brimstone.Gameplay.EntityActions
             if (!this.Owner.IsDead)
             {
                 //  Set the owners swing speed with our calculated value
-                byte swingSpeed = (byte)((float)this.Owner.GetStatisticTotal(Statistic.AttackSpeed)
+                byte swingSpeed = (byte)(this.Owner.GetStatisticTotal(Statistic.AttackSpeed)
                     * BrimstoneGameRules.CalculateFreezePercentage(this.Owner)
                     / 30f * (this.Owner as IAnimatedSprite).GetAnimationArea((int)EntityAnimationKeys.Attack)
                     .Width);
@@ -146,7 +146,7 @@ namespace Brimstone.Gameplay.EntityActions
         public override void ReadFromPacket(PacketReader reader)
         {
             bool hasTarget = reader.ReadByte() == 1;
-            Owner.TargetRotation = ((float)reader.ReadByte() * MathHelper.TwoPi) / 256f;
+            Owner.TargetRotation = (reader.ReadByte() * MathHelper.TwoPi) / 256f;
             if (hasTarget)
             {
                 ushort targetID = reader.ReadUInt16();

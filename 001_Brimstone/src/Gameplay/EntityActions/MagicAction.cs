@@ -108,7 +108,7 @@ namespace Brimstone.Gameplay.EntityActions
 
       public override void Render(GameTime time, RenderPass renderPass)
       {
-         if (renderPass == RenderPass.Effects && Owner.CurrentFrame >= (int)(Owner.FrameCount / 2))
+         if (renderPass == RenderPass.Effects && Owner.CurrentFrame >= Owner.FrameCount / 2)
          {
             _sprite.Render(time, Owner.Position, new Vector2(32, 166), Owner.Rotation, Vector2.One, Color.White);
          }
