@@ -224,10 +224,10 @@ namespace Brimstone.Gameplay
 			base.Update( time );
 
 			//Update name
-			bool EmptyChest = _contentGenerated && ( Items.Count <= 0 );
+			bool emptyChest = _contentGenerated && ( Items.Count <= 0 );
 			// The name changes only after the first search has generated contents and they have
 			// all been taken.
-			Name = EmptyChest ? "Empty Chest" : "Chest";
+			Name = emptyChest ? "Empty Chest" : "Chest";
 
 			//Update display
 			CurrentFrame = ( ( _containerState == ContainerState.Closed ) ? (byte)0 : (byte)1 );

@@ -36,15 +36,15 @@ namespace Brimstone.Gameplay
       public override void Initialize()
       {
          // Creatures with a modifier use frames 5 columns to the right on the sheet.
-         int yOffset = this.CreatureModifierID != null ? 5 : 0;
-         this.SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(yOffset, 8, 1, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(yOffset, 8, 3, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(yOffset, 9, 3, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(yOffset, 10, 5, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(yOffset, 11, 1, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(yOffset, 11, 5, 1));
+         int xOffset = this.CreatureModifierID != null ? 5 : 0;
+         this.SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(xOffset, 8, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(xOffset, 8, 3, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(xOffset, 9, 3, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(xOffset, 10, 5, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(xOffset, 11, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(xOffset, 11, 5, 1));
          // The dead frame is the last of the five resting frames, at column offset 4.
-         this.SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(yOffset + 4, 11, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(xOffset + 4, 11, 1, 1));
 
          base.Initialize();
       }

@@ -17,10 +17,10 @@ namespace Brimstone.Gameplay.EntityActions
         {
             IsFinished = false;
 
-            // The row height passed to SetAnimation is twice the width of animation area 1. The
+            // The frame rate passed to SetAnimation is twice the width of animation area 1. The
             // byte cast wraps any result above 255.
-            byte rowHeight = (byte)(((IAnimatedSprite)Owner).GetAnimationArea(1).Width * 2);
-            ((IAnimatedSprite)Owner).SetAnimation(1, rowHeight, AnimationType.LoopOneWay);
+            byte framesPerSecond = (byte)(((IAnimatedSprite)Owner).GetAnimationArea(1).Width * 2);
+            ((IAnimatedSprite)Owner).SetAnimation(1, framesPerSecond, AnimationType.LoopOneWay);
         }
 
         public override bool IsCritical
