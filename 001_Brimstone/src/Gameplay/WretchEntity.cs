@@ -53,9 +53,8 @@ namespace Brimstone.Gameplay
       {
          if (this.Behavior == CreatureEntity.BehaviorMode.Aggressive)
          {
-            var reactionTime = BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime;
             // Game time in seconds, so a dodge re-arms 3 seconds after the last one.
-            if (reactionTime.TotalSeconds > _nextDodgeAllowed)
+            if (BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime.TotalSeconds > _nextDodgeAllowed)
             {
                Behavior = BehaviorMode.Dodge;
                _nextDodgeAllowed = BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime.TotalSeconds + 3;
