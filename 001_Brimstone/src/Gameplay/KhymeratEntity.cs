@@ -44,16 +44,16 @@ namespace Brimstone.Gameplay
 
         public override void Initialize()
         {
-            // Modified creatures use the column block five cells to the right, so frame 6 lands at
-            // column 19 instead of 14.
+            // Modified creatures use the column block five cells to the right, so the Dead frame
+            // lands at column 19 instead of 14.
             var xOffset = 10 + (this.CreatureModifierID.HasValue ? 5 : 0);
-            SetAnimationArea(0, new Rectangle(xOffset, 7, 1, 1));
-            SetAnimationArea(1, new Rectangle(xOffset, 7, 3, 1));
-            SetAnimationArea(2, new Rectangle(xOffset, 8, 3, 1));
-            SetAnimationArea(3, new Rectangle(xOffset, 8, 5, 1));
-            SetAnimationArea(4, new Rectangle(xOffset, 9, 1, 1));
-            SetAnimationArea(5, new Rectangle(xOffset, 9, 5, 1));
-            SetAnimationArea(6, new Rectangle(xOffset + 4, 9, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(xOffset, 7, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(xOffset, 7, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(xOffset, 8, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(xOffset, 8, 5, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(xOffset, 9, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(xOffset, 9, 5, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(xOffset + 4, 9, 1, 1));
 
             base.Initialize();
         }

@@ -44,21 +44,21 @@ namespace Brimstone.Gameplay
             // animation rows.
             int startY = 4 + (CreatureModifierID.HasValue ? 3 : 0);
 
-            // Same slot layout as the other stationary creatures. Slots 2 and 3 share their
-            // frames, and slot 6 is the last frame of slot 5.
-            SetAnimationArea(0, new Rectangle(startX + 1, startY + 0, 1, 1));
+            // Same slot layout as the other stationary creatures. Attack and Cast share
+            // their frames, and Dead is the last frame of Dying.
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(startX + 1, startY + 0, 1, 1));
             
-            SetAnimationArea(1, new Rectangle(startX + 0, startY + 0, 4, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(startX + 0, startY + 0, 4, 1));
             
-            SetAnimationArea(2, new Rectangle(startX + 0, startY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(startX + 0, startY + 1, 3, 1));
             
-            SetAnimationArea(3, new Rectangle(startX + 0, startY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(startX + 0, startY + 1, 3, 1));
             
-            SetAnimationArea(4, new Rectangle(startX + 0, startY + 2, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(startX + 0, startY + 2, 1, 1));
             
-            SetAnimationArea(5, new Rectangle(startX + 0, startY + 2, 5, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(startX + 0, startY + 2, 5, 1));
             
-            SetAnimationArea(6, new Rectangle(startX + 4, startY + 2, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(startX + 4, startY + 2, 1, 1));
             
             base.Initialize();
         }

@@ -45,17 +45,17 @@ namespace Brimstone.Gameplay
             int firstFrame = 10 + (CreatureModifierID.HasValue ? 5 : 0);
 
             //Source texture is 144 x 160 - so our core ones are simple
-            SetAnimationArea(0, new Rectangle(firstFrame, 4, 3, 1));
-            // Indices 0 and 1 share one area, and so do 2 and 3, so each of those pairs plays
-            // identical frames.
-            SetAnimationArea(1, new Rectangle(firstFrame, 4, 3, 1));
-            SetAnimationArea(2, new Rectangle(firstFrame, 5, 3, 1));
-            SetAnimationArea(3, new Rectangle(firstFrame, 5, 3, 1));
-            SetAnimationArea(4, new Rectangle(firstFrame, 6, 1, 1));
-            SetAnimationArea(5, new Rectangle(firstFrame, 6, 5, 1));
-            // Area 6 is the single frame at firstFrame + 4, the last frame of the five-frame strip
-            // in area 5.
-            SetAnimationArea(6, new Rectangle(firstFrame + 4, 6, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(firstFrame, 4, 3, 1));
+            // Stand and Walk share one area, and so do Attack and Cast, so each of those pairs
+            // plays identical frames.
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(firstFrame, 4, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(firstFrame, 5, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(firstFrame, 5, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(firstFrame, 6, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(firstFrame, 6, 5, 1));
+            // Dead is the single frame at firstFrame + 4, the last frame of the five-frame Dying
+            // strip.
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(firstFrame + 4, 6, 1, 1));
 
             // Base initialisation comes last so it sees the animation areas already in place.
             base.Initialize();

@@ -46,15 +46,15 @@ namespace Brimstone.Gameplay
             // Creatures with a modifier use sprite rows 3 lower in the sheet, giving a separate
             // variant.
             int y = 4 + (this.CreatureModifierID.HasValue ? 3 : 0);
-            this.SetAnimationArea(0, new Rectangle(x, y, 3, 1));
-            this.SetAnimationArea(1, new Rectangle(x, y, 3, 1));
-            this.SetAnimationArea(2, new Rectangle(x, y + 1, 3, 1));
-            // Slot 3 is the cast animation that ProjectileAction plays; its 3-frame width sets how
-            // many frames play.
-            this.SetAnimationArea(3, new Rectangle(x, y + 1, 3, 1));
-            this.SetAnimationArea(4, new Rectangle(x, y + 2, 1, 1));
-            this.SetAnimationArea(5, new Rectangle(x, y + 2, 5, 1));
-            this.SetAnimationArea(6, new Rectangle(x + 4, y + 2, 1, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(x, y, 3, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(x, y, 3, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(x, y + 1, 3, 1));
+            // The Cast area is the animation that ProjectileAction plays; its 3-frame width sets
+            // how many frames play.
+            this.SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(x, y + 1, 3, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(x, y + 2, 1, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(x, y + 2, 5, 1));
+            this.SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(x + 4, y + 2, 1, 1));
 
             // Animation areas are set before base.Initialize, so base initialization already has
             // them.

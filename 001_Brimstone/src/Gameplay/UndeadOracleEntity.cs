@@ -43,21 +43,21 @@ namespace Brimstone.Gameplay
             int startY = 18;
 
             // The animation slots are in sprite cells: the idle frame, then rows for the other
-            // animation slots. Slots 2 and 3 share the same frames.
-            SetAnimationArea(0, new Rectangle(startX + 1, startY + 0, 1, 1));
+            // animation slots. Attack and Cast share the same frames.
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(startX + 1, startY + 0, 1, 1));
             
-            SetAnimationArea(1, new Rectangle(startX + 0, startY + 0, 4, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(startX + 0, startY + 0, 4, 1));
             
-            SetAnimationArea(2, new Rectangle(startX + 0, startY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(startX + 0, startY + 1, 3, 1));
             
-            SetAnimationArea(3, new Rectangle(startX + 0, startY + 1, 3, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(startX + 0, startY + 1, 3, 1));
             
-            SetAnimationArea(4, new Rectangle(startX + 0, startY + 2, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(startX + 0, startY + 2, 1, 1));
             
-            SetAnimationArea(5, new Rectangle(startX + 0, startY + 2, 5, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(startX + 0, startY + 2, 5, 1));
             
-            // The last slot uses only the final frame of the slot 5 row.
-            SetAnimationArea(6, new Rectangle(startX + 4, startY + 2, 1, 1));
+            // Dead uses only the final frame of the Dying row.
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(startX + 4, startY + 2, 1, 1));
             
             base.Initialize();
         }

@@ -66,12 +66,12 @@ namespace Brimstone.Gameplay.EntityActions
          
          this.IsFinished = false;
 
-         // Cast time scales with cast speed, the freeze factor and the frame count of animation
-         // area 3. The result is truncated to a byte.
-         var animationTime = (byte)((Owner.GetStatisticTotal(Statistic.CastSpeed) * BrimstoneGameRules.CalculateFreezePercentage(this.Owner)) / 30f * Owner.GetAnimationArea(3).Width);
+         // Cast time scales with cast speed, the freeze factor and the frame count of the Cast
+         // area. The result is truncated to a byte.
+         var animationTime = (byte)((Owner.GetStatisticTotal(Statistic.CastSpeed) * BrimstoneGameRules.CalculateFreezePercentage(this.Owner)) / 30f * Owner.GetAnimationArea((int)EntityAnimationKeys.Cast).Width);
          if (!this.Owner.IsDead)
          {
-            Owner.SetAnimation(3, animationTime, AnimationType.Once);
+            Owner.SetAnimation((int)EntityAnimationKeys.Cast, animationTime, AnimationType.Once);
          }
 
          // The effect runs at twice the cast timing, scaled by the ratio of effect frames to owner

@@ -17,10 +17,10 @@ namespace Brimstone.Gameplay.EntityActions
         {
             IsFinished = false;
 
-            // The frame rate passed to SetAnimation is twice the width of animation area 1. The
+            // The frame rate passed to SetAnimation is twice the width of the Walk area. The
             // byte cast wraps any result above 255.
-            byte framesPerSecond = (byte)(((IAnimatedSprite)Owner).GetAnimationArea(1).Width * 2);
-            ((IAnimatedSprite)Owner).SetAnimation(1, framesPerSecond, AnimationType.LoopOneWay);
+            byte framesPerSecond = (byte)(((IAnimatedSprite)Owner).GetAnimationArea((int)EntityAnimationKeys.Walk).Width * 2);
+            ((IAnimatedSprite)Owner).SetAnimation((int)EntityAnimationKeys.Walk, framesPerSecond, AnimationType.LoopOneWay);
         }
 
         public override bool IsCritical

@@ -101,10 +101,10 @@ namespace Brimstone.Gameplay.EntityActions
         {
             this.IsFinished = false;
             //Animation speed depends on ranged speed and freeze
-            byte framesToPlay = (byte)((Math.Max(80, (int)Owner.GetStatisticTotal(Statistic.RangedSpeed)) * BrimstoneGameRules.CalculateFreezePercentage(Owner) / 30) * Owner.GetAnimationArea(3).Width);
+            byte framesToPlay = (byte)((Math.Max(80, (int)Owner.GetStatisticTotal(Statistic.RangedSpeed)) * BrimstoneGameRules.CalculateFreezePercentage(Owner) / 30) * Owner.GetAnimationArea((int)EntityAnimationKeys.Cast).Width);
             if (!Owner.IsDead)
             {
-                Owner.SetAnimation(3, framesToPlay, AnimationType.Once);
+                Owner.SetAnimation((int)EntityAnimationKeys.Cast, framesToPlay, AnimationType.Once);
             }
         }
 
