@@ -22,8 +22,8 @@ namespace Brimstone.Gameplay
          this.Name = "Wretch";
          this.AlwaysOnBottom = true;
 
-         this.SetStatisticBase(Statistic.MoveSpeed, (ushort)180);
-         this.SetStatisticBase(Statistic.AttackSpeed, (ushort)80);
+         this.SetStatisticBase(Statistic.MoveSpeed, 180);
+         this.SetStatisticBase(Statistic.AttackSpeed, 80);
          this.SetStatisticBase(Statistic.Strength, (ushort)level);
          // Dexterity grows three times as fast as the other level-scaled stats.
          this.SetStatisticBase(Statistic.Dexterity, (ushort)(level * 3));
@@ -36,15 +36,15 @@ namespace Brimstone.Gameplay
       public override void Initialize()
       {
          // Creatures with a modifier use frames 5 columns to the right on the sheet.
-         int yOffset = this.CreatureModifierID != null ? 5 : 0;
-         this.SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(yOffset, 8, 1, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(yOffset, 8, 3, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(yOffset, 9, 3, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(yOffset, 10, 5, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(yOffset, 11, 1, 1));
-         this.SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(yOffset, 11, 5, 1));
+         int xOffset = this.CreatureModifierID != null ? 5 : 0;
+         this.SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(xOffset, 8, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(xOffset, 8, 3, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(xOffset, 9, 3, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(xOffset, 10, 5, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(xOffset, 11, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(xOffset, 11, 5, 1));
          // The dead frame is the last of the five resting frames, at column offset 4.
-         this.SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(yOffset + 4, 11, 1, 1));
+         this.SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(xOffset + 4, 11, 1, 1));
 
          base.Initialize();
       }
@@ -53,9 +53,8 @@ namespace Brimstone.Gameplay
       {
          if (this.Behavior == CreatureEntity.BehaviorMode.Aggressive)
          {
-            var reactionTime = BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime;
             // Game time in seconds, so a dodge re-arms 3 seconds after the last one.
-            if (reactionTime.TotalSeconds > _nextDodgeAllowed)
+            if (BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime.TotalSeconds > _nextDodgeAllowed)
             {
                Behavior = BehaviorMode.Dodge;
                _nextDodgeAllowed = BrimstoneGame.SingletonReference.LastGameTime.TotalGameTime.TotalSeconds + 3;
