@@ -78,10 +78,10 @@ namespace Brimstone.Hud
             int segmentHeight = 79;
             int bottomHeight = 50;
             int leftWidth = 64;
-            int topLeftHeight = 32;
-            int textureWidth = 384;
-            int textureHeight = 192;
-            int topRightWidth = 384 + 64;
+            int sideWidth = 32;
+            int frameTop = 384;
+            int frameHeight = 192;
+            int frameRight = 384 + 64;
 
             // The frame needs two 64-pixel corner pieces side by side, so a narrower area is
             // widened to 128 and shifted left by half the shortfall to stay centred; for a width
@@ -111,48 +111,47 @@ namespace Brimstone.Hud
             // taller at top and bottom.
             panelArea.Inflate(32 - 4, 16);
             
-            // The four corner pieces come from the sheet row starting at y = 384; textureWidth is
-            // used here as a vertical offset into the sheet, not as a width.
-            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Left, panelArea.Top), new Rectangle(0, textureWidth, leftWidth, segmentHeight), Vector2.Zero);
-            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Right - leftWidth, panelArea.Top), new Rectangle(topRightWidth - leftWidth, textureWidth, leftWidth, segmentHeight), Vector2.Zero);
-            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Left, panelArea.Bottom - bottomHeight), new Rectangle(0, textureWidth + textureHeight - bottomHeight, leftWidth, bottomHeight), Vector2.Zero);
-            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Right - leftWidth, panelArea.Bottom - bottomHeight), new Rectangle(topRightWidth - leftWidth, textureWidth + textureHeight - bottomHeight, leftWidth, bottomHeight), Vector2.Zero);
+            // The four corner pieces come from the sheet row starting at frameTop, y = 384.
+            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Left, panelArea.Top), new Rectangle(0, frameTop, leftWidth, segmentHeight), Vector2.Zero);
+            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Right - leftWidth, panelArea.Top), new Rectangle(frameRight - leftWidth, frameTop, leftWidth, segmentHeight), Vector2.Zero);
+            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Left, panelArea.Bottom - bottomHeight), new Rectangle(0, frameTop + frameHeight - bottomHeight, leftWidth, bottomHeight), Vector2.Zero);
+            _game.Renderer.RenderTextureAlphaBlend(_hudTexture, new Vector2(panelArea.Right - leftWidth, panelArea.Bottom - bottomHeight), new Rectangle(frameRight - leftWidth, frameTop + frameHeight - bottomHeight, leftWidth, bottomHeight), Vector2.Zero);
 
             // Side edges are tiled in 40-pixel strips between the top and bottom pieces; the last
             // strip is cut to the remaining height so nothing overlaps the bottom corners. When
             // heightNeeded is zero or less, no strip is drawn.
             int heightNeeded = panelArea.Height - (segmentHeight + bottomHeight);
-            int heightLeft = 40;
+            int stripHeight = 40;
             int currentHeight = 0;
             while (currentHeight < heightNeeded)
             {
                 // With 90 pixels needed, the strips are 40, 40 and 10 high.
-                int actualHeight = (heightNeeded - currentHeight) < heightLeft ? heightNeeded - currentHeight : heightLeft;
+                int actualHeight = (heightNeeded - currentHeight) < stripHeight ? heightNeeded - currentHeight : stripHeight;
 
-                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Left, panelArea.Top + segmentHeight + currentHeight), new Rectangle(0, textureWidth + segmentHeight, topLeftHeight, actualHeight));
-                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Right - topLeftHeight, panelArea.Top + segmentHeight + currentHeight), new Rectangle(topRightWidth - topLeftHeight, textureWidth + segmentHeight, topLeftHeight, actualHeight));
+                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Left, panelArea.Top + segmentHeight + currentHeight), new Rectangle(0, frameTop + segmentHeight, sideWidth, actualHeight));
+                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Right - sideWidth, panelArea.Top + segmentHeight + currentHeight), new Rectangle(frameRight - sideWidth, frameTop + segmentHeight, sideWidth, actualHeight));
 
-                currentHeight += heightLeft;
+                currentHeight += stripHeight;
             }
 
             // Top and bottom edges are tiled in 80-pixel strips between the corners, and the last
             // strip is cut short the same way.
             int widthNeeded = panelArea.Width - (leftWidth * 2);
-            int widthLeft = 80;
+            int stripWidth = 80;
             int currentWidth = 0;
             while (currentWidth < widthNeeded)
             {
-                int actualWidth = (widthNeeded - currentWidth) < widthLeft ? widthNeeded - currentWidth : widthLeft;
+                int actualWidth = (widthNeeded - currentWidth) < stripWidth ? widthNeeded - currentWidth : stripWidth;
 
-                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Left + leftWidth + currentWidth, panelArea.Top), new Rectangle(leftWidth, textureWidth, actualWidth, segmentHeight));
-                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Left + leftWidth + currentWidth, panelArea.Bottom - bottomHeight), new Rectangle(leftWidth, textureWidth + textureHeight - bottomHeight, actualWidth, bottomHeight));
+                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Left + leftWidth + currentWidth, panelArea.Top), new Rectangle(leftWidth, frameTop, actualWidth, segmentHeight));
+                _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Vector2(panelArea.Left + leftWidth + currentWidth, panelArea.Bottom - bottomHeight), new Rectangle(leftWidth, frameTop + frameHeight - bottomHeight, actualWidth, bottomHeight));
 
-                currentWidth += widthLeft;
+                currentWidth += stripWidth;
             }
 
             // A single texel from inside the frame art is stretched over the whole interior to
             // fill the background.
-            _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Rectangle(panelArea.Left + topLeftHeight, panelArea.Top + segmentHeight, panelArea.Width - topLeftHeight * 2, panelArea.Height - (segmentHeight + bottomHeight)), new Rectangle(leftWidth + 10, textureWidth + segmentHeight + 10, 1, 1), Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+            _game.Renderer.AlphaBlendSpriteBatch.Draw(_hudTexture, new Rectangle(panelArea.Left + sideWidth, panelArea.Top + segmentHeight, panelArea.Width - sideWidth * 2, panelArea.Height - (segmentHeight + bottomHeight)), new Rectangle(leftWidth + 10, frameTop + segmentHeight + 10, 1, 1), Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
 
             if (!string.IsNullOrEmpty(Title))
             {
