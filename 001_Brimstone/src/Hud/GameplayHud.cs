@@ -145,7 +145,7 @@ namespace Brimstone.Hud
 				if( !_lastTarget.IsDead && ( _lastTarget.IsPlayer || _lastTarget.IsCreature ) )
 				{
 					var lifebarTextureArea = new Rectangle( 469, 389, 214, 28 );
-					var lifebarPosition = new Vector2( _game.Renderer.CentreScreen.X - (float)lifebarTextureArea.Width / 2f, namePosition.Y + 22 );
+					var lifebarPosition = new Vector2( _game.Renderer.CentreScreen.X - lifebarTextureArea.Width / 2f, namePosition.Y + 22 );
 					
 					_game.Renderer.RenderTextureAlphaBlend( _hudTexture, lifebarPosition, lifebarTextureArea, color, 0f, Vector2.Zero, Vector2.One, SpriteEffects.None, Vector2.Zero );
 
@@ -253,7 +253,7 @@ namespace Brimstone.Hud
 			const int MaxBarWidth = 752;
 
 			// Percent of progress bar to render based on the player's xp
-			int targetRenderXP = (int)( (float)_player.CurrentEXP / (float)_player.TargetEXP * MaxBarWidth );
+			int targetRenderXP = (int)( (float)_player.CurrentEXP / _player.TargetEXP * MaxBarWidth );
 
 			if( _renderXP < targetRenderXP )
 			{

@@ -127,7 +127,7 @@ namespace Brimstone.Hud
 
             this.SetRenderInlineStartPosition(this._renderPosition);
             this.RenderInlineString(BrimstoneStrings.StatisticFull[(int)stat] + ": ", titleColor);
-            this.RenderInlineString(total.ToString(), BrimstoneConstants.PanelBodyMainTextColor);
+            this.RenderInlineString(total, BrimstoneConstants.PanelBodyMainTextColor);
             
             // Life regeneration shares the max-life row at a 245-pixel column. The position is
             // saved and restored so the next rows do not shift sideways.

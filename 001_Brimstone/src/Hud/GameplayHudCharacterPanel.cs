@@ -159,7 +159,7 @@ namespace Brimstone.Hud
 
             SetRenderInlineStartPosition(_renderPosition);
             RenderInlineString(BrimstoneStrings.StatisticFull[(int)stat] + ": ", titleColor);
-            RenderInlineString(statTotal.ToString(), BrimstoneConstants.PanelBodyMainTextColor);
+            RenderInlineString(statTotal, BrimstoneConstants.PanelBodyMainTextColor);
             // Each statistic takes up 2.5 intervals, which is 60 pixels: one line for the total,
             // then the base and effects line with extra spacing after it.
             _renderPosition += _renderInterval;

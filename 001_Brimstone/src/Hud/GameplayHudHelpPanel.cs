@@ -163,7 +163,7 @@ namespace Brimstone.Hud
 
             // Integer division maps the selection to its page, e.g. index 20 with 18 per page is
             // page 1.
-            CurrentPage=(int)(Topics.SelectedItemIndex/_itemsPerPage);
+            CurrentPage=Topics.SelectedItemIndex/_itemsPerPage;
             //Render Topics
             if(Topics.Items.Count<=0)
             {

@@ -166,7 +166,7 @@ namespace Brimstone.Hud
                 TotalPages++;
                 ipage -= _itemsPerPage;
             }
-            CurrentPage = (int)((float)Inventory.SelectedItemIndex / (float)_itemsPerPage);
+            CurrentPage = (int)((float)Inventory.SelectedItemIndex / _itemsPerPage);
 
             if (EnableFilters)
             {

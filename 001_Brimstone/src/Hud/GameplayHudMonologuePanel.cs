@@ -96,7 +96,7 @@ namespace Brimstone.Hud
          var renderOffset = new Vector2(0, 25);
          foreach (var details in _details)
          {
-            _game.Renderer.RenderText(details, renderPosition, Color.White, new Vector2?(Vector2.Zero));
+            _game.Renderer.RenderText(details, renderPosition, Color.White, Vector2.Zero);
             renderPosition += renderOffset;
          }
       }

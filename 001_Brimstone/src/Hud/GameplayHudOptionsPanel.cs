@@ -92,7 +92,7 @@ namespace Brimstone.Hud
          // Render the highlight.
          BrimstoneGame.SingletonReference.Renderer.AlphaBlendSpriteBatch.Draw(this._hudTexture,
             new Rectangle(PanelArea.X + 3, (int)(renderPosition.Y + renderOffset.Y * _menu.SelectedItemIndex) - 4, PanelArea.Width - 7, 30),
-            new Rectangle?(new Rectangle(Parent.ActivePanel == this ? 1255 : 679, 144, 490, 32)), BrimstoneConstants.PanelHighlightColor);
+            new Rectangle(Parent.ActivePanel == this ? 1255 : 679, 144, 490, 32), BrimstoneConstants.PanelHighlightColor);
 
          Color panelTitleColor = BrimstoneConstants.PanelBodyTitleTextColor;
          Color panelTextColor = BrimstoneConstants.PanelBodyMainTextColor;

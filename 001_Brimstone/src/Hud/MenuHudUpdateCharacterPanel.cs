@@ -90,7 +90,7 @@ namespace Brimstone.Hud
          _slot.Sprite.Update(time);
          _slot.Sprite.Render(time, new Vector2(centre.X, this.InternalTopLeft.Y + 95), new Vector2(48f, 48f), 0, Vector2.One, Color.White);
          var renderPosition = InternalTopLeft;
-         var selectionHighlightArea = new Rectangle((int)this.PanelArea.X + 3, (int)renderPosition.Y, PanelArea.Width - 7, PanelArea.Height);
+         var selectionHighlightArea = new Rectangle(this.PanelArea.X + 3, (int)renderPosition.Y, PanelArea.Width - 7, PanelArea.Height);
          for (int i = 0; i < _menu.Items.Count; i++)
          {
             // Items are 140 pixels apart, which leaves room for the sprite preview between them. X
@@ -99,9 +99,9 @@ namespace Brimstone.Hud
             position.X = selectionHighlightArea.X + selectionHighlightArea.Width / 2 - BrimstoneGame.SingletonReference.Renderer.DefaultFont.MeasureString(_menu.Items[i].ToString()).X / 2f;
             if (_menu.SelectedItemIndex == i)
             {
-               BrimstoneGame.SingletonReference.Renderer.AlphaBlendSpriteBatch.Draw(this._hudset, new Rectangle(selectionHighlightArea.X, (int)position.Y - 4, selectionHighlightArea.Width, 30), new Rectangle?(new Rectangle(this.IsActive ? 1255 : 679, 144, 490, 32)), BrimstoneConstants.PanelHighlightColor);
+               BrimstoneGame.SingletonReference.Renderer.AlphaBlendSpriteBatch.Draw(this._hudset, new Rectangle(selectionHighlightArea.X, (int)position.Y - 4, selectionHighlightArea.Width, 30), new Rectangle(this.IsActive ? 1255 : 679, 144, 490, 32), BrimstoneConstants.PanelHighlightColor);
             }
-            BrimstoneGame.SingletonReference.Renderer.RenderText(_menu.Items[i].ToString(), position, Color.White, new Vector2?(Vector2.Zero));
+            BrimstoneGame.SingletonReference.Renderer.RenderText(_menu.Items[i].ToString(), position, Color.White, Vector2.Zero);
          }
       }
 
