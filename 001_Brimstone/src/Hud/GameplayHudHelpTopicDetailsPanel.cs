@@ -86,7 +86,7 @@ namespace Brimstone.Hud
                         for (int i = 0; i < pieces.Count(); i++)
                         {
                             // Process in associated line
-                            ProcessWord(pieces[i], i == 0 ? false : true);
+                            ProcessWord(pieces[i], i != 0);
                         }
                     }
                     else

@@ -81,7 +81,7 @@ namespace Brimstone.Hud
         protected void UpdateInventoryLink()
         {
             int old = Inventory.SelectedItemIndex;
-            if (EnableFilters == false || _typeFilter == ItemType.MAXVALUE)
+            if (!EnableFilters || _typeFilter == ItemType.MAXVALUE)
             {
                 Inventory.Items = _inventoryLink;
             }
