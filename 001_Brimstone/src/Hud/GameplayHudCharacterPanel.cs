@@ -150,10 +150,8 @@ namespace Brimstone.Hud
             string statTotal;
             string statBase;
             string statEffects;
-            ushort statInsert;
 
-            statInsert = _player.GetStatisticTotal(stat);
-            statTotal = statInsert.ToString();
+            statTotal = _player.GetStatisticTotal(stat).ToString();
             statBase = _player.GetStatisticBase(stat).ToString();
             statEffects = _player.GetStatisticEffect(stat).ToString();
 

@@ -94,11 +94,8 @@ namespace Brimstone.Hud
             new Rectangle(PanelArea.X + 3, (int)(renderPosition.Y + renderOffset.Y * _menu.SelectedItemIndex) - 4, PanelArea.Width - 7, 30),
             new Rectangle(Parent.ActivePanel == this ? 1255 : 679, 144, 490, 32), BrimstoneConstants.PanelHighlightColor);
 
-         Color panelTitleColor = BrimstoneConstants.PanelBodyTitleTextColor;
-         Color panelTextColor = BrimstoneConstants.PanelBodyMainTextColor;
-
          // Music volume.
-         RenderAlignedString(panelTitleColor, panelTextColor, renderPosition, _menu.Items[0], (((int)(BrimstoneGame.SingletonReference.Audio.MusicVolume * 10)).ToString()));
+         RenderAlignedString(BrimstoneConstants.PanelBodyTitleTextColor, BrimstoneConstants.PanelBodyMainTextColor, renderPosition, _menu.Items[0], (((int)(BrimstoneGame.SingletonReference.Audio.MusicVolume * 10)).ToString()));
          renderPosition += renderOffset;
 
          // Sound volume
