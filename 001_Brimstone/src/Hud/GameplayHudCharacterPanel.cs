@@ -20,7 +20,7 @@ namespace Brimstone.Hud
         private Texture2D _hudset;
         
         private IHudPanel _overview;
-        private IHudPanel _Effects;
+        private IHudPanel _effects;
 
         private Vector2 _renderPosition;
         private Vector2 _renderInterval = new Vector2(0f, 24f);
@@ -45,7 +45,7 @@ namespace Brimstone.Hud
             this.Title = "Attributes";
 
             _overview = new GameplayHudCharacterOverviewPanel(Parent, _player);
-            _Effects = new GameplayHudEquippedEffectsPanel(Parent, _player);
+            _effects = new GameplayHudEquippedEffectsPanel(Parent, _player);
         }
 
         private void _menu_ItemSelected(PlayerIndex player, int itemSelected)
@@ -115,7 +115,7 @@ namespace Brimstone.Hud
             }
 
             _overview.Render(time);
-            _Effects.Render(time);
+            _effects.Render(time);
             
             base.Render(time);
 
