@@ -63,23 +63,23 @@ namespace Brimstone.Hud
             else
             {
                 // first, check if we already have the item equipped
-                IItem checkItem = _player.EquippedItems[(byte)selectedItem.ItemType];
-                if (checkItem != null)
+                IItem equippedItem = _player.EquippedItems[(byte)selectedItem.ItemType];
+                if (equippedItem != null)
                 {
                     // A cursed equipped item blocks any change to its slot, including un-equipping
                     // it by selecting it again.
-                    if (checkItem.UseType == ItemUseType.Equip && checkItem.IsCursed)
+                    if (equippedItem.UseType == ItemUseType.Equip && equippedItem.IsCursed)
                     {
                         Parent.ShowMessage(
-                            String.Format("The currently equipped item, {0}, is cursed.\nOnly a Scroll of Purity can unequip this item.", checkItem.Name),
+                            String.Format("The currently equipped item, {0}, is cursed.\nOnly a Scroll of Purity can unequip this item.", equippedItem.Name),
                             null, null, MessageType.Ok);
                         return;
                     }
                     // Selecting the item already equipped toggles it off instead of equipping it
                     // again.
-                    if (checkItem == selectedItem)
+                    if (equippedItem == selectedItem)
                     {
-                        _player.DequipItem(checkItem);
+                        _player.DequipItem(equippedItem);
                         return;
                     }
                 }
