@@ -59,7 +59,7 @@ namespace Brimstone.Hud
             _game = BrimstoneGame.SingletonReference;
             _player = player;
 
-            _equippedItems = new GameplayHudEquippedItemsPanel(parent, player);
+            _equippedItemsPanel = new GameplayHudEquippedItemsPanel(parent, player);
             _hudset = _game.Content.Load<Texture2D>("hudset");
 
             Inventory = new BasicMenu<IItem>(null);
@@ -160,11 +160,11 @@ namespace Brimstone.Hud
             TotalPages = 0;
             TotalItemCount = _inventoryLink.Count;
 
-            int ipage = Inventory.Items.Count;
-            while(ipage > 0)
+            int itemsLeft = Inventory.Items.Count;
+            while(itemsLeft > 0)
             {
                 TotalPages++;
-                ipage -= _itemsPerPage;
+                itemsLeft -= _itemsPerPage;
             }
             CurrentPage = (int)((float)Inventory.SelectedItemIndex / _itemsPerPage);
 
@@ -230,20 +230,20 @@ namespace Brimstone.Hud
                 }
             }
 
-            _equippedItems.Render(time);
+            _equippedItemsPanel.Render(time);
             if (Inventory.SelectedItem != null)
             {
                 // The detail panels are created again on every frame for the current selection.
                 // The second one may get a null item when nothing of that type is equipped.
-                _selectedItem = new GameplayHudItemDetailsPanel(Parent, _player, new Point(0, 295), Inventory.SelectedItem, "Item Details");
-                _equippedItem = new GameplayHudItemDetailsPanel(Parent, _player, new Point(0, 495), _player.EquippedItems[(int)Inventory.SelectedItem.ItemType], "Currently Equipped");
-                _selectedItem.Render(time);
-                _equippedItem.Render(time);
+                _selectedItemPanel = new GameplayHudItemDetailsPanel(Parent, _player, new Point(0, 295), Inventory.SelectedItem, "Item Details");
+                _equippedItemPanel = new GameplayHudItemDetailsPanel(Parent, _player, new Point(0, 495), _player.EquippedItems[(int)Inventory.SelectedItem.ItemType], "Currently Equipped");
+                _selectedItemPanel.Render(time);
+                _equippedItemPanel.Render(time);
             }
             else
             {
-                _selectedItem = null;
-                _equippedItem = null;
+                _selectedItemPanel = null;
+                _equippedItemPanel = null;
             }
         }
 
@@ -256,9 +256,9 @@ namespace Brimstone.Hud
         private BrimstoneGame _game;
         private IPlayerEntity _player;
         private List<IItem> _inventoryLink;
-        private GameplayHudEquippedItemsPanel _equippedItems;
-        private GameplayHudItemDetailsPanel _selectedItem;
-        private GameplayHudItemDetailsPanel _equippedItem;
+        private GameplayHudEquippedItemsPanel _equippedItemsPanel;
+        private GameplayHudItemDetailsPanel _selectedItemPanel;
+        private GameplayHudItemDetailsPanel _equippedItemPanel;
         private Texture2D _hudset;
     }
 }
