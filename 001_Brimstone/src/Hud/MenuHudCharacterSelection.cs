@@ -51,7 +51,7 @@ namespace Brimstone.Hud
         private GetCharactersState _getCharactersState;
         private IHudPanel _detailsPanel;
         private IHudPanel _loadingPanel;
-        private List<CharacterSlot> _newList;
+        private List<CharacterSlot> _loadingSlots;
         /// <summary>
         /// Number of save slots scanned, files "BrimstoneSaveSlot0" to "BrimstoneSaveSlot9".
         /// </summary>
@@ -244,10 +244,10 @@ namespace Brimstone.Hud
         /// </summary>
         private void LoadCharactersCallback(object asyncState)
         {
-            this._newList = new List<CharacterSlot>(this._maxCharacters);
+            this._loadingSlots = new List<CharacterSlot>(this._maxCharacters);
             for (int i = 0; i < this._maxCharacters; i++)
             {
-                _newList.Add(new CharacterSlot());
+                _loadingSlots.Add(new CharacterSlot());
             }
 
             for (int i = 0; i < this._maxCharacters; i++)
@@ -261,11 +261,11 @@ namespace Brimstone.Hud
                 else
                 {
                     // Missing files keep Level 0, which marks the slot as empty elsewhere.
-                    _newList[i].Name = " - ";
+                    _loadingSlots[i].Name = " - ";
                 }
             }
 
-            this._menu.Items = _newList;
+            this._menu.Items = _loadingSlots;
 
             this._getCharactersState = GetCharactersState.Complete;
         }
@@ -278,9 +278,9 @@ namespace Brimstone.Hud
         {
             BinaryReader reader = new BinaryReader(stream);
 
-            byte checksum = reader.ReadByte();
+            byte version = reader.ReadByte();
 
-            CharacterSlot slot = this._newList[_loadingSlotID];
+            CharacterSlot slot = this._loadingSlots[_loadingSlotID];
             slot.Name = reader.ReadString();
             slot.Gold = reader.ReadInt32();
             slot.Level = reader.ReadByte();
@@ -288,7 +288,7 @@ namespace Brimstone.Hud
             slot.Sprite = new AnimatedSprite(_game.Content.Load<Texture2D>(@"spriteset"));
             // Saves whose first byte is below 4 carry no sprite index, so they use sprite 0;
             // reading one anyway would consume the wrong bytes.
-            int spriteIndex = checksum < 4 ? 0 : reader.ReadByte();
+            int spriteIndex = version < 4 ? 0 : reader.ReadByte();
             // Each sprite occupies a 10-frame row strip; index 2 starts at column 20.
             slot.Sprite.SetAnimationArea(0, new Rectangle(10 * spriteIndex, 0, 10, 1));
             slot.Sprite.SetAnimation(0, 16, AnimationType.LoopOneWay);
