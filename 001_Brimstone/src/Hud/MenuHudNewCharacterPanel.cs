@@ -90,13 +90,13 @@ namespace Brimstone.Hud
                     Guide.BeginShowKeyboardInput(_game.ActivePlayer,"Character Name","Enter the name of your new character.\nPlease ensure that your chosen name is no more than 12 characters long\nand uses only alphanumeric characters.",_characterName,KeyboardInputResult,null);
                     break;
                 case 2:
-                    IPlayerEntity player2=new PlayerEntity(_characterName,_characterImage);
+                    IPlayerEntity newCharacter=new PlayerEntity(_characterName,_characterImage);
 
                     try
                     {
                         // Writes to a file named by slot index, so the same slot replaces what is
                         // already stored there.
-                        _game.SaveDevice.Save("Brimstone","BrimstoneSaveSlot"+_slotIndex,player2.WriteToStream);
+                        _game.SaveDevice.Save("Brimstone","BrimstoneSaveSlot"+_slotIndex,newCharacter.WriteToStream);
                         Parent.ShowPanel(new MenuHudCharacterSelection(Parent));
                     }
                     catch
