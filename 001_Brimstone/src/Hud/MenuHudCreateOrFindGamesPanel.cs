@@ -24,12 +24,12 @@ namespace Brimstone.Hud
             public int PlayerCount { get; private set; }
             public AvailableNetworkSession Session { get; private set; }
 
-            public ServerDetails(string n, int p, AvailableNetworkSession s)
+            public ServerDetails(string name, int playerCount, AvailableNetworkSession session)
                 : this()
             {
-                this.Name = n;
-                this.PlayerCount = p;
-                this.Session = s;
+                this.Name = name;
+                this.PlayerCount = playerCount;
+                this.Session = session;
             }
         }
 
