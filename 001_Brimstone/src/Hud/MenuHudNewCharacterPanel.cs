@@ -48,8 +48,8 @@ namespace Brimstone.Hud
             Title="Character Creation";
 
             _slot.Sprite=new AnimatedSprite(_game.Content.Load<Texture2D>("spriteset"));
-            // One ten-frame strip per appearance; the count of 4 must match _maxCharacterImage.
-            for(int i=0; i<4; i++)
+            // One ten-frame strip per appearance.
+            for(int i=0; i<_maxCharacterImage; i++)
                 _slot.Sprite.SetAnimationArea(i,new Rectangle(i*10,0,10,1));
             _slot.Sprite.SetAnimation(0,16,AnimationType.LoopOneWay);
 
