@@ -54,13 +54,13 @@ namespace Brimstone.Hud
             // a blank row between groups. Rows are 30 pixels apart, so "Gold" is drawn 180 pixels
             // below the centre.
             RenderText("Name", centre, lines++, BrimstoneConstants.PanelBodyTitleTextColor); 
-            RenderText(_slot.Name, centre, lines++, Color.White);; lines++;
+            RenderText(_slot.Name, centre, lines++, Color.White); lines++;
 
             RenderText("Level", centre, lines++, BrimstoneConstants.PanelBodyTitleTextColor);
-            RenderText(_slot.Level.ToString(), centre, lines++, Color.White);; lines++;
+            RenderText(_slot.Level.ToString(), centre, lines++, Color.White); lines++;
 
             RenderText("Gold", centre, lines++, BrimstoneConstants.PanelBodyTitleTextColor);
-            RenderText(_slot.Gold.ToString(), centre, lines++, Color.White);; lines++;
+            RenderText(_slot.Gold.ToString(), centre, lines++, Color.White); lines++;
             
         }
 
