@@ -41,7 +41,7 @@ namespace Brimstone.Hud
         
         #region Public Properties
         public bool PanelsAreVisible { get { return this.ActivePanel != null || this._messagePanel != null; } }
-        public bool MessageIsVisible { get { return !(this._messagePanel == null); } }
+        public bool MessageIsVisible { get { return this._messagePanel != null; } }
         public IHudPanel ActivePanel { get; protected set; }
         #endregion Public Properties
 
