@@ -92,13 +92,10 @@ namespace Brimstone.Hud
          // Render the highlight.
          BrimstoneGame.SingletonReference.Renderer.AlphaBlendSpriteBatch.Draw(this._hudTexture,
             new Rectangle(PanelArea.X + 3, (int)(renderPosition.Y + renderOffset.Y * _menu.SelectedItemIndex) - 4, PanelArea.Width - 7, 30),
-            new Rectangle?(new Rectangle(Parent.ActivePanel == this ? 1255 : 679, 144, 490, 32)), BrimstoneConstants.PanelHighlightColor);
-
-         Color panelTitleColor = BrimstoneConstants.PanelBodyTitleTextColor;
-         Color panelTextColor = BrimstoneConstants.PanelBodyMainTextColor;
+            new Rectangle(Parent.ActivePanel == this ? 1255 : 679, 144, 490, 32), BrimstoneConstants.PanelHighlightColor);
 
          // Music volume.
-         RenderAlignedString(panelTitleColor, panelTextColor, renderPosition, _menu.Items[0], (((int)(BrimstoneGame.SingletonReference.Audio.MusicVolume * 10)).ToString()));
+         RenderAlignedString(BrimstoneConstants.PanelBodyTitleTextColor, BrimstoneConstants.PanelBodyMainTextColor, renderPosition, _menu.Items[0], (((int)(BrimstoneGame.SingletonReference.Audio.MusicVolume * 10)).ToString()));
          renderPosition += renderOffset;
 
          // Sound volume
