@@ -110,10 +110,10 @@ namespace Brimstone.Hud
 
             if (EnableFilters && GamePadHelper.Pressed(_game.ActivePlayer, Buttons.Y))
             {
-                // Cycles through the types in order. Past 7 it wraps to Weapon, so once filtering
-                // has started, MAXVALUE (no filter) is not reached again by this button.
+                // Cycles through the types in order, then MAXVALUE (no filter); past that it wraps
+                // to Weapon.
                 _typeFilter++;
-                if ((int)_typeFilter > 7)
+                if (_typeFilter > ItemType.MAXVALUE)
                     _typeFilter = ItemType.Weapon;
                 // The selection is reset before the list is rebuilt, because the old index may be
                 // beyond the end of the filtered list.

@@ -115,8 +115,8 @@ namespace Brimstone.Hud
                 this._game.ActiveSaveSlot = _menu.SelectedItemIndex;
                 ShowUpdateScreen = false;
                 this._game.SaveDevice.Load(
-                    "Brimstone",
-                    "BrimstoneSaveSlot" + this._game.ActiveSaveSlot,
+                    BrimstoneConstants.ContainerName,
+                    BrimstoneConstants.SaveSlotPrefix + this._game.ActiveSaveSlot,
                     newCharacter.ReadFromStream);
 
                 this._game.ActivePlayerEntity = newCharacter;
@@ -224,7 +224,7 @@ namespace Brimstone.Hud
         /// </summary>
         private void DeleteCharacter()
         {
-            this._game.SaveDevice.Delete("Brimstone", "BrimstoneSaveSlot" + _menu.SelectedItemIndex);
+            this._game.SaveDevice.Delete(BrimstoneConstants.ContainerName, BrimstoneConstants.SaveSlotPrefix + _menu.SelectedItemIndex);
             GetCharacters();
         }
 
@@ -252,11 +252,11 @@ namespace Brimstone.Hud
 
             for (int i = 0; i < this._maxCharacters; i++)
             {
-                if (_game.SaveDevice.FileExists("Brimstone", "BrimstoneSaveSlot" + i))
+                if (_game.SaveDevice.FileExists(BrimstoneConstants.ContainerName, BrimstoneConstants.SaveSlotPrefix + i))
                 {
                     this._loadingSlotID = i;
 
-                    this._game.SaveDevice.Load("Brimstone", "BrimstoneSaveSlot" + i, LoadCharacterHeader);
+                    this._game.SaveDevice.Load(BrimstoneConstants.ContainerName, BrimstoneConstants.SaveSlotPrefix + i, LoadCharacterHeader);
                 }
                 else
                 {

@@ -96,7 +96,7 @@ namespace Brimstone.Hud
                     {
                         // Writes to a file named by slot index, so the same slot replaces what is
                         // already stored there.
-                        _game.SaveDevice.Save("Brimstone","BrimstoneSaveSlot"+_slotIndex,newCharacter.WriteToStream);
+                        _game.SaveDevice.Save(BrimstoneConstants.ContainerName,BrimstoneConstants.SaveSlotPrefix+_slotIndex,newCharacter.WriteToStream);
                         Parent.ShowPanel(new MenuHudCharacterSelection(Parent));
                     }
                     catch
