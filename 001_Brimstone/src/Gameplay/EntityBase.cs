@@ -393,7 +393,7 @@ namespace Brimstone.Gameplay
                 if (_lifeGainRemainder > 1.0f) {
                     ushort discreetLifeGain = (ushort)_lifeGainRemainder;
                     _lifeGainRemainder -= discreetLifeGain;
-                    CurrentLife += (ushort)discreetLifeGain;
+                    CurrentLife += discreetLifeGain;
                 }
             }
         }
@@ -615,7 +615,7 @@ namespace Brimstone.Gameplay
         }
 
         protected virtual void ReadStatisticsFromPacket(PacketReader reader) {
-            Level = (byte)reader.ReadByte();
+            Level = reader.ReadByte();
             for (Statistic statistic = Statistic.Strength; statistic < Statistic.MAXVALUE; statistic++) {
                 SetStatisticBase(statistic, reader.ReadUInt16());
                 SetStatisticEffect(statistic, reader.ReadInt16());
