@@ -236,7 +236,7 @@ namespace Brimstone.Gameplay
                 // Each player gets 20 points at level 1 plus 5 for every level after it, minus
                 // what the four base scores already hold. The constructor's 5/5/5/5 at level 1
                 // gives 20 - 20 = 0, and at level 3 gives 30 - 20 = 10.
-                return (((Int32)(Level - 1) * 5) + 20) - (GetStatisticBase(Statistic.Strength) + GetStatisticBase(Statistic.Dexterity) + GetStatisticBase(Statistic.Magic) + GetStatisticBase(Statistic.Toughness));
+                return (((Level - 1) * 5) + 20) - (GetStatisticBase(Statistic.Strength) + GetStatisticBase(Statistic.Dexterity) + GetStatisticBase(Statistic.Magic) + GetStatisticBase(Statistic.Toughness));
             }
         }
 
@@ -359,13 +359,13 @@ namespace Brimstone.Gameplay
             // Each appearance owns a 10-column block of the sheet: _appearanceID 2 starts at
             // column 20. Slot 5 plays nine frames of row 3, and slot 6 holds that row's tenth
             // frame.
-            SetAnimationArea(0, new Rectangle((int)_appearanceID * 10 + 0, 0, 1, 1));
-            SetAnimationArea(1, new Rectangle((int)_appearanceID * 10 + 0, 0, 10, 1));
-            SetAnimationArea(2, new Rectangle((int)_appearanceID * 10 + 0, 1, 10, 1));
-            SetAnimationArea(3, new Rectangle((int)_appearanceID * 10 + 0, 2, 10, 1));
-            SetAnimationArea(5, new Rectangle((int)_appearanceID * 10 + 0, 3, 9, 1));
-            SetAnimationArea(6, new Rectangle((int)_appearanceID * 10 + 9, 3, 1, 1));
-            SetAnimationArea(4, new Rectangle((int)_appearanceID * 10 + 0, 3, 1, 1));
+            SetAnimationArea(0, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
+            SetAnimationArea(1, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
+            SetAnimationArea(2, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
+            SetAnimationArea(3, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
+            SetAnimationArea(5, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
+            SetAnimationArea(6, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
+            SetAnimationArea(4, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
 
             _targetFilterCallback = FindEntityOfAnyType;
             _thinkFindTargetEntityCallback = CompareTargets;
@@ -456,7 +456,7 @@ namespace Brimstone.Gameplay
                     DequipAllCursedItems();
                     
                     // lose a % of gold
-                    this.TakeGold((int)((float)Gold * 0.1f));
+                    this.TakeGold((int)(Gold * 0.1f));
                 }
             }
 
@@ -1031,7 +1031,7 @@ namespace Brimstone.Gameplay
         private void CompareTargets(IEntity potentialTarget)
         {
             // get the 'centre' we base off
-            Vector2 centre = this.Position + (_lastSetDirection * (float)this.BoundsSize.X);
+            Vector2 centre = this.Position + (_lastSetDirection * this.BoundsSize.X);
 
             // establish if we the type is enemy and runs the filter
             if (_thinkFindTargetEntityFilter != null && _thinkFindTargetEntityFilter(potentialTarget))
@@ -1109,7 +1109,7 @@ namespace Brimstone.Gameplay
                 ThinkFaceInDirection(direction);
 
                 // move in the desired direction (convert per second to the interval for now)
-                int displacement = (int)((double)GetStatisticTotal(Statistic.MoveSpeed) * _thinkIntervalInSeconds * 6);
+                int displacement = (int)(GetStatisticTotal(Statistic.MoveSpeed) * _thinkIntervalInSeconds * 6);
                 if (ThinkMoveInDirection(direction, displacement, _leftStickDeadZone) == TryMoveResult.Failure)
                 {
                     // if the movement failed because of a closed door or blocked tile
@@ -1628,13 +1628,13 @@ namespace Brimstone.Gameplay
 
             // These must match the areas set in ConfigureAndRegister, using the appearance just
             // read from the packet.
-            SetAnimationArea(0, new Rectangle((int)_appearanceID * 10 + 0, 0, 1, 1));
-            SetAnimationArea(1, new Rectangle((int)_appearanceID * 10 + 0, 0, 10, 1));
-            SetAnimationArea(2, new Rectangle((int)_appearanceID * 10 + 0, 1, 10, 1));
-            SetAnimationArea(3, new Rectangle((int)_appearanceID * 10 + 0, 2, 10, 1));
-            SetAnimationArea(5, new Rectangle((int)_appearanceID * 10 + 0, 3, 9, 1));
-            SetAnimationArea(6, new Rectangle((int)_appearanceID * 10 + 9, 3, 1, 1));
-            SetAnimationArea(4, new Rectangle((int)_appearanceID * 10 + 0, 3, 1, 1));
+            SetAnimationArea(0, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
+            SetAnimationArea(1, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
+            SetAnimationArea(2, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
+            SetAnimationArea(3, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
+            SetAnimationArea(5, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
+            SetAnimationArea(6, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
+            SetAnimationArea(4, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
 
             // get the area to add to
             if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[fromArea] != null)
