@@ -400,16 +400,16 @@ namespace Brimstone.Gameplay
 
         private void UpdateRotation(GameTime time) {
             if (Rotation != TargetRotation) {
-                float A = TargetRotation - Rotation;
+                float gap = TargetRotation - Rotation;
                 // The sign flips when the gap exceeds π so the entity turns the shorter way round.
                 // For example, from 0.1 to 6.2 it turns backwards.
-                float dir = Math.Abs(A) < MathHelper.Pi ? Math.Sign(A) : Math.Sign(-A);
+                float dir = Math.Abs(gap) < MathHelper.Pi ? Math.Sign(gap) : Math.Sign(-gap);
                 // The turn speed is 0.02 radians per millisecond, about 0.32 radians in a 16 ms
                 // frame.
                 float amt = _rotationSpeed * dir * (float)time.ElapsedGameTime.TotalMilliseconds;
                 // The rotation snaps to the target once it is closer than one step, so it does not
                 // overshoot and oscillate.
-                if (Math.Abs(A) <= Math.Abs(amt)) {
+                if (Math.Abs(gap) <= Math.Abs(amt)) {
                     Rotation = TargetRotation;
                 } else {
                     Rotation += amt;
@@ -480,8 +480,8 @@ namespace Brimstone.Gameplay
             writer.Write(_lastPositionUpdateID);
             // HalfVector2 stores both coordinates as 16-bit floats in one uint. Precision drops as
             // coordinates grow, so large positions arrive rounded.
-            var packedPositionX = new HalfVector2(TargetPosition);
-            writer.Write(packedPositionX.PackedValue);
+            var packedPosition = new HalfVector2(TargetPosition);
+            writer.Write(packedPosition.PackedValue);
             if (IsPlayer) {
                 // The full turn is packed into one byte with a step of 2π/256, about 1.4 degrees.
                 // For example, π packs to 128. Only players send this byte, so reader and writer
@@ -493,8 +493,8 @@ namespace Brimstone.Gameplay
 
         protected void ReadPositionFromPacket(PacketReader reader) {
             byte updateID = reader.ReadByte();
-            var packedPositionX = new HalfVector2();
-            packedPositionX.PackedValue = reader.ReadUInt32();
+            var packedPosition = new HalfVector2();
+            packedPosition.PackedValue = reader.ReadUInt32();
             byte packedRotation = 0;
             if (IsPlayer) {
                 packedRotation = reader.ReadByte();
@@ -508,7 +508,7 @@ namespace Brimstone.Gameplay
             // Only a newer ID moves the entity, so position packets that arrive out of order are
             // ignored. All fields were already read above, so the reader stays aligned either way.
             if (updateID > _lastPositionUpdateID) {
-                TargetPosition = packedPositionX.ToVector2();
+                TargetPosition = packedPosition.ToVector2();
                 _lastPositionUpdateID = updateID;
                 if (IsPlayer) {
                     // This unpacks the byte into radians. For example, 64 becomes π/2.
@@ -571,15 +571,15 @@ namespace Brimstone.Gameplay
 
         protected virtual void WriteAreaTransitionToPacket(PacketWriter writer) {
             writer.Write(AreaID.Value);
-            var packedPositionX = new HalfVector2(Position);
-            writer.Write(packedPositionX.PackedValue);
+            var packedPosition = new HalfVector2(Position);
+            writer.Write(packedPosition.PackedValue);
         }
 
         protected virtual void ReadAreaTransitionFromPacket(PacketReader reader) {
             byte newAreaID = reader.ReadByte();
-            var packedPositionX = new HalfVector2();
-            packedPositionX.PackedValue = reader.ReadUInt32();
-            var newPosition = packedPositionX.ToVector2();
+            var packedPosition = new HalfVector2();
+            packedPosition.PackedValue = reader.ReadUInt32();
+            var newPosition = packedPosition.ToVector2();
             // The new area and position are read before this check so the packet is fully consumed
             // even when the area index is out of range.
             if (newAreaID >= GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray.Length) {
@@ -876,8 +876,8 @@ namespace Brimstone.Gameplay
         private void CollectCastTargets(IEntity potentialTarget) {
             // Heal picks player allies. Other spells pick the opposing side, where players and
             // creatures target each other.
-            bool friendly = MagicType == MagicActionType.Heal ? IsPlayer && potentialTarget.IsPlayer : IsPlayer && potentialTarget.IsCreature || IsCreature && potentialTarget.IsPlayer;
-            if (friendly) {
+            bool eligible = MagicType == MagicActionType.Heal ? IsPlayer && potentialTarget.IsPlayer : IsPlayer && potentialTarget.IsCreature || IsCreature && potentialTarget.IsPlayer;
+            if (eligible) {
                 if (!GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[AreaID.Value].CheckLineOfSight(this, potentialTarget)) {
                     return;
                 }
@@ -1007,8 +1007,8 @@ namespace Brimstone.Gameplay
         }
 
         public ushort GetStatisticTotal(Statistic statistic) {
-            int StatisticTotal = GetStatisticBase(statistic) + GetStatisticEffect(statistic);
-            return (ushort)(StatisticTotal < 0 ? 0 : StatisticTotal);
+            int statisticTotal = GetStatisticBase(statistic) + GetStatisticEffect(statistic);
+            return (ushort)(statisticTotal < 0 ? 0 : statisticTotal);
         }
         public ushort GetStatisticBase(Statistic statistic) {
             return _statisticBase[GetStatisticIndex(statistic)];
