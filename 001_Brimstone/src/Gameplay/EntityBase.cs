@@ -256,7 +256,7 @@ namespace Brimstone.Gameplay
                 GameLogic.SingletonReference.EntityManager.CreatureModifiers[CreatureModifierID.Value].ApplyEffect(this);
             }
             if (IsDead) {
-                SetAnimation(6, 1, AnimationType.None);
+                SetAnimation((int)EntityAnimationKeys.Dead, 1, AnimationType.None);
             }
         }
 
@@ -429,9 +429,9 @@ namespace Brimstone.Gameplay
             if (!IsDead && CurrentAction == null && !IsObject) {
                 if (Position != TargetPosition) {
                     SetAction(new MoveAction(this), false);
-                } else if (CurrentAnimation != 0) {
-                    byte frames = (byte)(GetAnimationArea(0).Width * 2);
-                    SetAnimation(0, frames, AnimationType.LoopOneWay);
+                } else if (CurrentAnimation != (int)EntityAnimationKeys.Stand) {
+                    byte frames = (byte)(GetAnimationArea((int)EntityAnimationKeys.Stand).Width * 2);
+                    SetAnimation((int)EntityAnimationKeys.Stand, frames, AnimationType.LoopOneWay);
                 }
             }
         }
