@@ -934,8 +934,8 @@ namespace Brimstone.Gameplay
         /// owns a block found by GetStatisticIndex from its _thisIdentifier. The arrays are never
         /// resized, so identifiers must stay within the allocated range.
         /// </summary>
-        static ushort[] _statisticBase = new ushort[ushort.MaxValue * 24 * 4];
-        static int[] _statisticEffect = new int[ushort.MaxValue * 24 * 4];
+        static ushort[] _statisticBase = new ushort[ushort.MaxValue * (int)Statistic.MAXVALUE * 4];
+        static int[] _statisticEffect = new int[ushort.MaxValue * (int)Statistic.MAXVALUE * 4];
         protected static int _nextIdentifier = 0;
 
         public void ApplyTemporaryEffect(int effectID, int level, double duration) {
@@ -1053,9 +1053,9 @@ namespace Brimstone.Gameplay
         }
 
         int GetStatisticIndex(Statistic statistic) {
-            // This gives a block of 24 slots per entity, so Statistic values must stay below 24.
-            // For example, identifier 3 and statistic 5 map to slot 77.
-            return ((_thisIdentifier * 24) + (int)statistic);
+            // This gives a block of one slot per statistic to each entity. For example, with 24
+            // statistics, identifier 3 and statistic 5 map to slot 77.
+            return ((_thisIdentifier * (int)Statistic.MAXVALUE) + (int)statistic);
         }
         
         #endregion
