@@ -786,26 +786,26 @@ namespace Brimstone.Gameplay
             }
             // The map scrolls 1000 px per second, or twice that with the left trigger held past
             // 0.3; Back resets the offset each time the map is toggled.
-            float o = 1000f * (float)time.ElapsedGameTime.TotalSeconds;
+            float scrollDistance = 1000f * (float)time.ElapsedGameTime.TotalSeconds;
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).Triggers.Left > 0.3f)
             {
-                o *= 2.0f;
+                scrollDistance *= 2.0f;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Up == ButtonState.Pressed)
             {
-                _mapOffset.Y += o;
+                _mapOffset.Y += scrollDistance;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Down == ButtonState.Pressed)
             {
-                _mapOffset.Y -= o;
+                _mapOffset.Y -= scrollDistance;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Left == ButtonState.Pressed)
             {
-                _mapOffset.X += o;
+                _mapOffset.X += scrollDistance;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Right == ButtonState.Pressed)
             {
-                _mapOffset.X -= o;
+                _mapOffset.X -= scrollDistance;
             }
 
             if (GamePadHelper.Pressed(_localGamer.SignedInGamer.PlayerIndex, Buttons.LeftShoulder))
@@ -1215,18 +1215,18 @@ namespace Brimstone.Gameplay
             // The border fades in at 4.2 per second up to the target, then the target resets and
             // it fades out at 1 per second. A target of 0.4 takes about 0.1 s to reach and 0.4 s
             // to clear.
-            float _speed = 0;
+            float fadeSpeed = 0;
             if (_currentDamageAlpha >= _targetDamageAlpha)
             {
                 _targetDamageAlpha = 0;
-                _speed = -1;
+                fadeSpeed = -1;
             }
             else
             {
-                _speed = 4.2f;
+                fadeSpeed = 4.2f;
             }
 
-            _currentDamageAlpha += _speed * (float)time.ElapsedGameTime.TotalSeconds;
+            _currentDamageAlpha += fadeSpeed * (float)time.ElapsedGameTime.TotalSeconds;
             _currentDamageAlpha = MathHelper.Clamp(_currentDamageAlpha, 0, 1);
 
             BrimstoneGame.SingletonReference.Renderer.BeginRender();
