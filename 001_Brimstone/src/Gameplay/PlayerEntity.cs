@@ -992,8 +992,7 @@ namespace Brimstone.Gameplay
 
             // Adding 90° makes upward (0, -1) a rotation of 0: Atan2 gives -90°, and +90° brings
             // it to 0.
-            float rot = (float)Math.Atan2(direction.Y, direction.X) + MathHelper.ToRadians(90);
-            TargetRotation = rot;
+            TargetRotation = (float)Math.Atan2(direction.Y, direction.X) + MathHelper.ToRadians(90);
         }
 
         /// <summary>
