@@ -357,15 +357,15 @@ namespace Brimstone.Gameplay
             SetStatisticBase(Statistic.RangedSpeed, 140);
             
             // Each appearance owns a 10-column block of the sheet: _appearanceID 2 starts at
-            // column 20. Slot 5 plays nine frames of row 3, and slot 6 holds that row's tenth
+            // column 20. Dying plays nine frames of row 3, and Dead holds that row's tenth
             // frame.
-            SetAnimationArea(0, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
-            SetAnimationArea(1, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
-            SetAnimationArea(2, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
-            SetAnimationArea(3, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
-            SetAnimationArea(5, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
-            SetAnimationArea(6, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
-            SetAnimationArea(4, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
 
             _targetFilterCallback = FindEntityOfAnyType;
             _thinkFindTargetEntityCallback = CompareTargets;
@@ -625,10 +625,10 @@ namespace Brimstone.Gameplay
                         // first let's determine if we're dead
                         if (IsDead)
                         {
-                            // Slot 6 is the final death frame. The prompt opens once by itself
+                            // The Dead animation is the final death frame. The prompt opens once by itself
                             // after death, then again only when a face, shoulder or Start button
                             // is pressed.
-                            if (CurrentAnimation == 6 && (!_popupShownSinceDeath ||
+                            if (CurrentAnimation == (int)EntityAnimationKeys.Dead && (!_popupShownSinceDeath ||
                                 GamePadHelper.Pressed(BrimstoneGame.SingletonReference.ActivePlayer, Buttons.A) ||
                                 GamePadHelper.Pressed(BrimstoneGame.SingletonReference.ActivePlayer, Buttons.B) ||
                                 GamePadHelper.Pressed(BrimstoneGame.SingletonReference.ActivePlayer, Buttons.X) ||
@@ -708,7 +708,7 @@ namespace Brimstone.Gameplay
             SetStatisticEffect(Statistic.Frozen, 0);
             SetStatisticEffect(Statistic.Poisoned, 0);
             CurrentLife = GetStatisticTotal(Statistic.MaxLife);
-            SetAnimation(0, 1, AnimationType.LoopOneWay);
+            SetAnimation((int)EntityAnimationKeys.Stand, 1, AnimationType.LoopOneWay);
             SetAction(null, false);
             // Respawning always returns the player to area 0 at the origin.
             ThinkAreaTransition(0, Vector2.Zero);
@@ -1627,13 +1627,13 @@ namespace Brimstone.Gameplay
 
             // These must match the areas set in ConfigureAndRegister, using the appearance just
             // read from the packet.
-            SetAnimationArea(0, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
-            SetAnimationArea(1, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
-            SetAnimationArea(2, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
-            SetAnimationArea(3, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
-            SetAnimationArea(5, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
-            SetAnimationArea(6, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
-            SetAnimationArea(4, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
 
             // get the area to add to
             if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[fromArea] != null)
