@@ -302,7 +302,7 @@ namespace Brimstone.Gameplay
             Gold = 100;
 
             // create equipped array and add list
-            EquippedItems = new IItem[7];
+            EquippedItems = new IItem[(int)ItemType.MAXVALUE];
 
             // set default stat scores
             this.SetStatisticBase(Statistic.Strength, 5);
@@ -1545,7 +1545,7 @@ namespace Brimstone.Gameplay
         /// </summary>
         public void DequipAllCursedItems()
         {
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < (int)ItemType.MAXVALUE; i++)
             {
                 if (EquippedItems[i] != null && EquippedItems[i].UseType == ItemUseType.Equip && EquippedItems[i].IsCursed)
                 {
@@ -1581,7 +1581,7 @@ namespace Brimstone.Gameplay
             // without any effects and equipment bonuses.
             if (EquippedItems != null)
             {
-                for (int i = 0; i < 7; i++ )
+                for (int i = 0; i < (int)ItemType.MAXVALUE; i++ )
                 {
                     if (EquippedItems[i] != null && EquippedItems[i].UseType == ItemUseType.Equip)
                     {
