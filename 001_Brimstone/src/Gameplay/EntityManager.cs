@@ -30,7 +30,7 @@ namespace Brimstone.Gameplay
         {
             // Size 65535 covers every ushort ID except 65535 itself.
             // AssignEntityToDirectAccessArray skips that ID.
-            EntityDirectAccessArray = new IEntity[65535];
+            EntityDirectAccessArray = new IEntity[ushort.MaxValue];
             CreatureModifiers = new ICreatureModifier[255];
 
             _createFuncTable.Add((int)EntityTypeKey.Devout, (ushort e, int l) => new DevoutEntity(e, l));
@@ -81,7 +81,7 @@ namespace Brimstone.Gameplay
 
         public void Dispose()
         {
-            for (int i = 0; i < 65535; i++)
+            for (int i = 0; i < ushort.MaxValue; i++)
             {
                 if (EntityDirectAccessArray[i] != null) EntityDirectAccessArray[i].Dispose();
                 EntityDirectAccessArray[i] = null;

@@ -341,7 +341,7 @@ namespace Brimstone.Gameplay
             }
             // Gamer Ids count up from 0, so players take the top IDs of the direct access array:
             // Id 0 gives 65534, Id 3 gives 65531.
-            ID = (ushort)(65535 - AssociatedGamer.Id - 1);
+            ID = (ushort)(ushort.MaxValue - AssociatedGamer.Id - 1);
             // The entity registers itself here, so ID must be set first; a second call with
             // another gamer takes a second slot.
             GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[ID] = this;
