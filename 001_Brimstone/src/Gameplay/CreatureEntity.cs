@@ -292,7 +292,6 @@ namespace Brimstone.Gameplay
         {
             Vector2 chaseDirection;
             bool directChase;
-            Vector2 targetTile;
             int moveDist;
             TryMoveResult resultOfMove;
 
