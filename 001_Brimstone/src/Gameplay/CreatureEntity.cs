@@ -209,19 +209,19 @@ namespace Brimstone.Gameplay
         {
             if (TargetEntity != null)
             {
-                Vector2 targetTile = Position - TargetEntity.Position;
-                if (targetTile.LengthSquared() != 1)
-                    targetTile.Normalize();
+                Vector2 awayFromTarget = Position - TargetEntity.Position;
+                if (awayFromTarget.LengthSquared() != 1)
+                    awayFromTarget.Normalize();
 
-                if (float.IsNaN(targetTile.X) || float.IsNaN(targetTile.Y))
+                if (float.IsNaN(awayFromTarget.X) || float.IsNaN(awayFromTarget.Y))
                     return;
 
-                Vector2 tileToActionTo = GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[AreaID.Value].FindLastWalkablePositionInDirection(this, Position, targetTile, _dodgeDistance);
+                Vector2 dodgePosition = GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[AreaID.Value].FindLastWalkablePositionInDirection(this, Position, awayFromTarget, _dodgeDistance);
                 // When no walkable ground lies in that direction, the position is unchanged and no
                 // dodge is started.
-                if (tileToActionTo != Position)
+                if (dodgePosition != Position)
                 {
-                    SetAction(new DodgeAction(this, tileToActionTo), true);
+                    SetAction(new DodgeAction(this, dodgePosition), true);
                 }
             }
 
@@ -260,19 +260,19 @@ namespace Brimstone.Gameplay
 
             if (TargetEntity != null)
             {
-                Vector2 targetTile = TargetEntity.Position - Position;
+                Vector2 toTarget = TargetEntity.Position - Position;
 
                 // The creature flees until it is 320 pixels (5 tiles) away. If it is blocked or
                 // already far enough, it turns aggressive again.
-                if (targetTile.LengthSquared() < _fleeToDistance * _fleeToDistance)
+                if (toTarget.LengthSquared() < _fleeToDistance * _fleeToDistance)
                 {
-                    targetTile.Normalize();
-                    if (float.IsNaN(targetTile.X) || float.IsNaN(targetTile.Y))
+                    toTarget.Normalize();
+                    if (float.IsNaN(toTarget.X) || float.IsNaN(toTarget.Y))
                         return;
 
                     int moveDist = (int)(GetStatisticTotal(Statistic.MoveSpeed) * _thinkInterval * 3);
 
-                    if (ThinkMoveInDirection(-targetTile, moveDist, 0.3f) == TryMoveResult.Failure)
+                    if (ThinkMoveInDirection(-toTarget, moveDist, 0.3f) == TryMoveResult.Failure)
                     {
                         Behavior = BehaviorMode.Aggressive;
                     }
