@@ -236,7 +236,7 @@ namespace Brimstone.Gameplay
                 // Each player gets 20 points at level 1 plus 5 for every level after it, minus
                 // what the four base scores already hold. The constructor's 5/5/5/5 at level 1
                 // gives 20 - 20 = 0, and at level 3 gives 30 - 20 = 10.
-                return (((Int32)(Level - 1) * 5) + 20) - (GetStatisticBase(Statistic.Strength) + GetStatisticBase(Statistic.Dexterity) + GetStatisticBase(Statistic.Magic) + GetStatisticBase(Statistic.Toughness));
+                return (((Level - 1) * 5) + 20) - (GetStatisticBase(Statistic.Strength) + GetStatisticBase(Statistic.Dexterity) + GetStatisticBase(Statistic.Magic) + GetStatisticBase(Statistic.Toughness));
             }
         }
 
@@ -302,7 +302,7 @@ namespace Brimstone.Gameplay
             Gold = 100;
 
             // create equipped array and add list
-            EquippedItems = new IItem[7];
+            EquippedItems = new IItem[(int)ItemType.MAXVALUE];
 
             // set default stat scores
             this.SetStatisticBase(Statistic.Strength, 5);
@@ -341,7 +341,7 @@ namespace Brimstone.Gameplay
             }
             // Gamer Ids count up from 0, so players take the top IDs of the direct access array:
             // Id 0 gives 65534, Id 3 gives 65531.
-            ID = (ushort)(65535 - AssociatedGamer.Id - 1);
+            ID = (ushort)(ushort.MaxValue - AssociatedGamer.Id - 1);
             // The entity registers itself here, so ID must be set first; a second call with
             // another gamer takes a second slot.
             GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[ID] = this;
@@ -357,15 +357,15 @@ namespace Brimstone.Gameplay
             SetStatisticBase(Statistic.RangedSpeed, 140);
             
             // Each appearance owns a 10-column block of the sheet: _appearanceID 2 starts at
-            // column 20. Slot 5 plays nine frames of row 3, and slot 6 holds that row's tenth
+            // column 20. Dying plays nine frames of row 3, and Dead holds that row's tenth
             // frame.
-            SetAnimationArea(0, new Rectangle((int)_appearanceID * 10 + 0, 0, 1, 1));
-            SetAnimationArea(1, new Rectangle((int)_appearanceID * 10 + 0, 0, 10, 1));
-            SetAnimationArea(2, new Rectangle((int)_appearanceID * 10 + 0, 1, 10, 1));
-            SetAnimationArea(3, new Rectangle((int)_appearanceID * 10 + 0, 2, 10, 1));
-            SetAnimationArea(5, new Rectangle((int)_appearanceID * 10 + 0, 3, 9, 1));
-            SetAnimationArea(6, new Rectangle((int)_appearanceID * 10 + 9, 3, 1, 1));
-            SetAnimationArea(4, new Rectangle((int)_appearanceID * 10 + 0, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
 
             _targetFilterCallback = FindEntityOfAnyType;
             _thinkFindTargetEntityCallback = CompareTargets;
@@ -456,7 +456,7 @@ namespace Brimstone.Gameplay
                     DequipAllCursedItems();
                     
                     // lose a % of gold
-                    this.TakeGold((int)((float)Gold * 0.1f));
+                    this.TakeGold((int)(Gold * 0.1f));
                 }
             }
 
@@ -625,10 +625,10 @@ namespace Brimstone.Gameplay
                         // first let's determine if we're dead
                         if (IsDead)
                         {
-                            // Slot 6 is the final death frame. The prompt opens once by itself
+                            // The Dead animation is the final death frame. The prompt opens once by itself
                             // after death, then again only when a face, shoulder or Start button
                             // is pressed.
-                            if (CurrentAnimation == 6 && (!_popupShownSinceDeath ||
+                            if (CurrentAnimation == (int)EntityAnimationKeys.Dead && (!_popupShownSinceDeath ||
                                 GamePadHelper.Pressed(BrimstoneGame.SingletonReference.ActivePlayer, Buttons.A) ||
                                 GamePadHelper.Pressed(BrimstoneGame.SingletonReference.ActivePlayer, Buttons.B) ||
                                 GamePadHelper.Pressed(BrimstoneGame.SingletonReference.ActivePlayer, Buttons.X) ||
@@ -708,7 +708,7 @@ namespace Brimstone.Gameplay
             SetStatisticEffect(Statistic.Frozen, 0);
             SetStatisticEffect(Statistic.Poisoned, 0);
             CurrentLife = GetStatisticTotal(Statistic.MaxLife);
-            SetAnimation(0, 1, AnimationType.LoopOneWay);
+            SetAnimation((int)EntityAnimationKeys.Stand, 1, AnimationType.LoopOneWay);
             SetAction(null, false);
             // Respawning always returns the player to area 0 at the origin.
             ThinkAreaTransition(0, Vector2.Zero);
@@ -786,26 +786,26 @@ namespace Brimstone.Gameplay
             }
             // The map scrolls 1000 px per second, or twice that with the left trigger held past
             // 0.3; Back resets the offset each time the map is toggled.
-            float o = 1000f * (float)time.ElapsedGameTime.TotalSeconds;
+            float scrollDistance = 1000f * (float)time.ElapsedGameTime.TotalSeconds;
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).Triggers.Left > 0.3f)
             {
-                o *= 2.0f;
+                scrollDistance *= 2.0f;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Up == ButtonState.Pressed)
             {
-                _mapOffset.Y += o;
+                _mapOffset.Y += scrollDistance;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Down == ButtonState.Pressed)
             {
-                _mapOffset.Y -= o;
+                _mapOffset.Y -= scrollDistance;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Left == ButtonState.Pressed)
             {
-                _mapOffset.X += o;
+                _mapOffset.X += scrollDistance;
             }
             if (GamePadHelper.CurrentState(_localGamer.SignedInGamer.PlayerIndex).DPad.Right == ButtonState.Pressed)
             {
-                _mapOffset.X -= o;
+                _mapOffset.X -= scrollDistance;
             }
 
             if (GamePadHelper.Pressed(_localGamer.SignedInGamer.PlayerIndex, Buttons.LeftShoulder))
@@ -992,8 +992,7 @@ namespace Brimstone.Gameplay
 
             // Adding 90° makes upward (0, -1) a rotation of 0: Atan2 gives -90°, and +90° brings
             // it to 0.
-            float rot = (float)Math.Atan2(direction.Y, direction.X) + MathHelper.ToRadians(90);
-            TargetRotation = rot;
+            TargetRotation = (float)Math.Atan2(direction.Y, direction.X) + MathHelper.ToRadians(90);
         }
 
         /// <summary>
@@ -1031,7 +1030,7 @@ namespace Brimstone.Gameplay
         private void CompareTargets(IEntity potentialTarget)
         {
             // get the 'centre' we base off
-            Vector2 centre = this.Position + (_lastSetDirection * (float)this.BoundsSize.X);
+            Vector2 centre = this.Position + (_lastSetDirection * this.BoundsSize.X);
 
             // establish if we the type is enemy and runs the filter
             if (_thinkFindTargetEntityFilter != null && _thinkFindTargetEntityFilter(potentialTarget))
@@ -1109,7 +1108,7 @@ namespace Brimstone.Gameplay
                 ThinkFaceInDirection(direction);
 
                 // move in the desired direction (convert per second to the interval for now)
-                int displacement = (int)((double)GetStatisticTotal(Statistic.MoveSpeed) * _thinkIntervalInSeconds * 6);
+                int displacement = (int)(GetStatisticTotal(Statistic.MoveSpeed) * _thinkIntervalInSeconds * 6);
                 if (ThinkMoveInDirection(direction, displacement, _leftStickDeadZone) == TryMoveResult.Failure)
                 {
                     // if the movement failed because of a closed door or blocked tile
@@ -1215,18 +1214,18 @@ namespace Brimstone.Gameplay
             // The border fades in at 4.2 per second up to the target, then the target resets and
             // it fades out at 1 per second. A target of 0.4 takes about 0.1 s to reach and 0.4 s
             // to clear.
-            float _speed = 0;
+            float fadeSpeed = 0;
             if (_currentDamageAlpha >= _targetDamageAlpha)
             {
                 _targetDamageAlpha = 0;
-                _speed = -1;
+                fadeSpeed = -1;
             }
             else
             {
-                _speed = 4.2f;
+                fadeSpeed = 4.2f;
             }
 
-            _currentDamageAlpha += _speed * (float)time.ElapsedGameTime.TotalSeconds;
+            _currentDamageAlpha += fadeSpeed * (float)time.ElapsedGameTime.TotalSeconds;
             _currentDamageAlpha = MathHelper.Clamp(_currentDamageAlpha, 0, 1);
 
             BrimstoneGame.SingletonReference.Renderer.BeginRender();
@@ -1546,7 +1545,7 @@ namespace Brimstone.Gameplay
         /// </summary>
         public void DequipAllCursedItems()
         {
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < (int)ItemType.MAXVALUE; i++)
             {
                 if (EquippedItems[i] != null && EquippedItems[i].UseType == ItemUseType.Equip && EquippedItems[i].IsCursed)
                 {
@@ -1582,7 +1581,7 @@ namespace Brimstone.Gameplay
             // without any effects and equipment bonuses.
             if (EquippedItems != null)
             {
-                for (int i = 0; i < 7; i++ )
+                for (int i = 0; i < (int)ItemType.MAXVALUE; i++ )
                 {
                     if (EquippedItems[i] != null && EquippedItems[i].UseType == ItemUseType.Equip)
                     {
@@ -1628,13 +1627,13 @@ namespace Brimstone.Gameplay
 
             // These must match the areas set in ConfigureAndRegister, using the appearance just
             // read from the packet.
-            SetAnimationArea(0, new Rectangle((int)_appearanceID * 10 + 0, 0, 1, 1));
-            SetAnimationArea(1, new Rectangle((int)_appearanceID * 10 + 0, 0, 10, 1));
-            SetAnimationArea(2, new Rectangle((int)_appearanceID * 10 + 0, 1, 10, 1));
-            SetAnimationArea(3, new Rectangle((int)_appearanceID * 10 + 0, 2, 10, 1));
-            SetAnimationArea(5, new Rectangle((int)_appearanceID * 10 + 0, 3, 9, 1));
-            SetAnimationArea(6, new Rectangle((int)_appearanceID * 10 + 9, 3, 1, 1));
-            SetAnimationArea(4, new Rectangle((int)_appearanceID * 10 + 0, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Stand, new Rectangle(_appearanceID * 10 + 0, 0, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Walk, new Rectangle(_appearanceID * 10 + 0, 0, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Attack, new Rectangle(_appearanceID * 10 + 0, 1, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Cast, new Rectangle(_appearanceID * 10 + 0, 2, 10, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dying, new Rectangle(_appearanceID * 10 + 0, 3, 9, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Dead, new Rectangle(_appearanceID * 10 + 9, 3, 1, 1));
+            SetAnimationArea((int)EntityAnimationKeys.Flinch, new Rectangle(_appearanceID * 10 + 0, 3, 1, 1));
 
             // get the area to add to
             if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[fromArea] != null)
