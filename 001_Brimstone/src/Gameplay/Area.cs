@@ -71,7 +71,7 @@ namespace Brimstone.Gameplay
 			{
 				foreach (IPlayerEntity player in _playerEntities)
 				{
-					if (player.IsLocal == true)
+					if (player.IsLocal)
 						return true;
 				}
 
@@ -414,7 +414,7 @@ namespace Brimstone.Gameplay
                             foreach (int e in _areaSegments[i][j].Entities)
                             {
                                 IEntity entity = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
-                                if (entity != null && entity.IsPlayer == false && entity.RequiresThink(time) == true)
+                                if (entity != null && entity.IsPlayer == false && entity.RequiresThink(time))
                                     GameLogic.SingletonReference.EntityManager.QueueEntityForThink(entity);
                             }
                         }
@@ -486,14 +486,14 @@ namespace Brimstone.Gameplay
                                 foreach (int e in _areaSegments[rangeX][rangeY].Entities)
                                 {
                                     IEntity entity = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
-                                    if (entity != null && entity.IsCreature == true && entity.IsDead == false)
+                                    if (entity != null && entity.IsCreature && entity.IsDead == false)
                                     {
                                         // Squared lengths avoid a square root. With a clearance of
                                         // 6 and a target 20 wide, a hit needs a distance under 16,
                                         // so the squared distance must be under 256.
                                         if ((entity.Position - projectile.Position).LengthSquared() < ((projectileMinimumClearance + entity.RelativeBounds.Width / 2) * (projectileMinimumClearance + entity.RelativeBounds.Width / 2)))
                                         {
-											if (ContainsLocalPlayers == true)
+											if (ContainsLocalPlayers)
 												projectile.TriggerSound("swordhit");
 
                                             entity.TakeDamage(BrimstoneGameRules.CalculateRangedDamage(projectile.Owner, entity, GameLogic.SingletonReference.PlayerCount));
@@ -515,7 +515,7 @@ namespace Brimstone.Gameplay
                             {
                                 if ((player.Position - projectile.Position).LengthSquared() < ((projectileMinimumClearance + player.RelativeBounds.Width / 2) * (projectileMinimumClearance + player.RelativeBounds.Width / 2)))
                                 {
-                                    if (ContainsLocalPlayers == true)
+                                    if (ContainsLocalPlayers)
                                     {
 										if (projectile.ProjectileType == ProjectileType.CreatureMagical)
 											projectile.TriggerSound("magichit1");
@@ -526,7 +526,7 @@ namespace Brimstone.Gameplay
                                     // Every machine plays the sound, but only the machine that
                                     // owns the player applies the damage, so a hit is not counted
                                     // once per peer.
-                                    if (player.IsLocal == true)
+                                    if (player.IsLocal)
                                     {
                                         if (projectile.ProjectileType == ProjectileType.CreatureMagical)
                                             player.TakeDamage(BrimstoneGameRules.CalculateMagicalDamage(projectile.Owner, player, GameLogic.SingletonReference.PlayerCount));
@@ -551,13 +551,13 @@ namespace Brimstone.Gameplay
 
                         // Only walls and doors stop a projectile. Other entities in its path do
                         // not.
-                        if (result.ContainsWalls == true || result.ContainsDoors == true)
+                        if (result.ContainsWalls || result.ContainsDoors)
                         {
                             projectileHasCollided = true;
                         }
                     }
 
-                    if (projectileHasCollided == true)
+                    if (projectileHasCollided)
                     {
                         // Spent projectiles are kept for SpawnProjectile to reuse instead of being
                         // allocated again.
@@ -723,7 +723,7 @@ namespace Brimstone.Gameplay
 
 			// A dead focus entity keeps its last view instead of updating it from where its body
 			// lies.
-			if (_updateFieldOfViewOnNextRender == true && focusEntity.IsDead == false)
+			if (_updateFieldOfViewOnNextRender && focusEntity.IsDead == false)
 				_fieldOfView.Update(focusEntity.Position);
             
 			_fieldOfView.PrepareRender(_forceFieldOfViewReRender);
@@ -1006,7 +1006,7 @@ namespace Brimstone.Gameplay
 
 			foreach(IPlayerEntity player in _playerEntities)
 			{
-				if (player.IsLocal == true)
+				if (player.IsLocal)
 					player.GainEXP((uint)expPerPlayer);
 			}
 		}
@@ -1030,7 +1030,7 @@ namespace Brimstone.Gameplay
 			if (diff.LengthSquared() != 1.0f)
 				diff.Normalize();
 
-			if (Single.IsNaN(diff.X) == true || Single.IsNaN(diff.Y) == true)
+			if (Single.IsNaN(diff.X) || Single.IsNaN(diff.Y))
 				return true;
 			
 			diff = diff * _collisionTileSize;
@@ -1055,7 +1055,7 @@ namespace Brimstone.Gameplay
 				if (value != _collisionGridUnoccupiedValue)
 				{
 					// Any claimed cell other than a wall is looked up in the entity array.
-					if (value == _collisionGridWallValue || GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[value].BlocksLineOfSight == true)
+					if (value == _collisionGridWallValue || GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[value].BlocksLineOfSight)
 						return false;
 				}
 			}
@@ -1082,10 +1082,10 @@ namespace Brimstone.Gameplay
 			if (direction.LengthSquared() != 1.0f)
 				direction.Normalize();
 
-			if (Single.IsNaN(direction.X) == true || Single.IsNaN(direction.Y) == true)
+			if (Single.IsNaN(direction.X) || Single.IsNaN(direction.Y))
 				return origin;
 			
-			if (entity.IsPlayer == true)
+			if (entity.IsPlayer)
 			{
 				return AccurateFindLastWalkablePositionInDirection(entity, origin, direction, checkRange);
 			}
@@ -1109,7 +1109,7 @@ namespace Brimstone.Gameplay
 			{
 				Vector2 checkPosition = origin + direction * checkStep;
 
-				if (PositionIsWalkable(entity, checkPosition) == true)
+				if (PositionIsWalkable(entity, checkPosition))
 				{
 					lastWalkablePosition = checkPosition;
 				}
@@ -1143,7 +1143,7 @@ namespace Brimstone.Gameplay
 
 			int checkRate = 3;
 
-			while (proceedWithCheck == true)
+			while (proceedWithCheck)
 			{
 				// With checkRate at 3 each try reaches 24 pixels past the last accepted point,
 				// then 16, then 8.
@@ -1175,7 +1175,7 @@ namespace Brimstone.Gameplay
 				// A step is refused if it hits a wall, is fully blocked, or is more crowded than
 				// the last accepted spot. This lets an entity that starts overlapping others move
 				// away but never deeper in.
-				if (result.ContainsWalls == true || result.CollisionCount >= result.MaxCount || lastPercentCollision >= result_totalCollision == false)
+				if (result.ContainsWalls || result.CollisionCount >= result.MaxCount || lastPercentCollision >= result_totalCollision == false)
 				{
 					if (checkRate > 1)
 					{
@@ -1233,12 +1233,12 @@ namespace Brimstone.Gameplay
 						foreach (IAreaRoom room in segment2.Rooms)
 						{
 							Rectangle roomBounds = room.Bounds;
-							if (roomBounds.Contains(entityRectangle) == true)
+							if (roomBounds.Contains(entityRectangle))
 							{
 								isWalkable = true;
 								break;
 							}
-							else if (room.Bounds.Intersects(entityRectangle) == true)
+							else if (room.Bounds.Intersects(entityRectangle))
 							{
 								Rectangle intersect = Rectangle.Intersect(room.Bounds, entityRectangle);
 								overlapArea += (intersect.Width * intersect.Height);
@@ -1255,12 +1255,12 @@ namespace Brimstone.Gameplay
 			}
 
 			//Entity Check
-			if (isWalkable == true)
+			if (isWalkable)
 			{
 				area = GetWorkingRectangle(segment.ArrayCoords, _rangeEntityLocal, _rangeEntityLocal);
-				for (int i = area.Left; i <= area.Right && isWalkable == true; i++)
+				for (int i = area.Left; i <= area.Right && isWalkable; i++)
 				{
-					for (int j = area.Top; j <= area.Bottom && isWalkable == true; j++)
+					for (int j = area.Top; j <= area.Bottom && isWalkable; j++)
 					{
 						IAreaSegment segment2 = _areaSegments[i][j];
 
@@ -1324,7 +1324,7 @@ namespace Brimstone.Gameplay
             if (direction.LengthSquared() != 1.0f)
                 direction.Normalize();
 
-            if (Single.IsNaN(direction.X) == true || Single.IsNaN(direction.Y) == true)
+            if (Single.IsNaN(direction.X) || Single.IsNaN(direction.Y))
                 return;
 
             Projectile projectile;
@@ -1370,7 +1370,7 @@ namespace Brimstone.Gameplay
 
                     if (entityDistanceSquared < closestDistanceSquared)
                     {
-						if (checkLineOfSight == false || CheckLineOfSight(originEntity, entity) == true)
+						if (checkLineOfSight == false || CheckLineOfSight(originEntity, entity))
 						{
 							closestDistanceSquared = entityDistanceSquared;
 							closestEntity = entity;
@@ -1420,12 +1420,12 @@ namespace Brimstone.Gameplay
             if (entity.Light.A > 0)
                 segment.LightingEntities.Add((int)entity.ID);
 
-            if (entity.IsPlayer == true)
+            if (entity.IsPlayer)
             {
                 _playerEntities.Add((IPlayerEntity)entity);
 	            // Floor, wall and clipping textures are built only when a local player arrives.
 	            // Until then the area uses no texture memory.
-	            if (ContainsLocalPlayers == true)
+	            if (ContainsLocalPlayers)
 		            GenerateSegmentTextures();
 
                 _updateFieldOfViewOnNextRender = true;
@@ -1443,7 +1443,7 @@ namespace Brimstone.Gameplay
         /// </summary>
         public void RemoveEntity(IEntity entity)
         {
-            if (entity.IsPlayer == true)
+            if (entity.IsPlayer)
             {
                 _playerEntities.Remove((IPlayerEntity)entity);
 			    // The last local player leaving frees the segment textures.
@@ -1496,7 +1496,7 @@ namespace Brimstone.Gameplay
             ClearCollisionValueFromArea(e.OldRelativeBounds, entity.ID);
             SetCollisionValueInArea(e.NewRelativeBounds, entity.ID);
 
-            if (entity.IsPlayer == true && ((IPlayerEntity)entity).IsLocal == true)
+            if (entity.IsPlayer && ((IPlayerEntity)entity).IsLocal)
             {
                 _updateFieldOfViewOnNextRender = true;
             }
@@ -1663,7 +1663,7 @@ namespace Brimstone.Gameplay
                             result.ContainsWalls = true;
                             // Returning early leaves the counts partial, so callers using this
                             // must rely on ContainsWalls alone.
-                            if (returnOnWallCollision == true)
+                            if (returnOnWallCollision)
                                 return result;
                         }
 						else if (GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[containedValue].EntityType == EntityTypeKey.Door)
