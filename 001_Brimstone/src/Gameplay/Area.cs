@@ -671,7 +671,7 @@ namespace Brimstone.Gameplay
             if (_areaName != Name)
             {
                 _areaName = Name;
-                _areaNamePosition = new Vector2((float)BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Right - BrimstoneGame.SingletonReference.Renderer.DefaultFont.MeasureString(_areaName).X, (float)BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Top);
+                _areaNamePosition = new Vector2(BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Right - BrimstoneGame.SingletonReference.Renderer.DefaultFont.MeasureString(_areaName).X, BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Top);
             }
 
             BrimstoneGame.SingletonReference.Renderer.RenderText(_areaName, _areaNamePosition, BrimstoneConstants.PanelBodyTitleTextColor, Vector2.Zero);
@@ -1390,8 +1390,8 @@ namespace Brimstone.Gameplay
 		{
 			if (entity.AreaID != null)
 			{
-				if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value] != null)
-					GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value].RemoveEntity(entity);
+				if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value] != null)
+					GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value].RemoveEntity(entity);
 			}
 
 			entity.Position = position;
@@ -1410,15 +1410,15 @@ namespace Brimstone.Gameplay
             // area it was in.
             if (entity.AreaID != null)
             {
-                if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value] != null)
-                    GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value].RemoveEntity(entity);
+                if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value] != null)
+                    GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value].RemoveEntity(entity);
             }
 
             IAreaSegment segment = GetSegmentContainingPoint(new Point((int)entity.Position.X, (int)entity.Position.Y));
-            segment.Entities.Add((int)entity.ID);
+            segment.Entities.Add(entity.ID);
 
             if (entity.Light.A > 0)
-                segment.LightingEntities.Add((int)entity.ID);
+                segment.LightingEntities.Add(entity.ID);
 
             if (entity.IsPlayer)
             {
@@ -1473,9 +1473,9 @@ namespace Brimstone.Gameplay
             {
                 for (int j = 0; j < _segmentsDown; j++)
                 {
-                    _areaSegments[i][j].Entities.Remove((int)entity.ID);
+                    _areaSegments[i][j].Entities.Remove(entity.ID);
 					if (entity.Light.A > 0)
-						_areaSegments[i][j].LightingEntities.Remove((int)entity.ID);
+						_areaSegments[i][j].LightingEntities.Remove(entity.ID);
                 }
             }
         }
