@@ -278,7 +278,7 @@ namespace Brimstone.Gameplay
         private bool _textureGenerationCompleted;
         private byte _tileSet;
 
-        private IRoomGenerator _RoomGenerator;
+        private IRoomGenerator _roomGenerator;
         private IEntityGenerator _entityGenerator;
 
         private static LightSystem _lighting;
@@ -338,12 +338,12 @@ namespace Brimstone.Gameplay
             }
         }
 
-        public Area(byte areaID, string name, byte wallTileSet, IRoomGenerator RoomGenerator, IEntityGenerator entityGenerator) : this()
+        public Area(byte areaID, string name, byte wallTileSet, IRoomGenerator roomGenerator, IEntityGenerator entityGenerator) : this()
         {
             Name = name;
             ID = areaID;
             _tileSet = wallTileSet;
-            _RoomGenerator = RoomGenerator;
+            _roomGenerator = roomGenerator;
             _entityGenerator = entityGenerator;
         }
 
@@ -373,7 +373,7 @@ namespace Brimstone.Gameplay
             // Regenerating throws away the old segments and their GPU textures first.
             DisposeSegments();
 
-            List<IAreaRoom> rooms = _RoomGenerator.GenerateRooms(_seed);
+            List<IAreaRoom> rooms = _roomGenerator.GenerateRooms(_seed);
             // Rooms are linked while their bounds are still in grid units. Both the one-unit
             // border test and the scaled link centre depend on running before ScaleRooms.
             BuildNavigationData(ref rooms);
