@@ -1170,12 +1170,12 @@ namespace Brimstone.Gameplay
 
 				Rectangle checkRectangle = new Rectangle((int)checkPosition.X - entity.RelativeBounds.Width / 2, (int)checkPosition.Y - entity.RelativeBounds.Height / 2, entity.RelativeBounds.Width, entity.RelativeBounds.Height);
 				CollisionCheckResult result = CheckCollisionsInArea(checkRectangle, entity.ID, true);
-				float result_totalCollision = (float)result.CollisionCount / (float)result.MaxCount;
+				float resultPercentCollision = (float)result.CollisionCount / (float)result.MaxCount;
 
 				// A step is refused if it hits a wall, is fully blocked, or is more crowded than
 				// the last accepted spot. This lets an entity that starts overlapping others move
 				// away but never deeper in.
-				if (result.ContainsWalls || result.CollisionCount >= result.MaxCount || lastPercentCollision >= result_totalCollision == false)
+				if (result.ContainsWalls || result.CollisionCount >= result.MaxCount || lastPercentCollision >= resultPercentCollision == false)
 				{
 					if (checkRate > 1)
 					{
@@ -1191,7 +1191,7 @@ namespace Brimstone.Gameplay
 				{
 					// On success the same rate is kept. checkRate only ever goes down.
 					lastWalkablePosition = checkPosition;
-					lastPercentCollision = result_totalCollision;
+					lastPercentCollision = resultPercentCollision;
 					checkStep = currentStep;
 				}
 			}
@@ -1225,12 +1225,12 @@ namespace Brimstone.Gameplay
 			{
 				for (int j = area.Top; j <= area.Bottom && isWalkable == false; j++)
 				{
-					IAreaSegment segment2 = _areaSegments[i][j];
+					IAreaSegment nearbySegment = _areaSegments[i][j];
 
-					if(segment2.Rooms != null)
+					if(nearbySegment.Rooms != null)
 					{
 						//Room Check
-						foreach (IAreaRoom room in segment2.Rooms)
+						foreach (IAreaRoom room in nearbySegment.Rooms)
 						{
 							Rectangle roomBounds = room.Bounds;
 							if (roomBounds.Contains(entityRectangle))
@@ -1262,30 +1262,30 @@ namespace Brimstone.Gameplay
 				{
 					for (int j = area.Top; j <= area.Bottom && isWalkable; j++)
 					{
-						IAreaSegment segment2 = _areaSegments[i][j];
+						IAreaSegment nearbySegment = _areaSegments[i][j];
 
-						foreach (int e in segment2.Entities)
+						foreach (int e in nearbySegment.Entities)
 						{
-							IEntity entity2 = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
+							IEntity otherEntity = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
 
 							// Flat bounds have no area and are ignored. Living entities block, and
 							// the final boss still blocks after death.
-							if (entity2 != null && entity != entity2 && entity2.RelativeBounds.IsFlat() == false && (entity2.IsDead == false || entity2.EntityType == EntityTypeKey.FinalBoss))
+							if (otherEntity != null && entity != otherEntity && otherEntity.RelativeBounds.IsFlat() == false && (otherEntity.IsDead == false || otherEntity.EntityType == EntityTypeKey.FinalBoss))
 							{
-								Rectangle intersect = Rectangle.Intersect(entity.RelativeBounds, entity2.RelativeBounds);
+								Rectangle intersect = Rectangle.Intersect(entity.RelativeBounds, otherEntity.RelativeBounds);
 								int oldIntersectArea = intersect.Width * intersect.Height;
 
-								Rectangle newIntersect = Rectangle.Intersect(entityRectangle, entity2.RelativeBounds);
+								Rectangle newIntersect = Rectangle.Intersect(entityRectangle, otherEntity.RelativeBounds);
 								int newIntersectArea = newIntersect.Width * newIntersect.Height;
 
 								// Area inside the other entity's exception rectangle does not
 								// count as overlap.
-								if (entity2.RelativeBoundsException.IsFlat() == false)
+								if (otherEntity.RelativeBoundsException.IsFlat() == false)
 								{
-									Rectangle oldException = Rectangle.Intersect(entity.RelativeBounds, entity2.RelativeBoundsException);
+									Rectangle oldException = Rectangle.Intersect(entity.RelativeBounds, otherEntity.RelativeBoundsException);
 									oldIntersectArea -= oldException.Width * oldException.Height;
 
-									Rectangle newException = Rectangle.Intersect(entityRectangle, entity2.RelativeBoundsException);
+									Rectangle newException = Rectangle.Intersect(entityRectangle, otherEntity.RelativeBoundsException);
 									newIntersectArea -= newException.Width * newException.Height;
 								}
 
@@ -1862,12 +1862,12 @@ namespace Brimstone.Gameplay
                                     {
                                         for (int l = 0; l < tileBuffer.Height; l += tileHeight)
                                         {
-                                            Rectangle r2 = new Rectangle(tileBuffer.X + k, tileBuffer.Y + l, tileWidth, tileHeight);
+                                            Rectangle tileRegion = new Rectangle(tileBuffer.X + k, tileBuffer.Y + l, tileWidth, tileHeight);
                                             // Tiles at the far edge are cut to the room, so the
                                             // last column or row can be narrower than 128 pixels.
-                                            r2 = Rectangle.Intersect(r2, tileBuffer);
+                                            tileRegion = Rectangle.Intersect(tileRegion, tileBuffer);
 
-                                            BrimstoneGame.SingletonReference.Renderer.RenderTextureAlphaBlend(_tilesetTexture, new Vector2(r2.X, r2.Y), new Rectangle(tileSourceX, tileSourceY, r2.Width, r2.Height));
+                                            BrimstoneGame.SingletonReference.Renderer.RenderTextureAlphaBlend(_tilesetTexture, new Vector2(tileRegion.X, tileRegion.Y), new Rectangle(tileSourceX, tileSourceY, tileRegion.Width, tileRegion.Height));
                                         }
                                     }
                                 }
