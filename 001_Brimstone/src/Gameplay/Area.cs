@@ -944,9 +944,7 @@ namespace Brimstone.Gameplay
 
                     foreach (var room in segment.Rooms)
                     {
-                        Rectangle bounds = room.Bounds;
-
-                        if (bounds.Contains(entityPoint))
+                        if (room.Bounds.Contains(entityPoint))
                             entityRoom = room;
 
                         if (room.Bounds.Contains(destinationPoint))
@@ -1232,8 +1230,7 @@ namespace Brimstone.Gameplay
 						//Room Check
 						foreach (IAreaRoom room in nearbySegment.Rooms)
 						{
-							Rectangle roomBounds = room.Bounds;
-							if (roomBounds.Contains(entityRectangle))
+							if (room.Bounds.Contains(entityRectangle))
 							{
 								isWalkable = true;
 								break;
