@@ -254,7 +254,7 @@ namespace Brimstone.Gameplay
 		public void Render()
 		{
 			//Render the texture to the screen
-			_game.Renderer.RenderTextureAlphaBlend( (Texture2D)_renderTarget, _game.Renderer.ScreenDimensions / 2 + ( _game.Renderer.DefaultRenderOffset - _lastRenderedOffset ), null, Color.White, 0, new Vector2( _renderTarget.Width / 2, _renderTarget.Height / 2 ), Vector2.One, SpriteEffects.None, Vector2.Zero );
+			_game.Renderer.RenderTextureAlphaBlend( _renderTarget, _game.Renderer.ScreenDimensions / 2 + ( _game.Renderer.DefaultRenderOffset - _lastRenderedOffset ), null, Color.White, 0, new Vector2( _renderTarget.Width / 2, _renderTarget.Height / 2 ), Vector2.One, SpriteEffects.None, Vector2.Zero );
 		}
 
 		/// <summary>
@@ -481,7 +481,7 @@ namespace Brimstone.Gameplay
 				for ( int j = origin.Y + ( rayStart * dy ); ( j >= minY ) && ( j <= maxY ); j += dy )
 				{
 					bool visit = true;
-					double startSlope = (double)( rayStart * rayInc );
+					double startSlope = ( rayStart * rayInc );
 					double hitSlope = startSlope + rayHalf;
 					double endSlope = startSlope + rayInc;
 
