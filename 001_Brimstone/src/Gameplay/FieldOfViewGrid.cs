@@ -362,7 +362,7 @@ namespace Brimstone.Gameplay
 			bool fullShadow = false;
 			int totalSlopes = 0;
 			double maximumVisibleSlope = 0.0;
-			int tempIndex = 0;
+			int nextSlopeIndex = 0;
 
 			//Nothing to compute if the first row lies outside of the grid
 			if ( ( ( origin.Y + dy ) < 0 ) || ( ( origin.Y + dy ) >= _fovGridSize.Y ) ) { fullShadow = true; }
@@ -434,8 +434,8 @@ namespace Brimstone.Gameplay
 							if ( maximumVisibleSlope >= startSlope ) { maximumVisibleSlope = endSlope; }
 							else
 							{
-								startAngle[tempIndex] = startSlope;
-								endAngle[tempIndex++] = endSlope;
+								startAngle[nextSlopeIndex] = startSlope;
+								endAngle[nextSlopeIndex++] = endSlope;
 							}
 						}
 					}
@@ -450,7 +450,7 @@ namespace Brimstone.Gameplay
 				//Move onto next ray
 				currentRayLength++;
 				// New shadows only take effect on the next ray.
-				totalSlopes = tempIndex;
+				totalSlopes = nextSlopeIndex;
 
 				//Stop when the next row lies outside of the grid
 				if ( ( ( origin.Y + ( currentRayLength * dy ) ) < 0 ) || ( ( origin.Y + ( currentRayLength * dy ) ) >= _fovGridSize.Y ) ) { fullShadow = true; }
@@ -463,7 +463,7 @@ namespace Brimstone.Gameplay
 			fullShadow = false;
 			totalSlopes = 0;
 			maximumVisibleSlope = 0.0;
-			tempIndex = 0;
+			nextSlopeIndex = 0;
 
 			//Nothing to compute if the first column lies outside of the grid
 			if ( ( ( origin.X + dx ) < 0 ) || ( ( origin.X + dx ) >= _fovGridSize.X ) ) { fullShadow = true; }
@@ -522,8 +522,8 @@ namespace Brimstone.Gameplay
 							if ( maximumVisibleSlope >= startSlope ) { maximumVisibleSlope = endSlope; }
 							else
 							{
-								startAngle[tempIndex] = startSlope;
-								endAngle[tempIndex++] = endSlope;
+								startAngle[nextSlopeIndex] = startSlope;
+								endAngle[nextSlopeIndex++] = endSlope;
 							}
 						}
 					}
@@ -536,7 +536,7 @@ namespace Brimstone.Gameplay
 				
 				//Move onto next ray
 				currentRayLength++;
-				totalSlopes = tempIndex;
+				totalSlopes = nextSlopeIndex;
 
 				//Stop when the next column lies outside of the grid
 				if ( ( ( origin.X + ( currentRayLength * dx ) ) < 0 ) || ( ( origin.X + ( currentRayLength * dx ) ) >= _fovGridSize.X ) ) { fullShadow = true; }
