@@ -219,9 +219,9 @@ namespace Brimstone.Gameplay
                     // (255,204,51) with alpha 204 gives (204,163,40).
                     _spriteBatch.Draw(Lights[i].RenderTarget, Lights[i].Position / _scale, null,
                         new Color(
-                            (int)(Lights[i].Color.R * ((float)Lights[i].Color.A / 255f)),
-                            (int)(Lights[i].Color.G * ((float)Lights[i].Color.A / 255f)),
-                            (int)(Lights[i].Color.B * ((float)Lights[i].Color.A / 255f)),
+                            (int)(Lights[i].Color.R * (Lights[i].Color.A / 255f)),
+                            (int)(Lights[i].Color.G * (Lights[i].Color.A / 255f)),
+                            (int)(Lights[i].Color.B * (Lights[i].Color.A / 255f)),
                             255)
                         ,
                         0,
