@@ -150,9 +150,9 @@ namespace Brimstone.Gameplay
                         // stretch of wall.
                         roomForTorch.Inflate(20 + (xOffset == 0 ? 16 : 0), 20 + (yOffset == 0 ? 16 : 0));                    
                         var checkValidPlacement = true;
-                        foreach (var asdf in rooms) {
-                            if (asdf != n) {
-                                if (asdf.Bounds.Intersects(roomForTorch)) {
+                        foreach (var otherRoom in rooms) {
+                            if (otherRoom != n) {
+                                if (otherRoom.Bounds.Intersects(roomForTorch)) {
                                     checkValidPlacement = false;
                                 }
                             }
@@ -182,31 +182,31 @@ namespace Brimstone.Gameplay
                     // Door or return to town
                     if (rootRoomIndex == i || endRoomIndex == i) 
                     {
-                        var hg = _parent.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.AreaTransition, 1);
+                        var transition = _parent.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.AreaTransition, 1);
                         if (rootRoomIndex == i)
                         {
-                            ((IAreaTransition)hg).TargetAreaID = (byte)(_floor - 1);
+                            ((IAreaTransition)transition).TargetAreaID = (byte)(_floor - 1);
                         }
                         else
                         {
-                            ((IAreaTransition)hg).TargetAreaID = (byte)(_floor + 1);
+                            ((IAreaTransition)transition).TargetAreaID = (byte)(_floor + 1);
                         }
-                        hg.Position = new Vector2(n.Bounds.X + n.Bounds.Width / 2, n.Bounds.Y + n.Bounds.Height / 2);
-                        hg.TargetPosition = hg.Position;
-                        hg.Rotation = 0.0f;
-                        hg.TargetRotation = hg.Rotation;
-                        entities.Add(hg);
+                        transition.Position = new Vector2(n.Bounds.X + n.Bounds.Width / 2, n.Bounds.Y + n.Bounds.Height / 2);
+                        transition.TargetPosition = transition.Position;
+                        transition.Rotation = 0.0f;
+                        transition.TargetRotation = transition.Rotation;
+                        entities.Add(transition);
 
                         // Floor 2's exit room also gets an extra warrior placed 64 left and 64
                         // below the transition.
                         if (endRoomIndex == i && _floor == 2)
                         {
-                            var a = _parent.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.UnaccountedWarrior, 1);
-                            a.Position = hg.Position + new Vector2(-64, 64);
-                            a.TargetPosition = a.Position;
-                            a.Rotation = 0.0f;
-                            a.TargetRotation = 0.0f;
-                            entities.Add(a);
+                            var warrior = _parent.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.UnaccountedWarrior, 1);
+                            warrior.Position = transition.Position + new Vector2(-64, 64);
+                            warrior.TargetPosition = warrior.Position;
+                            warrior.Rotation = 0.0f;
+                            warrior.TargetRotation = 0.0f;
+                            entities.Add(warrior);
 
                         } 
                     }
