@@ -133,7 +133,7 @@ namespace Brimstone.Gameplay
                 var ent = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
                 if (ent != null && _owner.PositionHasBeenRevealed(ent.Position))
                 {
-                    var globalRelativeBounds = new Rectangle((int)ent.RelativeBounds.X / Area.AreaToMapScale, (int)ent.RelativeBounds.Y / Area.AreaToMapScale, (int)ent.RelativeBounds.Width / Area.AreaToMapScale, (int)ent.RelativeBounds.Height / Area.AreaToMapScale);
+                    var globalRelativeBounds = new Rectangle(ent.RelativeBounds.X / Area.AreaToMapScale, ent.RelativeBounds.Y / Area.AreaToMapScale, ent.RelativeBounds.Width / Area.AreaToMapScale, ent.RelativeBounds.Height / Area.AreaToMapScale);
                     if (ent.IsPlayer)
                     {
                         BrimstoneGame.SingletonReference.Renderer.RenderRectangle(globalRelativeBounds, 2, Color.Transparent, ((IPlayerEntity)ent).IsLocal ? BrimstoneConstants.MapLocalPlayerColor : BrimstoneConstants.MapRemotePlayerColor);
