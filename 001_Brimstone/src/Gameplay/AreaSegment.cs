@@ -64,10 +64,9 @@ namespace Brimstone.Gameplay
 
         public void Update(GameTime time)
         {
-            var td = time.TotalGameTime;
             // Segments can be reached more than once per frame; this makes entity updates run once
             // per game time.
-            if (td.TotalMilliseconds == this._lastUpdateTime)
+            if (time.TotalGameTime.TotalMilliseconds == this._lastUpdateTime)
             {
                 return;
             }
@@ -152,8 +151,7 @@ namespace Brimstone.Gameplay
             {
                 foreach (var r in this.Rooms)
                 {
-                    var b = r.Bounds;
-                    if (b.Contains(p))
+                    if (r.Bounds.Contains(p))
                         return r;
                 }
             }
