@@ -36,9 +36,7 @@ namespace Brimstone.Gameplay
         /// </summary>
         public List<IAreaRoom> GenerateRooms(int seed)
         {            
-            List<IAreaRoom> areaRooms = this.GenerateRooms();
-
-            return areaRooms;
+            return this.GenerateRooms();
         }
 
         private List<IAreaRoom> GenerateRooms()
