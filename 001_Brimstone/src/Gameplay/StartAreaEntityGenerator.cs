@@ -27,21 +27,21 @@ namespace Brimstone.Gameplay
 
             //  Create a portal
             entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.Portal, 1);
-            entity.Position = new Vector2((float)-4 * Area.AreaScale, (float)-4 * Area.AreaScale);
+            entity.Position = new Vector2(-4 * Area.AreaScale, -4 * Area.AreaScale);
             entity.TargetPosition = entity.Position; entity.Rotation = entity.TargetRotation = 0;
             generatedEntities.Add(entity);
 
 
             //  Transition to the graveyard
             entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.AreaTransition, 1);
-            entity.Position = new Vector2(0f, (float)-19 * Area.AreaScale);
+            entity.Position = new Vector2(0f, -19 * Area.AreaScale);
             entity.TargetPosition = entity.Position; entity.Rotation = 0;
             (entity as IAreaTransition).TargetAreaID = 1;
             generatedEntities.Add(entity);
 
             //  Transition back to safeTown
             entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.AreaTransition, 1);
-            entity.Position = new Vector2(0f, (float)3 * Area.AreaScale);
+            entity.Position = new Vector2(0f, 3 * Area.AreaScale);
             entity.TargetPosition = entity.Position; entity.Rotation = 0;
             (entity as IAreaTransition).TargetAreaID = 0;
             generatedEntities.Add(entity);
@@ -52,14 +52,14 @@ namespace Brimstone.Gameplay
                 for (int row = 0; row < 2; row++)
                 {
                     entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.Torch, 1);
-                    entity.Position = new Vector2(((float)-6.6f + (float)sign * 13.2f) * Area.AreaScale, (float)(-11 + row * 6) * Area.AreaScale);
+                    entity.Position = new Vector2((-6.6f + sign * 13.2f) * Area.AreaScale, (-11 + row * 6) * Area.AreaScale);
                     entity.TargetPosition = entity.Position;
                     entity.Rotation = MathHelper.ToRadians(sign > 0 ? 270 : 90);
                     entity.TargetRotation = entity.Rotation;
                     generatedEntities.Add(entity);
 
                     entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.Torch, 1);
-                    entity.Position = new Vector2(((float)-4.6f + (float)sign * 9.2f) * Area.AreaScale, (float)(-16 + row * 16) * Area.AreaScale);
+                    entity.Position = new Vector2((-4.6f + sign * 9.2f) * Area.AreaScale, (-16 + row * 16) * Area.AreaScale);
                     entity.TargetPosition = entity.Position;
                     entity.Rotation = MathHelper.ToRadians(sign > 0 ? 270 : 90);
                     entity.TargetRotation = entity.Rotation;
@@ -72,11 +72,11 @@ namespace Brimstone.Gameplay
                 for (int row = 0; row < 2; row++)
                 {
                     entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.Torch, 1);
-                    entity.Position = new Vector2(((float)-4.6f + (float)col * 9.2f) * Area.AreaScale, ((float)-23.6f + (float)row * 31.2f) * Area.AreaScale);
+                    entity.Position = new Vector2((-4.6f + col * 9.2f) * Area.AreaScale, (-23.6f + row * 31.2f) * Area.AreaScale);
                     entity.TargetPosition = entity.Position;
                     // Corner torches are angled diagonally. col 0, row 0 gives 135+180 = 315
                     // degrees; col 1, row 1 gives 225 degrees.
-                    entity.Rotation = MathHelper.ToRadians(135f + (float)col * 90f + (float)(1 - row) * 180f);
+                    entity.Rotation = MathHelper.ToRadians(135f + col * 90f + (1 - row) * 180f);
                     entity.TargetRotation = entity.Rotation;
                     generatedEntities.Add(entity);
                 }
@@ -84,13 +84,13 @@ namespace Brimstone.Gameplay
 
             //  Create the Magister
             entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.Magister, 100);
-            entity.Position = new Vector2(0f, (float)-10 * Area.AreaScale);
+            entity.Position = new Vector2(0f, -10 * Area.AreaScale);
             entity.TargetPosition = entity.Position; entity.Rotation = entity.TargetRotation = MathHelper.ToRadians(180);
             generatedEntities.Add(entity);
 
             //  Create the Trader
             entity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.Trader, 100);
-            entity.Position = new Vector2(4.5f * Area.AreaScale, (float)-12 * Area.AreaScale);
+            entity.Position = new Vector2(4.5f * Area.AreaScale, -12 * Area.AreaScale);
             entity.TargetPosition = entity.Position;
             entity.Rotation = entity.TargetRotation = MathHelper.ToRadians(220);
             generatedEntities.Add(entity);
