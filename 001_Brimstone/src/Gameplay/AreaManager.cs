@@ -28,7 +28,7 @@ namespace Brimstone.Gameplay
 
         public IArea CreateAreaFromNew(string name, byte tileSet, IRoomGenerator RoomGenerator, IEntityGenerator entityGenerator)
         {
-            IArea area = new Area((byte)this.AreaCount++, name, tileSet, RoomGenerator, entityGenerator);
+            IArea area = new Area(this.AreaCount++, name, tileSet, RoomGenerator, entityGenerator);
             this.AreaDirectAccessArray[area.ID] = area;
             return area;
         }
