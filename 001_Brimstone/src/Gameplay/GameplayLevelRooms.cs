@@ -38,12 +38,12 @@ namespace Brimstone.Gameplay
                     entities.Add(entity);
 
                     // The crystal hand always spawns at level 100, whatever the difficulty.
-                    IEntity entity2 = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.CrystalHand, 100);
-                    entity2.Position = new Vector2(room.Bounds.X + (room.Bounds.Width / 2), room.Bounds.Y + (room.Bounds.Height / 2));
-                    entity2.TargetPosition = entity2.Position;
-                    entity2.Rotation = 0f;
-                    entity2.TargetRotation = entity2.Rotation;
-                    entities.Add(entity2);
+                    IEntity crystalHand = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.CrystalHand, 100);
+                    crystalHand.Position = new Vector2(room.Bounds.X + (room.Bounds.Width / 2), room.Bounds.Y + (room.Bounds.Height / 2));
+                    crystalHand.TargetPosition = crystalHand.Position;
+                    crystalHand.Rotation = 0f;
+                    crystalHand.TargetRotation = crystalHand.Rotation;
+                    entities.Add(crystalHand);
 
                     // Only one boss is placed, even if several rooms carry the tag.
                     break;
