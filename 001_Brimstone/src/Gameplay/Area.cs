@@ -71,7 +71,7 @@ namespace Brimstone.Gameplay
 			{
 				foreach (IPlayerEntity player in _playerEntities)
 				{
-					if (player.IsLocal == true)
+					if (player.IsLocal)
 						return true;
 				}
 
@@ -278,7 +278,7 @@ namespace Brimstone.Gameplay
         private bool _textureGenerationCompleted;
         private byte _tileSet;
 
-        private IRoomGenerator _RoomGenerator;
+        private IRoomGenerator _roomGenerator;
         private IEntityGenerator _entityGenerator;
 
         private static LightSystem _lighting;
@@ -338,12 +338,12 @@ namespace Brimstone.Gameplay
             }
         }
 
-        public Area(byte areaID, string name, byte wallTileSet, IRoomGenerator RoomGenerator, IEntityGenerator entityGenerator) : this()
+        public Area(byte areaID, string name, byte wallTileSet, IRoomGenerator roomGenerator, IEntityGenerator entityGenerator) : this()
         {
             Name = name;
             ID = areaID;
             _tileSet = wallTileSet;
-            _RoomGenerator = RoomGenerator;
+            _roomGenerator = roomGenerator;
             _entityGenerator = entityGenerator;
         }
 
@@ -373,7 +373,7 @@ namespace Brimstone.Gameplay
             // Regenerating throws away the old segments and their GPU textures first.
             DisposeSegments();
 
-            List<IAreaRoom> rooms = _RoomGenerator.GenerateRooms(_seed);
+            List<IAreaRoom> rooms = _roomGenerator.GenerateRooms(_seed);
             // Rooms are linked while their bounds are still in grid units. Both the one-unit
             // border test and the scaled link centre depend on running before ScaleRooms.
             BuildNavigationData(ref rooms);
@@ -414,7 +414,7 @@ namespace Brimstone.Gameplay
                             foreach (int e in _areaSegments[i][j].Entities)
                             {
                                 IEntity entity = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
-                                if (entity != null && entity.IsPlayer == false && entity.RequiresThink(time) == true)
+                                if (entity != null && entity.IsPlayer == false && entity.RequiresThink(time))
                                     GameLogic.SingletonReference.EntityManager.QueueEntityForThink(entity);
                             }
                         }
@@ -486,14 +486,14 @@ namespace Brimstone.Gameplay
                                 foreach (int e in _areaSegments[rangeX][rangeY].Entities)
                                 {
                                     IEntity entity = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
-                                    if (entity != null && entity.IsCreature == true && entity.IsDead == false)
+                                    if (entity != null && entity.IsCreature && entity.IsDead == false)
                                     {
                                         // Squared lengths avoid a square root. With a clearance of
                                         // 6 and a target 20 wide, a hit needs a distance under 16,
                                         // so the squared distance must be under 256.
                                         if ((entity.Position - projectile.Position).LengthSquared() < ((projectileMinimumClearance + entity.RelativeBounds.Width / 2) * (projectileMinimumClearance + entity.RelativeBounds.Width / 2)))
                                         {
-											if (ContainsLocalPlayers == true)
+											if (ContainsLocalPlayers)
 												projectile.TriggerSound("swordhit");
 
                                             entity.TakeDamage(BrimstoneGameRules.CalculateRangedDamage(projectile.Owner, entity, GameLogic.SingletonReference.PlayerCount));
@@ -515,7 +515,7 @@ namespace Brimstone.Gameplay
                             {
                                 if ((player.Position - projectile.Position).LengthSquared() < ((projectileMinimumClearance + player.RelativeBounds.Width / 2) * (projectileMinimumClearance + player.RelativeBounds.Width / 2)))
                                 {
-                                    if (ContainsLocalPlayers == true)
+                                    if (ContainsLocalPlayers)
                                     {
 										if (projectile.ProjectileType == ProjectileType.CreatureMagical)
 											projectile.TriggerSound("magichit1");
@@ -526,7 +526,7 @@ namespace Brimstone.Gameplay
                                     // Every machine plays the sound, but only the machine that
                                     // owns the player applies the damage, so a hit is not counted
                                     // once per peer.
-                                    if (player.IsLocal == true)
+                                    if (player.IsLocal)
                                     {
                                         if (projectile.ProjectileType == ProjectileType.CreatureMagical)
                                             player.TakeDamage(BrimstoneGameRules.CalculateMagicalDamage(projectile.Owner, player, GameLogic.SingletonReference.PlayerCount));
@@ -551,13 +551,13 @@ namespace Brimstone.Gameplay
 
                         // Only walls and doors stop a projectile. Other entities in its path do
                         // not.
-                        if (result.ContainsWalls == true || result.ContainsDoors == true)
+                        if (result.ContainsWalls || result.ContainsDoors)
                         {
                             projectileHasCollided = true;
                         }
                     }
 
-                    if (projectileHasCollided == true)
+                    if (projectileHasCollided)
                     {
                         // Spent projectiles are kept for SpawnProjectile to reuse instead of being
                         // allocated again.
@@ -671,7 +671,7 @@ namespace Brimstone.Gameplay
             if (_areaName != Name)
             {
                 _areaName = Name;
-                _areaNamePosition = new Vector2((float)BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Right - BrimstoneGame.SingletonReference.Renderer.DefaultFont.MeasureString(_areaName).X, (float)BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Top);
+                _areaNamePosition = new Vector2(BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Right - BrimstoneGame.SingletonReference.Renderer.DefaultFont.MeasureString(_areaName).X, BrimstoneGame.SingletonReference.Renderer.TitleSafeArea.Top);
             }
 
             BrimstoneGame.SingletonReference.Renderer.RenderText(_areaName, _areaNamePosition, BrimstoneConstants.PanelBodyTitleTextColor, Vector2.Zero);
@@ -723,7 +723,7 @@ namespace Brimstone.Gameplay
 
 			// A dead focus entity keeps its last view instead of updating it from where its body
 			// lies.
-			if (_updateFieldOfViewOnNextRender == true && focusEntity.IsDead == false)
+			if (_updateFieldOfViewOnNextRender && focusEntity.IsDead == false)
 				_fieldOfView.Update(focusEntity.Position);
             
 			_fieldOfView.PrepareRender(_forceFieldOfViewReRender);
@@ -944,9 +944,7 @@ namespace Brimstone.Gameplay
 
                     foreach (var room in segment.Rooms)
                     {
-                        Rectangle bounds = room.Bounds;
-
-                        if (bounds.Contains(entityPoint))
+                        if (room.Bounds.Contains(entityPoint))
                             entityRoom = room;
 
                         if (room.Bounds.Contains(destinationPoint))
@@ -1006,7 +1004,7 @@ namespace Brimstone.Gameplay
 
 			foreach(IPlayerEntity player in _playerEntities)
 			{
-				if (player.IsLocal == true)
+				if (player.IsLocal)
 					player.GainEXP((uint)expPerPlayer);
 			}
 		}
@@ -1030,7 +1028,7 @@ namespace Brimstone.Gameplay
 			if (diff.LengthSquared() != 1.0f)
 				diff.Normalize();
 
-			if (Single.IsNaN(diff.X) == true || Single.IsNaN(diff.Y) == true)
+			if (Single.IsNaN(diff.X) || Single.IsNaN(diff.Y))
 				return true;
 			
 			diff = diff * _collisionTileSize;
@@ -1055,7 +1053,7 @@ namespace Brimstone.Gameplay
 				if (value != _collisionGridUnoccupiedValue)
 				{
 					// Any claimed cell other than a wall is looked up in the entity array.
-					if (value == _collisionGridWallValue || GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[value].BlocksLineOfSight == true)
+					if (value == _collisionGridWallValue || GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[value].BlocksLineOfSight)
 						return false;
 				}
 			}
@@ -1082,10 +1080,10 @@ namespace Brimstone.Gameplay
 			if (direction.LengthSquared() != 1.0f)
 				direction.Normalize();
 
-			if (Single.IsNaN(direction.X) == true || Single.IsNaN(direction.Y) == true)
+			if (Single.IsNaN(direction.X) || Single.IsNaN(direction.Y))
 				return origin;
 			
-			if (entity.IsPlayer == true)
+			if (entity.IsPlayer)
 			{
 				return AccurateFindLastWalkablePositionInDirection(entity, origin, direction, checkRange);
 			}
@@ -1109,7 +1107,7 @@ namespace Brimstone.Gameplay
 			{
 				Vector2 checkPosition = origin + direction * checkStep;
 
-				if (PositionIsWalkable(entity, checkPosition) == true)
+				if (PositionIsWalkable(entity, checkPosition))
 				{
 					lastWalkablePosition = checkPosition;
 				}
@@ -1143,7 +1141,7 @@ namespace Brimstone.Gameplay
 
 			int checkRate = 3;
 
-			while (proceedWithCheck == true)
+			while (proceedWithCheck)
 			{
 				// With checkRate at 3 each try reaches 24 pixels past the last accepted point,
 				// then 16, then 8.
@@ -1170,12 +1168,12 @@ namespace Brimstone.Gameplay
 
 				Rectangle checkRectangle = new Rectangle((int)checkPosition.X - entity.RelativeBounds.Width / 2, (int)checkPosition.Y - entity.RelativeBounds.Height / 2, entity.RelativeBounds.Width, entity.RelativeBounds.Height);
 				CollisionCheckResult result = CheckCollisionsInArea(checkRectangle, entity.ID, true);
-				float result_totalCollision = (float)result.CollisionCount / (float)result.MaxCount;
+				float resultPercentCollision = (float)result.CollisionCount / (float)result.MaxCount;
 
 				// A step is refused if it hits a wall, is fully blocked, or is more crowded than
 				// the last accepted spot. This lets an entity that starts overlapping others move
 				// away but never deeper in.
-				if (result.ContainsWalls == true || result.CollisionCount >= result.MaxCount || lastPercentCollision >= result_totalCollision == false)
+				if (result.ContainsWalls || result.CollisionCount >= result.MaxCount || lastPercentCollision >= resultPercentCollision == false)
 				{
 					if (checkRate > 1)
 					{
@@ -1191,7 +1189,7 @@ namespace Brimstone.Gameplay
 				{
 					// On success the same rate is kept. checkRate only ever goes down.
 					lastWalkablePosition = checkPosition;
-					lastPercentCollision = result_totalCollision;
+					lastPercentCollision = resultPercentCollision;
 					checkStep = currentStep;
 				}
 			}
@@ -1225,20 +1223,19 @@ namespace Brimstone.Gameplay
 			{
 				for (int j = area.Top; j <= area.Bottom && isWalkable == false; j++)
 				{
-					IAreaSegment segment2 = _areaSegments[i][j];
+					IAreaSegment nearbySegment = _areaSegments[i][j];
 
-					if(segment2.Rooms != null)
+					if(nearbySegment.Rooms != null)
 					{
 						//Room Check
-						foreach (IAreaRoom room in segment2.Rooms)
+						foreach (IAreaRoom room in nearbySegment.Rooms)
 						{
-							Rectangle roomBounds = room.Bounds;
-							if (roomBounds.Contains(entityRectangle) == true)
+							if (room.Bounds.Contains(entityRectangle))
 							{
 								isWalkable = true;
 								break;
 							}
-							else if (room.Bounds.Intersects(entityRectangle) == true)
+							else if (room.Bounds.Intersects(entityRectangle))
 							{
 								Rectangle intersect = Rectangle.Intersect(room.Bounds, entityRectangle);
 								overlapArea += (intersect.Width * intersect.Height);
@@ -1255,37 +1252,37 @@ namespace Brimstone.Gameplay
 			}
 
 			//Entity Check
-			if (isWalkable == true)
+			if (isWalkable)
 			{
 				area = GetWorkingRectangle(segment.ArrayCoords, _rangeEntityLocal, _rangeEntityLocal);
-				for (int i = area.Left; i <= area.Right && isWalkable == true; i++)
+				for (int i = area.Left; i <= area.Right && isWalkable; i++)
 				{
-					for (int j = area.Top; j <= area.Bottom && isWalkable == true; j++)
+					for (int j = area.Top; j <= area.Bottom && isWalkable; j++)
 					{
-						IAreaSegment segment2 = _areaSegments[i][j];
+						IAreaSegment nearbySegment = _areaSegments[i][j];
 
-						foreach (int e in segment2.Entities)
+						foreach (int e in nearbySegment.Entities)
 						{
-							IEntity entity2 = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
+							IEntity otherEntity = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
 
 							// Flat bounds have no area and are ignored. Living entities block, and
 							// the final boss still blocks after death.
-							if (entity2 != null && entity != entity2 && entity2.RelativeBounds.IsFlat() == false && (entity2.IsDead == false || entity2.EntityType == EntityTypeKey.FinalBoss))
+							if (otherEntity != null && entity != otherEntity && otherEntity.RelativeBounds.IsFlat() == false && (otherEntity.IsDead == false || otherEntity.EntityType == EntityTypeKey.FinalBoss))
 							{
-								Rectangle intersect = Rectangle.Intersect(entity.RelativeBounds, entity2.RelativeBounds);
+								Rectangle intersect = Rectangle.Intersect(entity.RelativeBounds, otherEntity.RelativeBounds);
 								int oldIntersectArea = intersect.Width * intersect.Height;
 
-								Rectangle newIntersect = Rectangle.Intersect(entityRectangle, entity2.RelativeBounds);
+								Rectangle newIntersect = Rectangle.Intersect(entityRectangle, otherEntity.RelativeBounds);
 								int newIntersectArea = newIntersect.Width * newIntersect.Height;
 
 								// Area inside the other entity's exception rectangle does not
 								// count as overlap.
-								if (entity2.RelativeBoundsException.IsFlat() == false)
+								if (otherEntity.RelativeBoundsException.IsFlat() == false)
 								{
-									Rectangle oldException = Rectangle.Intersect(entity.RelativeBounds, entity2.RelativeBoundsException);
+									Rectangle oldException = Rectangle.Intersect(entity.RelativeBounds, otherEntity.RelativeBoundsException);
 									oldIntersectArea -= oldException.Width * oldException.Height;
 
-									Rectangle newException = Rectangle.Intersect(entityRectangle, entity2.RelativeBoundsException);
+									Rectangle newException = Rectangle.Intersect(entityRectangle, otherEntity.RelativeBoundsException);
 									newIntersectArea -= newException.Width * newException.Height;
 								}
 
@@ -1324,7 +1321,7 @@ namespace Brimstone.Gameplay
             if (direction.LengthSquared() != 1.0f)
                 direction.Normalize();
 
-            if (Single.IsNaN(direction.X) == true || Single.IsNaN(direction.Y) == true)
+            if (Single.IsNaN(direction.X) || Single.IsNaN(direction.Y))
                 return;
 
             Projectile projectile;
@@ -1370,7 +1367,7 @@ namespace Brimstone.Gameplay
 
                     if (entityDistanceSquared < closestDistanceSquared)
                     {
-						if (checkLineOfSight == false || CheckLineOfSight(originEntity, entity) == true)
+						if (checkLineOfSight == false || CheckLineOfSight(originEntity, entity))
 						{
 							closestDistanceSquared = entityDistanceSquared;
 							closestEntity = entity;
@@ -1390,8 +1387,8 @@ namespace Brimstone.Gameplay
 		{
 			if (entity.AreaID != null)
 			{
-				if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value] != null)
-					GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value].RemoveEntity(entity);
+				if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value] != null)
+					GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value].RemoveEntity(entity);
 			}
 
 			entity.Position = position;
@@ -1410,22 +1407,22 @@ namespace Brimstone.Gameplay
             // area it was in.
             if (entity.AreaID != null)
             {
-                if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value] != null)
-                    GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[(int)entity.AreaID.Value].RemoveEntity(entity);
+                if (GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value] != null)
+                    GameLogic.SingletonReference.AreaManager.AreaDirectAccessArray[entity.AreaID.Value].RemoveEntity(entity);
             }
 
             IAreaSegment segment = GetSegmentContainingPoint(new Point((int)entity.Position.X, (int)entity.Position.Y));
-            segment.Entities.Add((int)entity.ID);
+            segment.Entities.Add(entity.ID);
 
             if (entity.Light.A > 0)
-                segment.LightingEntities.Add((int)entity.ID);
+                segment.LightingEntities.Add(entity.ID);
 
-            if (entity.IsPlayer == true)
+            if (entity.IsPlayer)
             {
                 _playerEntities.Add((IPlayerEntity)entity);
 	            // Floor, wall and clipping textures are built only when a local player arrives.
 	            // Until then the area uses no texture memory.
-	            if (ContainsLocalPlayers == true)
+	            if (ContainsLocalPlayers)
 		            GenerateSegmentTextures();
 
                 _updateFieldOfViewOnNextRender = true;
@@ -1443,7 +1440,7 @@ namespace Brimstone.Gameplay
         /// </summary>
         public void RemoveEntity(IEntity entity)
         {
-            if (entity.IsPlayer == true)
+            if (entity.IsPlayer)
             {
                 _playerEntities.Remove((IPlayerEntity)entity);
 			    // The last local player leaving frees the segment textures.
@@ -1473,9 +1470,9 @@ namespace Brimstone.Gameplay
             {
                 for (int j = 0; j < _segmentsDown; j++)
                 {
-                    _areaSegments[i][j].Entities.Remove((int)entity.ID);
+                    _areaSegments[i][j].Entities.Remove(entity.ID);
 					if (entity.Light.A > 0)
-						_areaSegments[i][j].LightingEntities.Remove((int)entity.ID);
+						_areaSegments[i][j].LightingEntities.Remove(entity.ID);
                 }
             }
         }
@@ -1496,7 +1493,7 @@ namespace Brimstone.Gameplay
             ClearCollisionValueFromArea(e.OldRelativeBounds, entity.ID);
             SetCollisionValueInArea(e.NewRelativeBounds, entity.ID);
 
-            if (entity.IsPlayer == true && ((IPlayerEntity)entity).IsLocal == true)
+            if (entity.IsPlayer && ((IPlayerEntity)entity).IsLocal)
             {
                 _updateFieldOfViewOnNextRender = true;
             }
@@ -1663,7 +1660,7 @@ namespace Brimstone.Gameplay
                             result.ContainsWalls = true;
                             // Returning early leaves the counts partial, so callers using this
                             // must rely on ContainsWalls alone.
-                            if (returnOnWallCollision == true)
+                            if (returnOnWallCollision)
                                 return result;
                         }
 						else if (GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[containedValue].EntityType == EntityTypeKey.Door)
@@ -1862,12 +1859,12 @@ namespace Brimstone.Gameplay
                                     {
                                         for (int l = 0; l < tileBuffer.Height; l += tileHeight)
                                         {
-                                            Rectangle r2 = new Rectangle(tileBuffer.X + k, tileBuffer.Y + l, tileWidth, tileHeight);
+                                            Rectangle tileRegion = new Rectangle(tileBuffer.X + k, tileBuffer.Y + l, tileWidth, tileHeight);
                                             // Tiles at the far edge are cut to the room, so the
                                             // last column or row can be narrower than 128 pixels.
-                                            r2 = Rectangle.Intersect(r2, tileBuffer);
+                                            tileRegion = Rectangle.Intersect(tileRegion, tileBuffer);
 
-                                            BrimstoneGame.SingletonReference.Renderer.RenderTextureAlphaBlend(_tilesetTexture, new Vector2(r2.X, r2.Y), new Rectangle(tileSourceX, tileSourceY, r2.Width, r2.Height));
+                                            BrimstoneGame.SingletonReference.Renderer.RenderTextureAlphaBlend(_tilesetTexture, new Vector2(tileRegion.X, tileRegion.Y), new Rectangle(tileSourceX, tileSourceY, tileRegion.Width, tileRegion.Height));
                                         }
                                     }
                                 }

@@ -64,10 +64,9 @@ namespace Brimstone.Gameplay
 
         public void Update(GameTime time)
         {
-            var td = time.TotalGameTime;
             // Segments can be reached more than once per frame; this makes entity updates run once
             // per game time.
-            if (td.TotalMilliseconds == this._lastUpdateTime)
+            if (time.TotalGameTime.TotalMilliseconds == this._lastUpdateTime)
             {
                 return;
             }
@@ -133,7 +132,7 @@ namespace Brimstone.Gameplay
                 var ent = GameLogic.SingletonReference.EntityManager.EntityDirectAccessArray[e];
                 if (ent != null && _owner.PositionHasBeenRevealed(ent.Position))
                 {
-                    var globalRelativeBounds = new Rectangle((int)ent.RelativeBounds.X / Area.AreaToMapScale, (int)ent.RelativeBounds.Y / Area.AreaToMapScale, (int)ent.RelativeBounds.Width / Area.AreaToMapScale, (int)ent.RelativeBounds.Height / Area.AreaToMapScale);
+                    var globalRelativeBounds = new Rectangle(ent.RelativeBounds.X / Area.AreaToMapScale, ent.RelativeBounds.Y / Area.AreaToMapScale, ent.RelativeBounds.Width / Area.AreaToMapScale, ent.RelativeBounds.Height / Area.AreaToMapScale);
                     if (ent.IsPlayer)
                     {
                         BrimstoneGame.SingletonReference.Renderer.RenderRectangle(globalRelativeBounds, 2, Color.Transparent, ((IPlayerEntity)ent).IsLocal ? BrimstoneConstants.MapLocalPlayerColor : BrimstoneConstants.MapRemotePlayerColor);
@@ -152,8 +151,7 @@ namespace Brimstone.Gameplay
             {
                 foreach (var r in this.Rooms)
                 {
-                    var b = r.Bounds;
-                    if (b.Contains(p))
+                    if (r.Bounds.Contains(p))
                         return r;
                 }
             }

@@ -254,7 +254,7 @@ namespace Brimstone.Gameplay
 		public void Render()
 		{
 			//Render the texture to the screen
-			_game.Renderer.RenderTextureAlphaBlend( (Texture2D)_renderTarget, _game.Renderer.ScreenDimensions / 2 + ( _game.Renderer.DefaultRenderOffset - _lastRenderedOffset ), null, Color.White, 0, new Vector2( _renderTarget.Width / 2, _renderTarget.Height / 2 ), Vector2.One, SpriteEffects.None, Vector2.Zero );
+			_game.Renderer.RenderTextureAlphaBlend( _renderTarget, _game.Renderer.ScreenDimensions / 2 + ( _game.Renderer.DefaultRenderOffset - _lastRenderedOffset ), null, Color.White, 0, new Vector2( _renderTarget.Width / 2, _renderTarget.Height / 2 ), Vector2.One, SpriteEffects.None, Vector2.Zero );
 		}
 
 		/// <summary>
@@ -362,7 +362,7 @@ namespace Brimstone.Gameplay
 			bool fullShadow = false;
 			int totalSlopes = 0;
 			double maximumVisibleSlope = 0.0;
-			int tempIndex = 0;
+			int nextSlopeIndex = 0;
 
 			//Nothing to compute if the first row lies outside of the grid
 			if ( ( ( origin.Y + dy ) < 0 ) || ( ( origin.Y + dy ) >= _fovGridSize.Y ) ) { fullShadow = true; }
@@ -434,8 +434,8 @@ namespace Brimstone.Gameplay
 							if ( maximumVisibleSlope >= startSlope ) { maximumVisibleSlope = endSlope; }
 							else
 							{
-								startAngle[tempIndex] = startSlope;
-								endAngle[tempIndex++] = endSlope;
+								startAngle[nextSlopeIndex] = startSlope;
+								endAngle[nextSlopeIndex++] = endSlope;
 							}
 						}
 					}
@@ -450,7 +450,7 @@ namespace Brimstone.Gameplay
 				//Move onto next ray
 				currentRayLength++;
 				// New shadows only take effect on the next ray.
-				totalSlopes = tempIndex;
+				totalSlopes = nextSlopeIndex;
 
 				//Stop when the next row lies outside of the grid
 				if ( ( ( origin.Y + ( currentRayLength * dy ) ) < 0 ) || ( ( origin.Y + ( currentRayLength * dy ) ) >= _fovGridSize.Y ) ) { fullShadow = true; }
@@ -463,7 +463,7 @@ namespace Brimstone.Gameplay
 			fullShadow = false;
 			totalSlopes = 0;
 			maximumVisibleSlope = 0.0;
-			tempIndex = 0;
+			nextSlopeIndex = 0;
 
 			//Nothing to compute if the first column lies outside of the grid
 			if ( ( ( origin.X + dx ) < 0 ) || ( ( origin.X + dx ) >= _fovGridSize.X ) ) { fullShadow = true; }
@@ -481,7 +481,7 @@ namespace Brimstone.Gameplay
 				for ( int j = origin.Y + ( rayStart * dy ); ( j >= minY ) && ( j <= maxY ); j += dy )
 				{
 					bool visit = true;
-					double startSlope = (double)( rayStart * rayInc );
+					double startSlope = ( rayStart * rayInc );
 					double hitSlope = startSlope + rayHalf;
 					double endSlope = startSlope + rayInc;
 
@@ -522,8 +522,8 @@ namespace Brimstone.Gameplay
 							if ( maximumVisibleSlope >= startSlope ) { maximumVisibleSlope = endSlope; }
 							else
 							{
-								startAngle[tempIndex] = startSlope;
-								endAngle[tempIndex++] = endSlope;
+								startAngle[nextSlopeIndex] = startSlope;
+								endAngle[nextSlopeIndex++] = endSlope;
 							}
 						}
 					}
@@ -536,7 +536,7 @@ namespace Brimstone.Gameplay
 				
 				//Move onto next ray
 				currentRayLength++;
-				totalSlopes = tempIndex;
+				totalSlopes = nextSlopeIndex;
 
 				//Stop when the next column lies outside of the grid
 				if ( ( ( origin.X + ( currentRayLength * dx ) ) < 0 ) || ( ( origin.X + ( currentRayLength * dx ) ) >= _fovGridSize.X ) ) { fullShadow = true; }
