@@ -22,10 +22,10 @@ namespace Brimstone
         /// </summary>
         /// <param name="name">User defined name of the map</param>
         /// <param name="tileSet">Tile Set the map will use</param>
-        /// <param name="RoomGenerator">Method to generate the map with</param>
+        /// <param name="roomGenerator">Method to generate the map with</param>
         /// <param name="entityGenerator">Populator of entities within the map</param>
         /// <returns>The created Area</returns>
-        IArea CreateAreaFromNew(string name, byte tileSet, IRoomGenerator RoomGenerator, IEntityGenerator entityGenerator);
+        IArea CreateAreaFromNew(string name, byte tileSet, IRoomGenerator roomGenerator, IEntityGenerator entityGenerator);
 
         /// <summary>
         /// Releases all areas, generally used when game is over

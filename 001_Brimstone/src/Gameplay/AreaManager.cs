@@ -26,9 +26,9 @@ namespace Brimstone.Gameplay
             ReleaseAllAreas();
         }
 
-        public IArea CreateAreaFromNew(string name, byte tileSet, IRoomGenerator RoomGenerator, IEntityGenerator entityGenerator)
+        public IArea CreateAreaFromNew(string name, byte tileSet, IRoomGenerator roomGenerator, IEntityGenerator entityGenerator)
         {
-            IArea area = new Area(this.AreaCount++, name, tileSet, RoomGenerator, entityGenerator);
+            IArea area = new Area(this.AreaCount++, name, tileSet, roomGenerator, entityGenerator);
             this.AreaDirectAccessArray[area.ID] = area;
             return area;
         }
