@@ -697,8 +697,6 @@ namespace Brimstone.Gameplay
             // FieldOfViewCoversPosition reports false for.
             _visibileEntityList.Clear();
 
-            entityRange = GetWorkingRectangle(segment.ArrayCoords, _rangeEntityRenderX, _rangeEntityRenderY);
-
             for (int i = entityRange.Left; i <= entityRange.Right; i++)
             {
                 for (int j = entityRange.Top; j <= entityRange.Bottom; j++)

@@ -246,7 +246,7 @@ namespace Brimstone.Gameplay
                                 for (int yCoord = _entitySpacing * 3; yCoord < n.Bounds.Height - _entitySpacing * 3 && entitiesPlaced < maxEntities; yCoord += _entitySpacing * _random.Next(1, 3))
                                 {
                                     // Do actual entity setup here
-                                    var placedEntity = (IEntity)null;
+                                    IEntity placedEntity = null;
                                     // Example: difficulty 0, floor 3 gives 1 + 4.6 plus 0 or 1,
                                     // truncated to level 5 or 6.
                                     var placedEntityLevel = BrimstoneGame.SingletonReference.Difficulty * 18 + (int)(1 + (_floor - 1) * this._entityLevelIncreasePerFloor + _random.Next(this._entityLevelVariation));

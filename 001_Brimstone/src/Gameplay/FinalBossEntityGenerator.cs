@@ -46,14 +46,14 @@ namespace Brimstone.Gameplay
                 // two bosses and none gives no boss.
                 if (room.UniqueIdentifier == "finalboss")
                 {
-                    var forgeEntity = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.FinalBoss, level);
-                    forgeEntity.Position = new Vector2(room.Bounds.X + (room.Bounds.Width / 2), room.Bounds.Y + (room.Bounds.Height / 2));
-                    forgeEntity.TargetPosition = forgeEntity.Position;
+                    var finalBoss = GameLogic.SingletonReference.EntityManager.CreateNonPlayerEntityFromNew(EntityTypeKey.FinalBoss, level);
+                    finalBoss.Position = new Vector2(room.Bounds.X + (room.Bounds.Width / 2), room.Bounds.Y + (room.Bounds.Height / 2));
+                    finalBoss.TargetPosition = finalBoss.Position;
                     // The boss faces 180 degrees. Setting the target too stops it from turning at
                     // spawn.
-                    forgeEntity.Rotation = MathHelper.ToRadians(180.0f);
-                    forgeEntity.TargetRotation = forgeEntity.Rotation;
-                    entities.Add(forgeEntity);
+                    finalBoss.Rotation = MathHelper.ToRadians(180.0f);
+                    finalBoss.TargetRotation = finalBoss.Rotation;
+                    entities.Add(finalBoss);
                 }
             }
 

@@ -28,56 +28,55 @@ namespace Brimstone.Gameplay
         /// </summary>
         protected override List<IAreaRoom> GenerateRooms(List<IAreaRoom> startRooms, int roomCount, int minWallLength, int maxWallLength)  
         {
-            List<IAreaRoom> prefaRooms = new List<IAreaRoom>();
+            List<IAreaRoom> prefabRooms = new List<IAreaRoom>();
 
-            var specialRoom = (AreaRoom)null;
             // Some boss starting location
-            specialRoom = new AreaRoom(new Rectangle(4, -1, 8, 8));
+            var specialRoom = new AreaRoom(new Rectangle(4, -1, 8, 8));
             // Floor art for these rooms comes from fixed pixel regions of the sheet instead of the
             // tileset column.
             specialRoom.FloorTileSetSourceArea = new Rectangle(384, 1024, 256, 256);
             specialRoom.UniqueIdentifier = "midboss";
-            prefaRooms.Add(specialRoom);
+            prefabRooms.Add(specialRoom);
 
             // Left door
             specialRoom = new AreaRoom(new Rectangle(0, 0, 4, 6));
             specialRoom.FloorTileSetSourceArea = new Rectangle(256, 1056, 128, 192);
-            prefaRooms.Add(specialRoom);
+            prefabRooms.Add(specialRoom);
 
             // Right door
             specialRoom = new AreaRoom(new Rectangle(12, 0, 4, 6));
             specialRoom.FloorTileSetSourceArea = new Rectangle(640, 1056, 128, 192);
-            prefaRooms.Add(specialRoom);
+            prefabRooms.Add(specialRoom);
 
             // Up
             specialRoom = new AreaRoom(new Rectangle(5, -5, 6, 4));
             specialRoom.FloorTileSetSourceArea = new Rectangle(416, 896, 192, 128);
-            prefaRooms.Add(specialRoom);
+            prefabRooms.Add(specialRoom);
 
             // Connecting link
             specialRoom = new AreaRoom(new Rectangle(5, 7, 6, 4));
             specialRoom.FloorTileSetSourceArea = new Rectangle(416, 1280, 192, 128);
-            prefaRooms.Add(specialRoom);
+            prefabRooms.Add(specialRoom);
 
             // Exit
             specialRoom = new AreaRoom(new Rectangle(6, 11, 4, 2));
             specialRoom.FloorTileSetSourceArea = new Rectangle(256, 0, 128, 128);
-            prefaRooms.Add(specialRoom);
+            prefabRooms.Add(specialRoom);
 
             // Everything added so far is special purpose, so it gets no doorways, decoration or
             // entities.
-            foreach (var r in prefaRooms)
+            foreach (var r in prefabRooms)
             {
                 r.SpecialPurpose = true;
             }
 
             // This 12 by 12 room stays ordinary so it is the seed the random rooms grow from.
-            prefaRooms.Add(new AreaRoom(new Rectangle(2, 13, 12, 12)));
-            prefaRooms.Last().FloorTileSetSourceArea = new Rectangle(0, 0, 128, 128);
+            prefabRooms.Add(new AreaRoom(new Rectangle(2, 13, 12, 12)));
+            prefabRooms.Last().FloorTileSetSourceArea = new Rectangle(0, 0, 128, 128);
 
             // The count is raised by the preset rooms so roomCount still means the number of
             // generated rooms.
-            return base.GenerateRooms(prefaRooms, prefaRooms.Count + roomCount, minWallLength, maxWallLength);
+            return base.GenerateRooms(prefabRooms, prefabRooms.Count + roomCount, minWallLength, maxWallLength);
         }
         #endregion
     }
