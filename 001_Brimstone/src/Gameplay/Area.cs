@@ -656,7 +656,7 @@ namespace Brimstone.Gameplay
 				 Vector2.Zero,
 				 Vector2.One,
 				 SpriteEffects.None,
-				 new Vector2?(renderOffset));
+				 renderOffset);
 
 			BrimstoneGame.SingletonReference.Renderer.AlphaBlendSpriteBatch.End();
 
@@ -886,7 +886,7 @@ namespace Brimstone.Gameplay
             _maskEffect.Parameters["textureSize"].SetValue(new Vector2(_overlayBuffer.Width, _overlayBuffer.Height));
             _maskEffect.Parameters["maskSize"].SetValue(new Vector2(_clippingMask.Width, _clippingMask.Height));
 
-            renderer.RenderTextureAlphaBlend(_overlayBuffer, Vector2.Zero, null, new Vector2?(Vector2.Zero));
+            renderer.RenderTextureAlphaBlend(_overlayBuffer, Vector2.Zero, null, Vector2.Zero);
             renderer.AlphaBlendSpriteBatch.End();
 
             renderer.BeginRender();
@@ -1796,20 +1796,20 @@ namespace Brimstone.Gameplay
                 renderer.BeginRender();
                 // The room mask is copied at half scale into the shadow buffer. The two blur
                 // passes below then soften it separately along x and y.
-                renderer.RenderTextureAlphaBlend(_clippingMask, Vector2.Zero, null, Color.White, 0.0f, Vector2.Zero, new Vector2((1.0f / _shadowScale), (1.0f / _shadowScale)), SpriteEffects.None, new Vector2?(Vector2.Zero));
+                renderer.RenderTextureAlphaBlend(_clippingMask, Vector2.Zero, null, Color.White, 0.0f, Vector2.Zero, new Vector2((1.0f / _shadowScale), (1.0f / _shadowScale)), SpriteEffects.None, Vector2.Zero);
                 renderer.FinishRender();
 
                 renderer.GraphicsDevice.SetRenderTarget(_gaussianBlurWorkingTexture);
                 SetBlurEffectParameters(1.0f / _roomShadowBuffer.Width, 0);
                 renderer.AlphaBlendSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, _gaussianBlurEffect);
-                renderer.RenderTextureAlphaBlend(_roomShadowBuffer, Vector2.Zero, null, new Vector2?(Vector2.Zero));
+                renderer.RenderTextureAlphaBlend(_roomShadowBuffer, Vector2.Zero, null, Vector2.Zero);
                 renderer.AlphaBlendSpriteBatch.End();
 
                 // Gaussian blur y pass
                 renderer.GraphicsDevice.SetRenderTarget(_roomShadowBuffer);
                 SetBlurEffectParameters(0, 1.0f / _roomShadowBuffer.Height);
                 renderer.AlphaBlendSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, _gaussianBlurEffect);
-                renderer.RenderTextureAlphaBlend(_gaussianBlurWorkingTexture, Vector2.Zero, null, new Vector2?(Vector2.Zero));
+                renderer.RenderTextureAlphaBlend(_gaussianBlurWorkingTexture, Vector2.Zero, null, Vector2.Zero);
                 renderer.AlphaBlendSpriteBatch.End();
 
                 // Tiles and floors are drawn straight to the segment texture with no inset, so the

@@ -230,7 +230,7 @@ namespace Brimstone.Gameplay
 			Name = emptyChest ? "Empty Chest" : "Chest";
 
 			//Update display
-			CurrentFrame = ( ( _containerState == ContainerState.Closed ) ? (byte)0 : (byte)1 );
+			CurrentFrame = ( ( _containerState == ContainerState.Closed ) ? 0 : 1 );
 		}
 
 		/// <summary>

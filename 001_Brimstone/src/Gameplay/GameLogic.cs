@@ -410,7 +410,7 @@ namespace Brimstone.Gameplay
 		}
 		#endregion
 
-		#region Switch to GameLogic
+		#region Game Loop and World Setup
 		public void ShowNotification(string message)
 		{
 			Message m = new Message();
