@@ -55,9 +55,9 @@ namespace Brimstone.Gameplay.EntityActions
                 //  Set the owners swing speed with our calculated value
                 byte swingSpeed = (byte)(this.Owner.GetStatisticTotal(Statistic.AttackSpeed)
                     * BrimstoneGameRules.CalculateFreezePercentage(this.Owner)
-                    / 30f * (this.Owner as IAnimatedSprite).GetAnimationArea((int)EntityAnimationKeys.Attack)
+                    / 30f * this.Owner.GetAnimationArea((int)EntityAnimationKeys.Attack)
                     .Width);
-                (this.Owner as IAnimatedSprite).SetAnimation((int)EntityAnimationKeys.Attack, swingSpeed, AnimationType.Once);
+                this.Owner.SetAnimation((int)EntityAnimationKeys.Attack, swingSpeed, AnimationType.Once);
             }
             this.Owner.TriggerSound(GameEntitySounds.Attack);
         }
@@ -76,11 +76,11 @@ namespace Brimstone.Gameplay.EntityActions
             // Damage lands at the midpoint of the animation. For the final boss's 6 frames that is
             // frame 3. Later frames call ApplyDamage again, but the applied flag blocks a second
             // hit.
-            if ((this.Owner as IAnimatedSprite).CurrentFrame >= (this.Owner as IAnimatedSprite).FrameCount / 2)
+            if (this.Owner.CurrentFrame >= this.Owner.FrameCount / 2)
             {
                 ApplyDamage();
             }
-            if ((this.Owner as IAnimatedSprite).CurrentFrame >= (this.Owner as IAnimatedSprite).FrameCount - 1) IsFinished = true;
+            if (this.Owner.CurrentFrame >= this.Owner.FrameCount - 1) IsFinished = true;
         }
 
         public override void Dispose()

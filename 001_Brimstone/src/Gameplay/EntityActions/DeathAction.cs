@@ -35,8 +35,8 @@ namespace Brimstone.Gameplay.EntityActions
             IsFinished = false;
             // The death animation uses the Dying row; its frame timing is the row width times
             // 2, or 0.3 for the final boss, so five cells give 10, or 1 truncated for the boss.
-            byte deathFrames = (byte)(((IAnimatedSprite)Owner).GetAnimationArea((int)EntityAnimationKeys.Dying).Width * ((Owner.EntityType == EntityTypeKey.FinalBoss ? 0.3f : 2.0f)));
-            ((IAnimatedSprite)Owner).SetAnimation((int)EntityAnimationKeys.Dying, deathFrames, AnimationType.Once);
+            byte deathFrames = (byte)(Owner.GetAnimationArea((int)EntityAnimationKeys.Dying).Width * ((Owner.EntityType == EntityTypeKey.FinalBoss ? 0.3f : 2.0f)));
+            Owner.SetAnimation((int)EntityAnimationKeys.Dying, deathFrames, AnimationType.Once);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Brimstone.Gameplay.EntityActions
                 IsFinished = true;
             }
             // Once the last frame is reached, the sprite is locked on the single death frame.
-            if (((IAnimatedSprite)Owner).CurrentFrame >= ((IAnimatedSprite)Owner).FrameCount - 1)
+            if (Owner.CurrentFrame >= Owner.FrameCount - 1)
             {
                 Finish();
             }
@@ -83,7 +83,7 @@ namespace Brimstone.Gameplay.EntityActions
             }
 
             IsFinished = true;
-            ((IAnimatedSprite)Owner).SetAnimation((int)EntityAnimationKeys.Dead, 1, AnimationType.None);
+            Owner.SetAnimation((int)EntityAnimationKeys.Dead, 1, AnimationType.None);
         }
 
         /// <summary>

@@ -34,8 +34,8 @@ namespace Brimstone.Gameplay.EntityActions
             IsFinished = false;
             // The flinch row plays once at four frames per second per cell, so a one-cell flinch
             // holds for a quarter of a second. Until it ends the owner does not start walking.
-            byte flinchFrames = (byte)(((IAnimatedSprite)Owner).GetAnimationArea((int)EntityAnimationKeys.Flinch).Width * 4.0f);
-            ((IAnimatedSprite)Owner).SetAnimation((int)EntityAnimationKeys.Flinch, flinchFrames, AnimationType.Once);
+            byte flinchFrames = (byte)(Owner.GetAnimationArea((int)EntityAnimationKeys.Flinch).Width * 4.0f);
+            Owner.SetAnimation((int)EntityAnimationKeys.Flinch, flinchFrames, AnimationType.Once);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Brimstone.Gameplay.EntityActions
         public override void Update(GameTime time)
         {
             // The action ends on the last frame; the entity then returns to its idle animation.
-            if (((IAnimatedSprite)Owner).CurrentFrame >= ((IAnimatedSprite)Owner).FrameCount - 1)
+            if (Owner.CurrentFrame >= Owner.FrameCount - 1)
             {
                 IsFinished = true;
             }

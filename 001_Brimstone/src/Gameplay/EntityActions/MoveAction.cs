@@ -19,8 +19,8 @@ namespace Brimstone.Gameplay.EntityActions
 
             // The frame rate passed to SetAnimation is twice the width of the Walk area. The
             // byte cast wraps any result above 255.
-            byte framesPerSecond = (byte)(((IAnimatedSprite)Owner).GetAnimationArea((int)EntityAnimationKeys.Walk).Width * 2);
-            ((IAnimatedSprite)Owner).SetAnimation((int)EntityAnimationKeys.Walk, framesPerSecond, AnimationType.LoopOneWay);
+            byte framesPerSecond = (byte)(Owner.GetAnimationArea((int)EntityAnimationKeys.Walk).Width * 2);
+            Owner.SetAnimation((int)EntityAnimationKeys.Walk, framesPerSecond, AnimationType.LoopOneWay);
         }
 
         public override bool IsCritical
@@ -85,20 +85,20 @@ namespace Brimstone.Gameplay.EntityActions
 
             // Footsteps fire once when the loop reaches frame 0 and once at its midpoint. With 8
             // frames that is frames 0 and 4.
-            int stepFrame = ((IAnimatedSprite)Owner).FrameCount/2;
+            int stepFrame = Owner.FrameCount/2;
             // Comparing against _lastFrame makes the sound fire only on entering the frame, not on
             // every update spent in it.
-            if (((IAnimatedSprite)Owner).CurrentFrame == 0 && _lastFrame != 0)
+            if (Owner.CurrentFrame == 0 && _lastFrame != 0)
             {
                 Owner.TriggerSound(GameEntitySounds.Footstep);
             }
 
-            if (((IAnimatedSprite)Owner).CurrentFrame == stepFrame && _lastFrame != stepFrame)
+            if (Owner.CurrentFrame == stepFrame && _lastFrame != stepFrame)
             {
                 Owner.TriggerSound(GameEntitySounds.Footstep);
             }
 
-            _lastFrame = ((IAnimatedSprite) Owner).CurrentFrame;
+            _lastFrame = Owner.CurrentFrame;
         }
 
         public override void Dispose()
